@@ -1,0 +1,15 @@
+using System.Threading.Tasks;
+using LandeRel.Common.Models;
+using PropertyChanged;
+
+namespace LandeRel.Common.Services
+{
+    /// <summary>
+    /// Looks up a product by its EAN barcode.
+    /// </summary>
+    [DoNotNotify]
+    public interface IEanSearchService
+    {
+        Task<EanSearchResult> SearchEan(string ean);
+    }
+}

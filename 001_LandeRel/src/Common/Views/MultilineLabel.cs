@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+
+namespace LandeRel.Common.Views
+{
+    /// <summary>
+    /// Adds nothing to Label; a separate type lets implicit styles target it alone.
+    /// </summary>
+    public class MultilineLabel : Label
+    {
+        public MultilineLabel()
+        {
+        }
+    }
+}

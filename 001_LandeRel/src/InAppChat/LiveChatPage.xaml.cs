@@ -1,0 +1,84 @@
+using System;
+using LandeRel.Common.Extensions;
+using LandeRel.Common.Infrastructure;
+using LandeRel.Common.Models;
+using LandeRel.Common.Views;
+using LandeRel.Resources;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace LandeRel.InAppChat
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class LiveChatPage : BaseContentPage
+    {
+        private readonly LiveChatViewModel mViewModel;
+        private readonly HtmlWebViewSource mHtmlWebViewSource;
+
+        public LiveChatPage()
+        {
+            InitializeComponent();
+            mViewModel = new LiveChatViewModel(Get<IApp>(), Get<IPageInteractionContext>());
+            mViewModel.LoadHtml = LoadHtml;
+            BindingContext = mViewModel;
+            // Blocks on the async fetch until the snippet arrives, so the page is not built before
+            // the chat HTML exists.
+            var html = OnlineSettingsManager.GetLiveChatSnippetAsync().Result;
+
+            mHtmlWebViewSource = new HtmlWebViewSource { Html = html };
+            
+            // Covers the case where the view model is already available at construction and
+            // OnAvailabilityChanged may not fire.
+            LoadHtml();
+        }
+
+        private void LoadHtml()
+        {
+            // Assigns the source only once; a later availability change must not reload an already
+            // loaded chat.
+            if (mViewModel.IsAvailable && mWebview.Source == null)
+            {
+                mWebview.Source = mHtmlWebViewSource;
+            }
+        }
+    }
+
+    class LiveChatViewModel : BaseAvailableViewModel
+    {
+        public LiveChatViewModel(IApp app, IPageInteractionContext context) : base(app, context)
+        {
+            ErrorPopover = ErrorPopover.GetNoConnectionPopover();
+            // Sets the error state from the current network access, since OnConnectivityChanged
+            // fires only on later changes.
+            UpdateHasError(Connectivity.NetworkAccess);
+
+            Title = Strings.SupportLiveChatTitle;
+        }
+
+        string mTitle;
+        public string Title
+        {
+            get => mTitle;
+            set => SetValue(ref mTitle, value);
+        }
+
+        public Action LoadHtml { get; set; }
+
+        protected override void OnConnectivityChanged(Xamarin.Essentials.ConnectivityChangedEventArgs connectivityChangedEventArgs)
+        {
+            base.OnConnectivityChanged(connectivityChangedEventArgs);
+            UpdateHasError(connectivityChangedEventArgs.NetworkAccess);
+        }
+
+        protected override void OnAvailabilityChanged(bool isAvailable)
+        {
+            base.OnAvailabilityChanged(isAvailable);
+            if (isAvailable)
+            {
+                // Null-conditional because availability can change before the page assigns
+                // LoadHtml.
+                LoadHtml?.Invoke();
+            }
+        }
+    }
+}

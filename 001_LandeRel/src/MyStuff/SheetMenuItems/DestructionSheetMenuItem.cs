@@ -1,0 +1,12 @@
+namespace LandeRel.MyStuff.SheetMenuItems
+{
+    /// <summary>
+    /// Adds no members; only the type marks an entry as destructive.
+    /// </summary>
+    public abstract class DestructionSheetMenuItem : BaseSheetMenuItem
+    {
+        protected DestructionSheetMenuItem()
+        {
+        }
+    }
+}
