@@ -4,6 +4,8 @@ using LandeRel.Droid.Effects;
 using Xamarin.Forms.Platform.Android;
 using PlatformView = Android.Views.View;
 
+[assembly: Xamarin.Forms.ResolutionGroupName("LandeRel")]
+[assembly: Xamarin.Forms.ExportEffect(typeof(UnderlineEffect), nameof(UnderlineEffect))]
 namespace LandeRel.Droid.Effects
 {
     public class UnderlineEffect : PlatformEffect

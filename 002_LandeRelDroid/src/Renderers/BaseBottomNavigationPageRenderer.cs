@@ -6,6 +6,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using AndroidView = Android.Views.View;
 
+[assembly: ExportRenderer(typeof(BaseBottomNavigationPage), typeof(LandeRel.Droid.Renderers.BaseBottomNavigationPageRenderer))]
 namespace LandeRel.Droid.Renderers
 {
     public class BaseBottomNavigationPageRenderer : VisualElementRenderer<BaseBottomNavigationPage>

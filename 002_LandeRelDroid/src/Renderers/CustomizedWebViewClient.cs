@@ -8,7 +8,6 @@ using Android.Webkit;
 using Android.Widget;
 using LandeRel.Calculators;
 using LandeRel.Common.Extensions;
-using LandeRel.Common.Factories;
 using LandeRel.Search.Product;
 using LandeRel.Droid.Renderers;
 using Xamarin.Essentials;
@@ -67,7 +66,7 @@ namespace LandeRel.Droid.Renderers
 
             if (!string.IsNullOrEmpty(pdfUrl))
             {
-                mBrowserWebView.Navigation.PushAsync(new PdfDocumentPage(pdfUrl));
+                mBrowserWebView.Navigation.PushAsync(new PdfDocumentPage(pdfUrl, pdfUrl));
 
                 return true;
             }
