@@ -1,0 +1,48 @@
+// Stand-in for Xamarin.Essentials.MainThread (platform half): runs on DesktopPlatform.MainThreadInvoker's thread, inline by default.
+using System;
+using System.Threading.Tasks;
+
+namespace Xamarin.Essentials
+{
+    /// <summary>
+    /// Runs code on the UI thread.
+    /// </summary>
+    public static class MainThread
+    {
+        /// <summary>Whether the caller is on the UI thread.</summary>
+        public static bool IsMainThread => DesktopPlatform.MainThreadInvoker == null || Environment.CurrentManagedThreadId == DesktopPlatform.MainThreadId;
+
+        /// <summary>Runs the action on the UI thread: at once when already there, else queued.</summary>
+        public static void BeginInvokeOnMainThread(Action action)
+        {
+            if (IsMainThread)
+                action();
+            else
+                DesktopPlatform.MainThreadInvoker(action);
+        }
+
+        /// <summary>Runs the action on the UI thread; the task ends when it has run.</summary>
+        public static Task InvokeOnMainThreadAsync(Action action)
+        {
+            if (IsMainThread)
+            {
+                action();
+                return Task.CompletedTask;
+            }
+            var tcs = new TaskCompletionSource<bool>();
+            BeginInvokeOnMainThread(() =>
+            {
+                try
+                {
+                    action();
+                    tcs.TrySetResult(true);
+                }
+                catch (Exception e)
+                {
+                    tcs.TrySetException(e);
+                }
+            });
+            return tcs.Task;
+        }
+    }
+}
