@@ -2,8 +2,6 @@ using Microsoft.AppCenter;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
 using LandeRel.Common.Infrastructure;
-using LandeRel.Infrastructure;
-using LandeRel.Views.Shared;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;

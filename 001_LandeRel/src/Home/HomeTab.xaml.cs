@@ -20,11 +20,14 @@ namespace LandeRel.Home
 		{
 			InitializeComponent();
 
+			mCatalogListView.ItemTemplate = CreateCategoryItemTemplate();
+			mRecentItemsListView.ItemTemplate = CreateSearchItemTemplate();
+			mSearchResultListView.ItemTemplate = CreateSearchItemCellTemplate();
 			mScrollView.Scrolled += OnScrolled;
 			
 			MessagingCenter.Subscribe<OpenSearchMessage>(this, "OpenSearchMessage", (message) =>
 			{
-				if (message.OpenFromBottomNavigationTab != BottomNavigationTabPage.Home)
+				if (message.OpenFromBottomNavigationTab != BottomNavigationTab.HomeTab)
 				{
 					return;
 				}
@@ -34,7 +37,7 @@ namespace LandeRel.Home
 
 			MessagingCenter.Subscribe<CancelSearchMessage>(this, "CancelSearchMessage", (message) =>
 			{
-				if (message.CancelFromBottomNavigationTabTab != BottomNavigationTabPage.Home)
+				if (message.CancelFromBottomNavigationTabTab != BottomNavigationTab.HomeTab)
 				{
 					return;
 				}
@@ -230,6 +233,21 @@ namespace LandeRel.Home
 			// The handler removes itself on the first layout change, so each new height triggers
 			// exactly one follow-up update.
 			mScrollView.LayoutChanged += ScrollViewOnLayoutChanged;
+		}
+
+		/// <summary>
+		/// Scrolls the search bar to the top once the space below it is reserved; on iOS that space
+		/// is the keyboard height the search bar reports.
+		/// </summary>
+		private void UpdateKeyboardHeightBoxViewHeight()
+		{
+			if (Device.RuntimePlatform == Device.iOS && mSearchBar.KeyboardHeight > 0)
+			{
+				mSearchResultSpaceBoxView.HeightRequest = mSearchBar.KeyboardHeight;
+				mSpaceBoxView.HeightRequest = mSearchBar.KeyboardHeight;
+			}
+
+			_ = ScrollTo(GetScrollY());
 		}
 
 		private void ScrollViewOnLayoutChanged(object sender, EventArgs eventArgs)

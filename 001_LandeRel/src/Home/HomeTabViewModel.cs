@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Weltavia.ProBuild.App.CompanionApp;
 using LandeRel.Catalog;
 using LandeRel.Common;
 using LandeRel.Common.Extensions;

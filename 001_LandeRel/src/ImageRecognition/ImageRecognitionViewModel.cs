@@ -9,7 +9,6 @@ using LandeRel.Common.Models.SparePartsApi;
 using LandeRel.Common.Services;
 using LandeRel.ProductIdentification;
 using LandeRel.Resources;
-using LandeRel.Resources.ExtendedResources;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
@@ -237,7 +236,7 @@ namespace LandeRel.ImageRecognition
                 {
                     var marketCode = MarketManager.CurrentMarketCode;
                     App.TrackMarketEventAsync(AnalyticsKeys.ImageRecognitionServiceEventName);
-                    var imageRecognitionService = App.Services.GetService<IImageRecognitionService>();
+                    var imageRecognitionService = App.Services.GetService<Common.Services.IImageRecognitionService>();
                     // First the upload URL for the current market is fetched. A service error or
                     // an empty URL both show the NoService popover.
                     var endpointResult = await imageRecognitionService.GetHome(MarketManager.CurrentMarketCode);

@@ -4,6 +4,7 @@ using LandeRel.Common.Infrastructure;
 using LandeRel.Common.Models;
 using LandeRel.Common.Views;
 using LandeRel.Resources;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -21,6 +22,8 @@ namespace LandeRel.InAppChat
             mViewModel = new LiveChatViewModel(Get<IApp>(), Get<IPageInteractionContext>());
             mViewModel.LoadHtml = LoadHtml;
             BindingContext = mViewModel;
+            // The spinner runs from assigning the chat HTML until the web view has loaded it.
+            mWebview.Navigated += (sender, e) => mViewModel.IsScriptLoading = false;
             // Blocks on the async fetch until the snippet arrives, so the page is not built before
             // the chat HTML exists.
             var html = OnlineSettingsManager.GetLiveChatSnippetAsync().Result;
@@ -38,6 +41,7 @@ namespace LandeRel.InAppChat
             // loaded chat.
             if (mViewModel.IsAvailable && mWebview.Source == null)
             {
+                mViewModel.IsScriptLoading = true;
                 mWebview.Source = mHtmlWebViewSource;
             }
         }
@@ -60,6 +64,13 @@ namespace LandeRel.InAppChat
         {
             get => mTitle;
             set => SetValue(ref mTitle, value);
+        }
+
+        bool mIsScriptLoading;
+        public bool IsScriptLoading
+        {
+            get => mIsScriptLoading;
+            set => SetValue(ref mIsScriptLoading, value);
         }
 
         public Action LoadHtml { get; set; }

@@ -45,7 +45,7 @@ namespace LandeRel.More
                 LineBreakMode = LineBreakMode.WordWrap,
                 FontSize = 14,
                 FontAttributes = FontAttributes.Bold,
-                FontFamily = (string)GetResource("WeltaviaMediumFont")
+                FontFamily = (OnPlatform<string>)GetResource("WeltaviaMediumFont")
             };
             // The title is upper-cased by the converter at display time, so the bound FirstText
             // keeps its original casing.
@@ -57,7 +57,7 @@ namespace LandeRel.More
                 TextColor = (Color)GetResource("WeltaviaMidGrayColor"),
                 LineBreakMode = LineBreakMode.WordWrap,
                 FontSize = 14,
-                FontFamily = (string)GetResource("WeltaviaRegularFont")
+                FontFamily = (OnPlatform<string>)GetResource("WeltaviaRegularFont")
             };
             secondLabel.SetBinding(Label.TextProperty, new TemplateBinding("BindingContext.SecondText"));
             // The same SecondText property drives visibility through a converter, so an entry with

@@ -1,7 +1,4 @@
-using LandeRel.Common.Forms;
 using LandeRel.Common.Views;
-using LandeRel.More.RequestCenter;
-using LandeRel.More.ToDoCenter;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -13,6 +10,11 @@ namespace LandeRel.More
         public MoreTab()
         {
             InitializeComponent();
+
+            var itemTemplate = CreateItemTemplate();
+            foreach (var item in new[] { mCountryItem, mLanguageItem, mFeedbackItem, mAppsItem, mImpressumItem, mLegalInformationItem, mPrivacyPolicyItem })
+                item.ControlTemplate = itemTemplate;
+            mSupportItem.ControlTemplate = new ControlTemplate(LoadDataTemplate);
         }
 
         /// <summary>
@@ -46,7 +48,7 @@ namespace LandeRel.More
                     Margin = new Thickness(16, 13, 16, 13),
                     TextColor = Color.Black,
                     FontSize = 14,
-                    FontFamily = (string)FindResource("WeltaviaRegularFont")
+                    FontFamily = (OnPlatform<string>)FindResource("WeltaviaRegularFont")
                 };
                 Grid.SetRow(firstLabel, 0);
                 Grid.SetColumn(firstLabel, 0);

@@ -1,14 +1,8 @@
 using LandeRel.Common.Views;
 using System.Net.Mail;
-using LandeRel.Shared.Services.DialogService;
-using LandeRel.Shared.Services.LoadingService;
-using LandeRel.Common.SwipableNavigationPage;
 using Microsoft.AppCenter.Crashes;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using LandeRel.Common.Views.Popups;
-using LandeRel.Common.Popups.IconsTitlesDescriptionsListPopup;
-using LandeRel.Shared.Abstractions;
 
 namespace LandeRel.More
 {

@@ -266,7 +266,7 @@ namespace LandeRel.MyStuff
 			var dataSheetPlainUrl = pdfUrl.url;
 			if (!string.IsNullOrEmpty(dataSheetPlainUrl))
 			{
-				menuItems.Add(new DataSheetPdfMenuItem(Context.Navigation, dataSheetPlainUrl, pdfUrl.fileName)
+				menuItems.Add(new DataSheetPdfMenuItem(Context.Navigation, dataSheetPlainUrl, pdfUrl.shareLink)
 				{
 					UppercaseOnAndroid = true
 				});

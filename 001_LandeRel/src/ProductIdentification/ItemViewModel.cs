@@ -1,8 +1,6 @@
 using LandeRel.Common.Infrastructure;
 using LandeRel.Common.Models;
 using LandeRel.Common.Models.SparePartsApi;
-using LandeRel.Infrastructure;
-using LandeRel.Support;
 
 namespace LandeRel.ProductIdentification
 {

@@ -6,7 +6,6 @@ using LandeRel.Calculators;
 using LandeRel.Common.Infrastructure;
 using LandeRel.Common.Models.SparePartsApi;
 using LandeRel.Common.Services;
-using LandeRel.SparePartCompatibility;
 using Xamarin.Forms;
 
 namespace LandeRel.ProductIdentification

@@ -2,8 +2,6 @@ using System.Windows.Input;
 using LandeRel.Common.Infrastructure;
 using LandeRel.Common.Models;
 using LandeRel.Common.Models.SparePartsApi;
-using LandeRel.Infrastructure;
-using LandeRel.Support;
 
 namespace LandeRel.ProductIdentification
 {

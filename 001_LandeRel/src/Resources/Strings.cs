@@ -1,4 +1,3 @@
-using LandeRel.Common.App;
 
 namespace LandeRel.Resources
 {

@@ -1,8 +1,8 @@
 using LandeRel.Common.Extensions;
 using LandeRel.Common.Infrastructure;
+using LandeRel.Common.Models;
 using LandeRel.Common.Models.CatalogApi;
 using LandeRel.Resources;
-using LandeRel.Search.KnowHow;
 using System.Linq;
 using System.Threading.Tasks;
 using LandeRel.Search.Product;

@@ -1,9 +1,9 @@
 using LandeRel.Common.Infrastructure;
+using LandeRel.Common.Models;
 using LandeRel.Common.Models.CatalogApi;
 using LandeRel.Common.Services;
 using LandeRel.MyStuff;
 using LandeRel.Resources;
-using LandeRel.Search.KnowHow;
 using System.Threading.Tasks;
 using Strings = LandeRel.Resources.Strings;
 using LandeRel.Common.Extensions;

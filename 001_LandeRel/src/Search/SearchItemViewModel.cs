@@ -195,7 +195,7 @@ namespace LandeRel.Search
                     {  AnalyticsKeys.SearchStringEventName + " " + SearchResultType, SearchText }
                 };
 
-                App.TrackEventAsync(AnalyticsKeys.ToEventName(ItemTyp), properties, withOTP: true);
+                App.TrackEventAsync(AnalyticsKeys.ToEventName(ItemTyp), properties, addMarketEvent: true);
 
                 await NavigateToPageAsync(page, true);
                 return;

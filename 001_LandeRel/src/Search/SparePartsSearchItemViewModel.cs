@@ -1,4 +1,5 @@
 using LandeRel.Common.Infrastructure;
+using LandeRel.Common.Models;
 using LandeRel.Common.Models.CatalogApi;
 using LandeRel.Common.Services;
 using LandeRel.MyStuff;

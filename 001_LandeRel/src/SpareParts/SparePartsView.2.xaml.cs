@@ -2,32 +2,44 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+// The rest of this file, apart from the item templates, is a screen of another program (car
+// brands, basket) and is left out of the build.
+#if CAR_CATALOG
 using LandeRel.Articles;
 using LandeRel.CartBasket;
 using LandeRel.Common.Helpers;
 using LandeRel.Common.Services.Dependency;
 using LandeRel.Common.Services.Location;
 using LandeRel.Common.Services.Rest;
+#endif
 using LandeRel.Common.Views;
+#if CAR_CATALOG
 using LandeRel.Helpers;
 using LandeRel.Models;
+#endif
 using LandeRel.Search;
+#if CAR_CATALOG
 using LandeRel.Services.SecureStorage;
 using LandeRel.Services.Token;
+#endif
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace LandeRel.SpareParts
 {
+#if CAR_CATALOG
 	[XamlCompilation(XamlCompilationOptions.Compile)]
+#endif
 	public partial class SparePartsView : ContentView
 	{
+#if CAR_CATALOG
 		private const double NAVIGATION_ITEM_WIDTH = 140;
 		private IRestService _restService;
 		private string _carBrand;
 		private string _title;
 		private bool _isInfoButtonTransaction;
+#endif
 
 		private DataTemplate SubCategoryTemplate => new DataTemplate(() =>
 		{
@@ -53,6 +65,7 @@ namespace LandeRel.SpareParts
 
 			return searchItem;
 		});
+#if CAR_CATALOG
 
 		public SparePartsView()
 		{
@@ -205,5 +218,6 @@ namespace LandeRel.SpareParts
 				}
 			}
 		}
+#endif
 	}
 }

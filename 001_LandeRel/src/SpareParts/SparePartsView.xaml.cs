@@ -25,6 +25,9 @@ namespace LandeRel.SpareParts
 		public SparePartsView()
 		{
 			InitializeComponent();
+			mAdditionalInformationListView.ItemTemplate = SubCategoryTemplate;
+			mCharacteristicsListView.ItemTemplate = CharacteristicsTemplate;
+			mRelatedSparePartsListView.ItemTemplate = SearchItemTemplate;
 
 			// Rebuilds the main articles when the orientation changes, because the limit depends
 			// on it; Unknown orientations are skipped so the grid is not rebuilt with the portrait

@@ -71,7 +71,7 @@ namespace LandeRel.Tutorial
         /// </summary>
         private void ShowTutorial(TutorialType tutorialType, Action beforeShowAction, bool wait)
         {
-            if (tutorialType == TutorialType.Undefined)
+            if (tutorialType == TutorialType.No)
             {
                 return;
             }

@@ -224,11 +224,11 @@ namespace LandeRel.Common.Services
                 return CatalogApiHttpClient(OnlineSettingsManager.GetCatalogServicesApiBaseUrl());
             }
 
-            if (url.StartsWith("https://mobileappsv1.services.example/api",
+            if (url.StartsWith(AppSettings.MobileAppsApiBaseUrl,
                 StringComparison.InvariantCultureIgnoreCase))
             {
                 return MobileAppsApiHttpClient(
-                    "https://mobileappsv1.services.example/api", 
+                    AppSettings.MobileAppsApiBaseUrl, 
                     AppInfoEx.GetVersionString(false));
             }
             
@@ -315,13 +315,13 @@ namespace LandeRel.Common.Services
 
         private static ICatalogApiClient GetRestServiceCatalogDataApiClient(string baseAddress)
         {
-            return RestService.For<ICatalogApiClient>(CatalogApiHttpClient(baseAddress));
+            return RestService.For<ICatalogApiClient>(CatalogApiHttpClient(baseAddress), new RefitSettings(new NewtonsoftJsonContentSerializer()));
         }
 
         public static IMobileAppsApiClient CreateMobileAppsApiClient(bool createProxy, string versionString)
         {
-            string baseAddress = "https://mobileappsv1.services.example/api";
-            // The address is a constant, so this null return is never reached.
+            string baseAddress = AppSettings.MobileAppsApiBaseUrl;
+            // Null only when the mobile-apps base URL setting is empty.
             if (string.IsNullOrEmpty(baseAddress))
             {
                 return null;
@@ -329,7 +329,7 @@ namespace LandeRel.Common.Services
 
             IMobileAppsApiClient GetRestServiceMobileAppsApiClient()
             {
-                return RestService.For<IMobileAppsApiClient>(MobileAppsApiHttpClient(baseAddress, versionString));
+                return RestService.For<IMobileAppsApiClient>(MobileAppsApiHttpClient(baseAddress, versionString), new RefitSettings(new NewtonsoftJsonContentSerializer()));
             }
 
             if (!createProxy)
@@ -351,7 +351,7 @@ namespace LandeRel.Common.Services
 
             ISparePartsApiClient GetRestServiceSparePartsApiClient()
             {
-                return RestService.For<ISparePartsApiClient>(baseAddress);
+                return RestService.For<ISparePartsApiClient>(baseAddress, new RefitSettings(new NewtonsoftJsonContentSerializer()));
             }
 
             if (string.IsNullOrEmpty(baseAddress))

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using LandeRel.Common.Diagnostics;
 using LandeRel.Common.Infrastructure;
 using LandeRel.Common.Models;
 using LandeRel.Common.Models.CatalogApi;

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using LandeRel.Common.Extensions;
 using LandeRel.Common.Infrastructure;
-using LandeRel.Common.Models.Api;
 using LandeRel.Common.Models.CatalogApi;
 using LandeRel.MyStuff;
 using System;

@@ -6,7 +6,6 @@ namespace LandeRel.Common.Services
     /// <summary>
     /// Processes the api requests.
     /// </summary>
-    [DoNotNotify]
     public interface IApiServices
     {
         bool IsNetworkAccessInternet { get; }

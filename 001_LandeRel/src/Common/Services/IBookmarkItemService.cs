@@ -7,7 +7,6 @@ namespace LandeRel.Common.Services
     /// <summary>
     /// A service to save items to the application storage
     /// </summary>
-    [DoNotNotify]
     public interface IBookmarkItemService<T, TBookmarkedItem>
     {
         /// <summary>

@@ -8,7 +8,6 @@ namespace LandeRel.Common.Services
     /// <summary>
     /// Service for local saving of downloaded catalog entities.
     /// </summary>
-    [DoNotNotify]
     public interface IBookmarkService
     {
         /// <summary>

@@ -8,7 +8,6 @@ namespace LandeRel.Common.Services
     /// <summary>
     /// Without a contentFilter argument only products are searched.
     /// </summary>
-    [DoNotNotify]
     public interface ICategorySearchService
     {
         /// <summary>

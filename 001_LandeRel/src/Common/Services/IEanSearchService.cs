@@ -7,7 +7,6 @@ namespace LandeRel.Common.Services
     /// <summary>
     /// Looks up a product by its EAN barcode.
     /// </summary>
-    [DoNotNotify]
     public interface IEanSearchService
     {
         Task<EanSearchResult> SearchEan(string ean);

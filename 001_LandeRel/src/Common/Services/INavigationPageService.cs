@@ -3,7 +3,6 @@ using Xamarin.Forms;
 
 namespace LandeRel.Common.Services
 {
-    [DoNotNotify]
     public interface INavigationPageService
     {
         /// <summary>

@@ -7,7 +7,6 @@ namespace LandeRel.Common.Services
     /// <summary>
     /// The parameterless call is synchronous; the market-specific calls are asynchronous.
     /// </summary>
-    [DoNotNotify]
     public interface IOnlineSettingsService
     {
         OnlineSettingsResult GetOnlineSettings();

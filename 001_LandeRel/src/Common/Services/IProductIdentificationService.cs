@@ -8,7 +8,6 @@ namespace LandeRel.Common.Services
     /// Each synchronous method reads only from file, while its async counterpart may also go
     /// online.
     /// </summary>
-    [DoNotNotify]
     public interface IProductIdentificationService
     {
         /// <summary>

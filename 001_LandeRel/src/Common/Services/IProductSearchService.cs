@@ -7,7 +7,6 @@ namespace LandeRel.Common.Services
     /// <summary>
     /// Fetches a product for a market code by its key.
     /// </summary>
-    [DoNotNotify]
     public interface IProductSearchService
     {
         Task<ProductDefinition> GetProduct(string marketCode, string productKey);

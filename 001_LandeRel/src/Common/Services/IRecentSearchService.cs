@@ -7,7 +7,6 @@ namespace LandeRel.Common.Services
     /// <summary>
     /// Keeps the recent searches list; Clear removes every entry.
     /// </summary>
-    [DoNotNotify]
     public interface IRecentSearchService
     {
         IList<RecentSearchItem> GetRecentItems();

@@ -7,7 +7,6 @@ namespace LandeRel.Common.Services
     /// <summary>
     /// Looks up a single spare part by id.
     /// </summary>
-    [DoNotNotify]
     public interface ISparePartsSearchService
     {
         Task<SparePartDefinition> SearchSparePartById(string sparePartId);

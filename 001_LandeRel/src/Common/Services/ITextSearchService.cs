@@ -7,7 +7,6 @@ namespace LandeRel.Common.Services
     /// <summary>
     /// limit and offset are nullable for paging; article number search takes neither.
     /// </summary>
-    [DoNotNotify]
     public interface ITextSearchService
     {
         Task<TextSearchResult> Search(string searchTerm, int? limit, int? offset);

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using LandeRel.Common.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 

@@ -1,5 +1,4 @@
 using LandeRel.Common.Infrastructure;
-using LandeRel.Common.ViewModels;
 using Rg.Plugins.Popup.Pages;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;

@@ -1,6 +1,6 @@
 using Xamarin.Forms;
 
-namespace LandeRel.MyStuff.SheetMenuItems
+namespace LandeRel.MyStuff
 {
     public abstract class BaseSheetMenuItem
     {

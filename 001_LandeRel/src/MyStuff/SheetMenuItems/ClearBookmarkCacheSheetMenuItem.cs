@@ -1,7 +1,7 @@
 using LandeRel.Resources;
 using System;
 
-namespace LandeRel.MyStuff.SheetMenuItems
+namespace LandeRel.MyStuff
 {
     /// <summary>
     /// Runs the given cache-clearing action as is.

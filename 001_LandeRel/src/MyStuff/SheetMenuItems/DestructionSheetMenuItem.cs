@@ -1,4 +1,4 @@
-namespace LandeRel.MyStuff.SheetMenuItems
+namespace LandeRel.MyStuff
 {
     /// <summary>
     /// Adds no members; only the type marks an entry as destructive.

@@ -1,7 +1,7 @@
 using LandeRel.Resources;
 using System;
 
-namespace LandeRel.MyStuff.SheetMenuItems
+namespace LandeRel.MyStuff
 {
     /// <summary>
     /// Runs the given download action as is.

@@ -3,7 +3,7 @@ using LandeRel.Common.Services;
 using LandeRel.Resources;
 using System;
 
-namespace LandeRel.MyStuff.SheetMenuItems
+namespace LandeRel.MyStuff
 {
     /// <summary>
     /// Shares the catalog link for a product number, resolved when the entry is tapped.

@@ -2,7 +2,7 @@ using LandeRel.Common.Services;
 using LandeRel.Resources;
 using System;
 
-namespace LandeRel.MyStuff.SheetMenuItems
+namespace LandeRel.MyStuff
 {
     /// <summary>
     /// Removes a bookmark, optionally after running a caller-supplied delete step.

@@ -2,7 +2,7 @@ using LandeRel.Common.Services;
 using LandeRel.Resources;
 using System;
 
-namespace LandeRel.MyStuff.SheetMenuItems
+namespace LandeRel.MyStuff
 {
     /// <summary>
     /// Saves a bookmark and then starts its download.

@@ -48,7 +48,7 @@ namespace LandeRel.Search.Product
                 var localPath = mGetDocumentUrlFunc == null ? mDocument?.Url : mGetDocumentUrlFunc();
                 // A file already on the device counts as available regardless of the base value,
                 // so downloaded documents stay usable offline.
-                if (LocalStorage.IsFile(localPath) && mLocalStorage.FileExists(localPath)) return true;
+                if (LocalStorage.IsFile(localPath) && mLocalStorage.FileExists(localPath, false)) return true;
                 return base.IsAvailable;
             }
             // Only the base value is stored; the getter can still return true for a local file
@@ -71,7 +71,7 @@ namespace LandeRel.Search.Product
                 // The same path rule as IsAvailable: the local file is tried first, then the same
                 // value as a reachable URL.
                 var localPath = mGetDocumentUrlFunc == null ? mDocument?.Url : mGetDocumentUrlFunc();
-                if (LocalStorage.IsFile(localPath) && mLocalStorage.FileExists(localPath))
+                if (LocalStorage.IsFile(localPath) && mLocalStorage.FileExists(localPath, false))
                     await NavigateToPageAsync(new PdfDocumentPage(localPath, mDocument?.Url, mDocument, ProductName),
                         true);
                 else if (ConnectivityProvider.IsUrlReachable(localPath))

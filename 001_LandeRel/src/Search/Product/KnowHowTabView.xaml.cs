@@ -1,7 +1,6 @@
 using LandeRel.Common;
 using LandeRel.Common.Extensions;
 using LandeRel.Common.Infrastructure;
-using LandeRel.Common.Interfaces;
 using LandeRel.Common.Models;
 using LandeRel.Common.Models.CatalogApi;
 using Xamarin.Forms;
@@ -9,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace LandeRel.Search.Product
 {
-    [XamlFilePath ( "Search\\Product\\KnowHowTabView.xaml" )]
     public partial class KnowHowTabView : ContentView
     {
         KnowHowTabViewModel mViewModel;

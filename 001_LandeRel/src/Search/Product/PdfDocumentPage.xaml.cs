@@ -12,7 +12,6 @@ using static System.FormattableString;
 namespace LandeRel.Search.Product
 {
     [XamlCompilation ( XamlCompilationOptions.Compile )]
-    [XamlFilePath ( "Search\\Product\\PdfDocumentPage.xaml" )]
     public partial class PdfDocumentPage : BaseContentPage
     {
         readonly PdfDocumentPageViewModel mViewModel;

@@ -56,7 +56,7 @@ namespace LandeRel.Search.Product
                 {
                     VerticalTextAlignment = TextAlignment.Center,
                     TextColor = (Color)FindResource("WeltaviaBlueColor"),
-                    FontFamily = (string)FindResource("WeltaviaRegularFont")
+                    FontFamily = (OnPlatform<string>)FindResource("WeltaviaRegularFont")
                 };
                 // Documents must expose Name; the label stays empty otherwise.
                 nameLabel.SetBinding(Label.TextProperty, "Name");

@@ -20,6 +20,8 @@ namespace LandeRel.Search.Product
         public ProductTabView()
         {
             InitializeComponent();
+            mApplicationPurposesListView.ItemTemplate = CreateBulletItemTemplate();
+            mIntendedUseOverviewsListView.ItemTemplate = CreateDocumentItemTemplate();
         }
 
         public event EventHandler TopButtonClicked;

@@ -3,6 +3,7 @@ using LandeRel.Common.Infrastructure;
 using LandeRel.Common.Models;
 using LandeRel.Common.Models.CatalogApi;
 using LandeRel.Common.Services;
+using LandeRel.MyStuff;
 
 namespace LandeRel.Search.Product
 {

@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+
+namespace LandeRel.Common.Models.CatalogApi
+{
+    /// <summary>
+    /// Wrapper so the JSON list sits under List.
+    /// </summary>
+    public class TechnicalDataList
+    {
+        public IList<TechnicalDataItem> List { get; set; }
+    }
+}
