@@ -1,22 +1,17 @@
-// Stand-in for LiveChatBindingAndroid.ChatWindowView of the LiveChat chat-window Android binding (not served): a
-// full-screen WebView over the activity that opens the LiveChat chat page for the configured licence, group and visitor.
-using System;
-using System.Net.Http;
-using System.Text.Json;
+// Stand-in for LiveChatBindingAndroid.ChatWindowView of the live-chat Android binding library (not served here), written
+// from its one caller, LiveChatActivity in 002_LandeRelDroid: a full-screen WebView over the activity that shows a page
+// saying the chat is a stand-in; closing that page reports the window hidden, and the activity then leaves.
+using System.Net;
 using Android.App;
 using Android.Content;
-using Android.Util;
 using Android.Views;
 using Android.Webkit;
 using Android.Widget;
-using Java.Interop;
-using LiveChatBindingAndroid.Models;
-using AUri = Android.Net.Uri;
 
 namespace LiveChatBindingAndroid
 {
     /// <summary>
-    /// The chat window: hidden until shown; Initialize loads the chat page named by the LiveChat mobile URL list.
+    /// The chat window: hidden until shown.
     /// </summary>
     public class ChatWindowView : FrameLayout
     {
@@ -25,39 +20,23 @@ namespace LiveChatBindingAndroid
         /// </summary>
         public interface IChatWindowEventsListener
         {
+            /// <summary>
+            /// The window was shown (true) or closed (false).
+            /// </summary>
             void OnChatWindowVisibilityChanged(bool visible);
-
-            void OnNewMessage(NewMessageModel message, bool windowVisible);
-
-            /// <summary>
-            /// The activity starts the picker for a result and passes the result back to OnActivityResult.
-            /// </summary>
-            void OnStartFilePickerActivity(Intent intent, int requestCode);
-
-            /// <summary>
-            /// A link that leaves the chat; true means the app handled it, false opens it in the app that views it.
-            /// </summary>
-            bool HandleUri(AUri uri);
         }
 
-        private const string UrlListAddress = "https://cdn.livechatinc.com/app/mobile/urls.json";
-        private const int FileUploadRequestCode = 21354;
+        private const string CloseUrl = "chatwindow:close";
 
         private readonly WebView mWebView;
         private ChatWindowConfiguration mConfiguration;
         private IChatWindowEventsListener mListener;
-        private IValueCallback mFilePathCallback;
 
-        public ChatWindowView(Context context) : base(context)
+        private ChatWindowView(Context context) : base(context)
         {
             Visibility = ViewStates.Gone;
             mWebView = new WebView(context);
-            mWebView.Settings.JavaScriptEnabled = true;
-            mWebView.Settings.DomStorageEnabled = true;
-            mWebView.SetWebViewClient(new ChatWebViewClient(this));
-            mWebView.SetWebChromeClient(new ChatWebChromeClient(this));
-            // The chat page posts its events to window.androidMobileWidget.postMessage(json).
-            mWebView.AddJavascriptInterface(new ChatJsInterface(this), "androidMobileWidget");
+            mWebView.SetWebViewClient(new CloseLinkClient(this));
             AddView(mWebView, new LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent));
         }
 
@@ -66,145 +45,76 @@ namespace LiveChatBindingAndroid
         /// </summary>
         public static ChatWindowView CreateAndAttachChatWindowInstance(Activity activity)
         {
-            var contentView = activity.Window.DecorView.FindViewById<ViewGroup>(Android.Resource.Id.Content);
             var chatWindowView = new ChatWindowView(activity);
-            contentView.AddView(chatWindowView, ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
+            activity.FindViewById<ViewGroup>(Android.Resource.Id.Content)
+                .AddView(chatWindowView, ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
             return chatWindowView;
         }
 
+        /// <summary>
+        /// Sets the licence, group and visitor that the page shows.
+        /// </summary>
         public void SetUpWindow(ChatWindowConfiguration configuration) => mConfiguration = configuration;
 
+        /// <summary>
+        /// Sets who learns when the window is shown or closed.
+        /// </summary>
         public void SetUpListener(IChatWindowEventsListener listener) => mListener = listener;
 
         /// <summary>
-        /// Reads the chat URL template and loads the chat page; a failure is logged and leaves the window empty.
+        /// Loads the stand-in page for the configuration set by SetUpWindow.
         /// </summary>
-        public async void Initialize()
+        public void Initialize()
         {
-            try
-            {
-                using var httpClient = new HttpClient();
-                using var urlList = JsonDocument.Parse(await httpClient.GetStringAsync(UrlListAddress));
-                mWebView.LoadUrl(mConfiguration.GetChatUrl(urlList.RootElement.GetProperty("chat_url").GetString()));
-            }
-            catch (Exception exception)
-            {
-                Log.Error(nameof(ChatWindowView), exception.ToString());
-            }
+            string Html(string value) => WebUtility.HtmlEncode(value ?? string.Empty);
+
+            mWebView.LoadDataWithBaseURL(null,
+                "<html><body style=\"font-family:sans-serif;padding:16px\"><h3>Chat stand-in</h3>"
+                + "<p>This build has no chat service; this window stands in for it.</p>"
+                + $"<p>Licence {Html(mConfiguration.LicenceNumber)}, group {Html(mConfiguration.GroupId)}<br>"
+                + $"Visitor {Html(mConfiguration.VisitorName)} {Html(mConfiguration.VisitorEmail)}</p>"
+                + $"<p><a href=\"{CloseUrl}\">Close</a></p></body></html>",
+                "text/html", "utf-8", null);
         }
-
-        public void ShowChatWindow() => SetChatWindowVisible(true);
-
-        public void HideChatWindow() => SetChatWindowVisible(false);
 
         /// <summary>
-        /// Hands a file picker result to the chat page; false when the result is not the picker's.
+        /// Shows the window and tells the listener.
         /// </summary>
-        public bool OnActivityResult(int requestCode, int resultCode, Intent data)
-        {
-            if (requestCode != FileUploadRequestCode) return false;
+        public void ShowChatWindow() => SetChatWindowVisible(true);
 
-            mFilePathCallback?.OnReceiveValue(WebChromeClient.FileChooserParams.ParseResult(resultCode, data));
-            mFilePathCallback = null;
-            return true;
-        }
+        /// <summary>
+        /// The stand-in page starts no activity, so no result is its: always false.
+        /// </summary>
+        public bool OnActivityResult(int requestCode, int resultCode, Intent data) => false;
 
         private void SetChatWindowVisible(bool visible)
         {
             Visibility = visible ? ViewStates.Visible : ViewStates.Gone;
-            Post(() => mListener?.OnChatWindowVisibilityChanged(visible));
+            mListener?.OnChatWindowVisibilityChanged(visible);
         }
 
         /// <summary>
-        /// The chat's own hosts load in the window; other links go to the listener, else to the app that views them.
+        /// The page's Close link hides the window; the page has no other link.
         /// </summary>
-        private bool OverrideUrlLoading(WebView webView, AUri uri)
-        {
-            var host = uri.Host ?? string.Empty;
-            if (uri.ToString() == webView.OriginalUrl || host.EndsWith("livechatinc.com", StringComparison.OrdinalIgnoreCase)
-                || host.EndsWith("livechat.com", StringComparison.OrdinalIgnoreCase))
-            {
-                return false;
-            }
-
-            if (mListener?.HandleUri(uri) != true)
-            {
-                Context.StartActivity(new Intent(Intent.ActionView, uri));
-            }
-
-            return true;
-        }
-
-        private bool StartFilePicker(IValueCallback filePathCallback)
-        {
-            if (mListener == null) return false;
-
-            // An unanswered earlier request is cancelled, as the page asks again.
-            mFilePathCallback?.OnReceiveValue(null);
-            mFilePathCallback = filePathCallback;
-            var intent = new Intent(Intent.ActionGetContent).AddCategory(Intent.CategoryOpenable).SetType("*/*");
-            mListener.OnStartFilePickerActivity(intent, FileUploadRequestCode);
-            return true;
-        }
-
-        private sealed class ChatWebViewClient : WebViewClient
+        private sealed class CloseLinkClient : WebViewClient
         {
             private readonly ChatWindowView mChatWindowView;
 
-            public ChatWebViewClient(ChatWindowView chatWindowView)
+            public CloseLinkClient(ChatWindowView chatWindowView)
             {
                 mChatWindowView = chatWindowView;
             }
 
-            public override bool ShouldOverrideUrlLoading(WebView view, IWebResourceRequest request)
+            // The url overload: the request overload (API 24) calls it by default, and API 23 knows only this one.
+            [System.Obsolete("Deprecated in API level 24, yet still called on every level.")]
+            public override bool ShouldOverrideUrlLoading(WebView view, string url)
             {
-                return mChatWindowView.OverrideUrlLoading(view, request.Url);
-            }
-        }
-
-        private sealed class ChatWebChromeClient : WebChromeClient
-        {
-            private readonly ChatWindowView mChatWindowView;
-
-            public ChatWebChromeClient(ChatWindowView chatWindowView)
-            {
-                mChatWindowView = chatWindowView;
-            }
-
-            public override bool OnShowFileChooser(WebView webView, IValueCallback filePathCallback, FileChooserParams fileChooserParams)
-            {
-                return mChatWindowView.StartFilePicker(filePathCallback);
-            }
-        }
-
-        private sealed class ChatJsInterface : Java.Lang.Object
-        {
-            private readonly ChatWindowView mChatWindowView;
-
-            public ChatJsInterface(ChatWindowView chatWindowView)
-            {
-                mChatWindowView = chatWindowView;
-            }
-
-            /// <summary>
-            /// Runs on the WebView's script thread, so the view is changed through Post.
-            /// </summary>
-            [Export("postMessage")]
-            [JavascriptInterface]
-            public void PostMessage(string messageJson)
-            {
-                using var message = JsonDocument.Parse(messageJson);
-                if (!message.RootElement.TryGetProperty("messageType", out var messageType)) return;
-
-                switch (messageType.GetString())
+                if (url == CloseUrl)
                 {
-                    case "hideChatWindow":
-                        mChatWindowView.Post(mChatWindowView.HideChatWindow);
-                        break;
-                    case "newMessage":
-                        mChatWindowView.Post(() => mChatWindowView.mListener?.OnNewMessage(new NewMessageModel(), mChatWindowView.IsShown));
-                        break;
+                    mChatWindowView.SetChatWindowVisible(false);
                 }
+
+                return true;
             }
         }
     }

@@ -1,8 +1,9 @@
-// Stand-in for LiveChatBindingAndroid.Models.NewMessageModel of the LiveChat chat-window Android binding (not served).
+// Stand-in for LiveChatBindingAndroid.Models.NewMessageModel of the live-chat Android binding library (not served here):
+// LiveChatActivity names it in its OnNewMessage method and reads nothing from it.
 namespace LiveChatBindingAndroid.Models
 {
     /// <summary>
-    /// A message the chat page reported as new; the app reads nothing from it.
+    /// A new chat message; the stand-in chat window has none to report.
     /// </summary>
     public sealed class NewMessageModel
     {
