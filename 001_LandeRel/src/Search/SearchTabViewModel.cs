@@ -56,7 +56,7 @@ namespace LandeRel.Search
             UpdateHasError(Connectivity.NetworkAccess);
 
             SetNotFoundViewTexts(Strings.SearchTabWeCouldNotFoundAnything, Strings.SearchTabUseADifferentQuery);
-            PropertyChanged += OnPropertyChanged;
+            PropertyChanged += HandlePropertyChanged;
         }
 
         public void Init(Action unfocusSearchBarAction, Action onContextActivatedAction)
@@ -162,7 +162,7 @@ namespace LandeRel.Search
         /// Computed properties raise no change events of their own, so this re-raises those that
         /// depend on the property that changed.
         /// </summary>
-        void OnPropertyChanged(object sender, PropertyChangedEventArgs e)
+        void HandlePropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == nameof(CurrentSearchResultsMode)
                 || e.PropertyName == nameof(CurrentSearchMode))
