@@ -138,7 +138,7 @@ namespace ApiServer
                 HttpListenerContext context;
                 try
                 {
-                    context = await mListener.GetContextAsync();
+                    context = await mListener.GetContextAsync().ConfigureAwait(false);
                 }
                 catch (Exception)
                 {
