@@ -18,9 +18,6 @@ namespace LandeRel.Search
     /// </summary>
     public abstract class BaseSearchViewModel : BaseTabContentViewModel
     {
-        /// <summary>
-        /// Shorter texts are not searched.
-        /// </summary>
         private const int MinSearchTextLength = 3;
 
         /// <summary>
@@ -189,6 +186,9 @@ namespace LandeRel.Search
             }
         }
 
+        /// <summary>
+        /// Texts shorter than three characters (spaces aside) are not searched.
+        /// </summary>
         public bool ShouldSearch(string searchText)
         {
             return searchText?.Trim().Length >= MinSearchTextLength;
@@ -205,6 +205,8 @@ namespace LandeRel.Search
                 return;
             }
 
+            // The not-found view of the previous search is hidden while this one runs.
+            NoResultsViewVisible = false;
             IsRefreshing = true;
             var result = await mTextSearchService.Search(searchText.Trim(), searchMode == SearchMode.Instant ? InstantSearchLimit : PageSize, 0);
             if (searchVersion != mSearchVersion)

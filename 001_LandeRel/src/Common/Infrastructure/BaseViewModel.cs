@@ -350,10 +350,16 @@ namespace LandeRel.Common.Infrastructure
             return new List<BaseSheetMenuItem>();
         }
 
+        /// <summary>
+        /// The page or tab of this view model became visible.
+        /// </summary>
         public virtual void OnContextActivated()
         {
         }
 
+        /// <summary>
+        /// The page or tab of this view model was hidden.
+        /// </summary>
         public virtual void OnContextDeactivated()
         {
         }
@@ -369,6 +375,9 @@ namespace LandeRel.Common.Infrastructure
 
         #region Tutorial
 
+        /// <summary>
+        /// Shows the tutorial of this view model's type, if any tips are new.
+        /// </summary>
         public void ShowTutorial()
         {
             ShowTutorial(TutorialType);
@@ -379,11 +388,17 @@ namespace LandeRel.Common.Infrastructure
             ShowTutorial(TutorialType, beforeShowAction);
         }
 
+        /// <summary>
+        /// Shows the tutorial of the given type; beforeShowAction runs just before it appears.
+        /// </summary>
         public void ShowTutorial(TutorialType tutorialType, Action beforeShowAction = null)
         {
             App.Services.GetService<ITutorialManager>()?.ShowTutorial(tutorialType, beforeShowAction);
         }
 
+        /// <summary>
+        /// Removes the tutorial that is shown or about to be shown.
+        /// </summary>
         public void CancelTutorial()
         {
             App.Services.GetService<ITutorialManager>()?.CancelTutorial();
