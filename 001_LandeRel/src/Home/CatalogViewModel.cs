@@ -42,6 +42,7 @@ namespace LandeRel.Home
     private readonly CatalogType mCatalogType;
     private bool mDocumentsCellVisible;
     private string mCategoriesDocumentsCountText;
+    private CategoryDefinition mLoadedCategory;
 
     private bool mProductsListVisible = true;
 
@@ -57,7 +58,7 @@ namespace LandeRel.Home
       {
         var page = new CatalogDocumentsPage
         {
-          BindingContext = new CatalogDocumentsViewModel(App, Context, catalogItemViewModel.Category.Overviews)
+          BindingContext = new CatalogDocumentsViewModel(App, Context, mLoadedCategory.Overviews)
         };
         await NavigateToPageAsync(page, false);
       });
@@ -310,6 +311,7 @@ namespace LandeRel.Home
       // Safe to read Result here because the task has completed once the wait returns without
       // cancellation.
       var categorySearch = categorySearchTask.Result;
+      mLoadedCategory = categorySearch.Category;
       IsRefreshing = false;
 
       DocumentsCellVisible = HasDocuments(categorySearch);

@@ -126,10 +126,7 @@ namespace LandeRel.More
 
         public bool ShowTestingStuff
         {
-            // The getter always returns false, whatever mShowTestingStuff holds. AppPaths
-            // therefore stays empty, and ShowAdditionalFeatureCommand sets the value to true on
-            // every tap.
-            get => false;
+            get => mShowTestingStuff;
             set
             {
                 SetValue(ref mShowTestingStuff, value);
@@ -236,7 +233,7 @@ namespace LandeRel.More
                        $"\r\nCatalogDataApiBaseUrl: {OnlineSettingsManager.GetCatalogDataApiBaseUrl()} " +
                        $"\r\nCatalogServicesApiBaseUrl: {OnlineSettingsManager.GetCatalogServicesApiBaseUrl()} " +
                        $"\r\nSparePartsApiUrl: {OnlineSettingsManager.GetSparePartsApiUrl()} " +
-                       $"\r\nMobileAppsApiUrl: https://mobileappsv1.services.weltavia.com/api " +
+                       $"\r\nMobileAppsApiUrl: {AppSettings.MobileAppsApiBaseUrl} " +
                        $"\r\nImageRecognitionApiUrl: {OnlineSettingsManager.GetImageRecognitionApiUrl()}";
             }
         }

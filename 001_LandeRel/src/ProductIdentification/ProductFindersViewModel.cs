@@ -25,7 +25,7 @@ namespace LandeRel.ProductIdentification
 
         internal override TutorialType TutorialType => TutorialType.ProductFindersPage;
 
-        public ICommand RetryCommand => new CanNavigateCommand(this, UpdateViewModel);
+        public ICommand RetryCommand => new CanNavigateCommand(this, () => HasError = false);
 
         public override ICommand ContinueCommand => new AsyncLoadingCommand(async () =>
         {
@@ -89,7 +89,7 @@ namespace LandeRel.ProductIdentification
         List<ChooserItemViewModel> GetProductFinderViewModels(ProductFindersResult productFindersResult)
         {
             // On error, the finder list is replaced by an empty one, and a popover offers
-            // RetryCommand, which refetches for the current market.
+            // RetryCommand, which clears the error and so refetches for the current market.
             if (!string.IsNullOrEmpty(productFindersResult.Error))
             {
                 HasError = true;

@@ -2,6 +2,7 @@ using LandeRel.Common.Extensions;
 using LandeRel.Common.Infrastructure;
 using LandeRel.Common.Models;
 using LandeRel.Common.Models.CatalogApi;
+using LandeRel.Common.Services;
 using LandeRel.Resources;
 using System.Linq;
 using System.Threading.Tasks;
@@ -60,7 +61,12 @@ namespace LandeRel.Search
 
         public override async Task NavigateToItemPageAsync()
         {
-            await NavigateToPageAsync(new ProductPage(Product, ProductTabs.KnowHow), true);
+            // A search hit carries a partial product, so the full one is loaded first, as for a
+            // product hit.
+            var product = Product.CanBeCombinedWith == null
+                ? await App.Services.GetService<IProductSearchService>().GetProduct(MarketManager.CurrentMarketCode, Product.Key)
+                : Product;
+            await NavigateToItemPageAsync(new ProductPage(product, ProductTabs.KnowHow));
         }
 
         /// <summary>

@@ -14,8 +14,12 @@ namespace LandeRel.Common.Infrastructure
 
         protected BaseTabContentViewModel(IApp app, IPageInteractionContext context) : base(app, context)
         {
+            // After the tab's own refresh every binding reads again: the texts follow the new market's language.
             MessagingCenter.Subscribe<MarketChangedMessage>(this, nameof(MarketChangedMessage), message =>
-                OnMarketChanged(new MarketChangedEventArgs { OldMarketCode = message.OldMarketCode, NewMarketCode = message.NewMarketCode }));
+            {
+                OnMarketChanged(new MarketChangedEventArgs { OldMarketCode = message.OldMarketCode, NewMarketCode = message.NewMarketCode });
+                RaisePropertyChanged(string.Empty);
+            });
         }
 
         /// <summary>

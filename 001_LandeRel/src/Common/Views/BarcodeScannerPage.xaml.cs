@@ -39,7 +39,9 @@ namespace LandeRel.Common.Views
                 return null;
             }
 
-            using (var bitmap = SKBitmap.Decode(imageBytes))
+            using (var data = SKData.CreateCopy(imageBytes))
+            using (var codec = SKCodec.Create(data))
+            using (var bitmap = codec == null ? null : SKBitmap.Decode(codec))
             using (var pixels = bitmap?.Copy(SKColorType.Bgra8888))
             {
                 if (pixels == null)

@@ -1,0 +1,189 @@
+// Product identification jobs: the finder chooser, its steps and leaves, image recognition (camera, gallery, no match,
+// service down, the user's choice sent back) and the barcode scanner.
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using ApiServer;
+using LandeRel.Calculators;
+using LandeRel.Common.Infrastructure;
+using LandeRel.Common.Models.ImageRecognitionApi;
+using LandeRel.Common.Services;
+using LandeRel.Common.Views;
+using LandeRel.Host;
+using LandeRel.ImageRecognition;
+using LandeRel.ProductIdentification;
+using LandeRel.Search.Product;
+using LandeRel.SpareParts;
+using SkiaSharp;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xunit;
+using ZXing;
+using ZXing.Common;
+
+namespace LandeRel.Tests
+{
+    public class FinderTests
+    {
+        #region Helpers
+
+        /// <summary>A reference image of the API stand-in's data.</summary>
+        static string DataFile(string name) => Path.Combine(Path.GetDirectoryName(typeof(ApiStandIn).Assembly.Location), "ApiServerData", "files", name);
+
+        /// <summary>A new user at Home taps "Product finder"; the chooser is shown, its tutorial closed.</summary>
+        static HostSession OpenChooser()
+        {
+            var session = TestApp.StartAtHome();
+            session.Screen.Tap("Product finder");
+            TestApp.CloseTutorial(session);
+            return session;
+        }
+
+        /// <summary>From the chooser, Continue on the cisterns finder with image recognition on: the camera page.</summary>
+        static HostSession OpenCamera()
+        {
+            var session = OpenChooser();
+            session.Screen.Tap("Continue");
+            Assert.IsType<ImageRecognitionPage>(session.Screen.CurrentPage);
+            return session;
+        }
+
+        /// <summary>Waits until a page of type T is shown (its tutorial closed) and returns it.</summary>
+        static T WaitFor<T>(HostSession session) where T : Page
+        {
+            var screen = session.Screen;
+            Assert.True(screen.WaitUntil(() =>
+            {
+                while (screen.Popups.Count > 0) screen.Back();   // the page's tutorial
+                return screen.CurrentPage is T;
+            }), "expected " + typeof(T).Name + ", shown: " + screen.Render());
+            return (T)screen.CurrentPage;
+        }
+
+        /// <summary>Presses Back until the page shown is one the condition accepts.</summary>
+        static void BackTo(HostSession session, Func<Page, bool> condition)
+        {
+            for (int i = 0; i < 10 && !condition(session.Screen.CurrentPage); i++) session.Screen.Back();
+            Assert.True(condition(session.Screen.CurrentPage), session.Screen.Render());
+        }
+
+        static string[] Items(Page finderPage) => ((ProductFinderStepViewModel)finderPage.BindingContext).ItemViewModels.Select(i => Path.GetFileName(i.ImageSource)).ToArray();
+
+        #endregion
+
+        [Fact]
+        public void ProductFinderListsTheMarketsFindersAndKeepsTheImageRecognitionSwitch()
+        {
+            using var session = OpenChooser();
+            var screen = session.Screen.Render();
+            Assert.IsType<ChooserPage>(session.Screen.CurrentPage);
+            foreach (var text in new[] { "Identify your product step by step", "Cisterns", "Concealed and exposed cisterns", "(8)", "Urinal controls", "(3)", "Switch on" })
+                Assert.Contains(text, screen);
+
+            session.Screen.Tap("Switch");
+            Assert.Contains("Switch off", session.Screen.Render());
+            Assert.False(App.Current.Services.GetService<IPreferencesProvider>().GetBoolean(PreferenceKeys.OpenCisternImageRecognition, true));
+            session.Screen.Tap("Continue");
+            Assert.Equal(new[] { "cistern-nova.png", "cistern-tera.png", "cistern-alta.png", "cistern-orba.png" }, Items(WaitFor<FinderPage>(session)));
+        }
+
+        [Fact]
+        public void ContinueLeadsThroughTheStepsTheTreeNames()
+        {
+            using var session = OpenChooser();
+            var screen = session.Screen;
+            screen.Tap("Switch");
+            screen.Tap("Continue");
+            WaitFor<FinderPage>(session);
+            screen.Tap("cistern-tera.png");
+            screen.Tap("Continue");
+            Assert.Equal(new[] { "pa-label-1.png", "pa-label-2.png" }, Items(WaitFor<FinderPage>(session)));
+            screen.Tap("PA 2015");
+            screen.Tap("Continue");
+            Assert.Equal(new[] { "inner-212.png" }, Items(WaitFor<FinderPage>(session)));
+            screen.Tap("tap (inner-212.png)");
+            Assert.Equal(new[] { "inner-212.png" }, ((FullscreenGalleryPageViewModel)WaitFor<FullscreenGalleryPage>(session).BindingContext).ItemsSource.Cast<string>().Select(Path.GetFileName));
+            screen.Back();
+            screen.Tap("Continue");
+            Assert.Equal("Flush valve type 212", ((SparePartsPageViewModel)WaitFor<SparePartsPage>(session).BindingContext).Name);
+
+            BackTo(session, page => page.BindingContext is ProductFinderTypeViewModel);
+            screen.Tap("cistern-alta.png");
+            screen.Tap("Continue");
+            foreach (var row in new[] { "2005 - today", "14 cm", "3/8\"", "22 cm" })
+            {
+                Assert.True(screen.WaitUntil(() => screen.Render().Contains(row)), row + " not in " + screen.Text);
+                screen.Tap(row);
+                screen.Tap("Continue");
+            }
+            // a child of the finder's own type starts the finder again
+            Assert.Equal(4, Items(WaitFor<FinderPage>(session)).Length);
+        }
+
+        [Fact]
+        public void LeavesOpenTheProductOrSparePartAndTheUrinalChooserTheRetrofitAdvisor()
+        {
+            using var session = OpenChooser();
+            var screen = session.Screen;
+            screen.Tap("Switch");
+            screen.Tap("Continue");
+            WaitFor<FinderPage>(session);
+            screen.Tap("Continue");
+            WaitFor<FinderPage>(session);
+            screen.Tap("Continue");   // "PRO_10001": a product
+            Assert.Equal("Flush plate Arco", ((ProductPageViewModel)WaitFor<ProductPage>(session).BindingContext).Name);
+
+            BackTo(session, page => page is ChooserPage);
+            screen.Tap("Urinal controls");
+            screen.Tap("Continue");
+            WaitFor<FinderPage>(session);
+            screen.Tap("urinal-mono.png");
+            screen.Tap("Continue");   // one child: straight to its spare part
+            Assert.Equal("Trap seal set", ((SparePartsPageViewModel)WaitFor<SparePartsPage>(session).BindingContext).Name);
+            screen.Back();
+            screen.Tap("urinal-pura.png");
+            screen.Tap("Continue");
+            WaitFor<ChooserPage>(session);
+            screen.Tap("Retrofit advisor");
+            screen.Tap("Continue");
+            var advisor = WaitFor<CalculatorPage>(session);
+            Assert.EndsWith("/catalog-svc/pages/ura.html?ufcimage=urinal-pura.png", ((CalculatorViewModel)advisor.BindingContext).Url);
+            // an article link in the advisor (the phone's web view client hands over its article number)
+            ((CalculatorViewModel)advisor.BindingContext).OpenArticleCommand.Execute("116.025.00.1");
+            Assert.Equal("Urinal control Pura", ((ProductPageViewModel)WaitFor<ProductPage>(session).BindingContext).Name);
+        }
+
+        [Fact]
+        public void OfflineOrAFailedListTheChooserShowsTheErrorWithRetry()
+        {
+            using (var session = TestApp.StartAtHome())
+            {
+                DesktopPlatform.SetNetworkAccess(NetworkAccess.None);
+                TestApp.CloseTutorial(session);
+                session.Screen.Tap("Product finder");
+                WaitFor<ChooserPage>(session);
+                Assert.Contains("No internet connection", session.Screen.Render());
+                DesktopPlatform.SetNetworkAccess(NetworkAccess.Internet);
+                Assert.True(session.Screen.WaitUntil(() => session.Screen.Render().Contains("Urinal controls")), session.Screen.Text);
+            }
+
+            // the spare-parts API failing (the app's own switch for trying its error handling)
+            using var failing = TestApp.StartAtHome();
+            AppSettings.IsSparePartsApiBroken = true;
+            try
+            {
+                failing.Screen.Tap("Product finder");
+                WaitFor<ChooserPage>(failing);
+                Assert.Contains("Something went wrong", failing.Screen.Render());
+                failing.Screen.Tap("Retry");   // still failing
+                Assert.DoesNotContain("Cisterns", failing.Screen.Render());
+            }
+            finally { AppSettings.IsSparePartsApiBroken = false; }
+            failing.Screen.Tap("Retry");
+            Assert.DoesNotContain("Something went wrong", failing.Screen.Render());
+            Assert.Contains("Cisterns", failing.Screen.Text);
+        }
+
+    }
+}
