@@ -55,6 +55,7 @@ namespace LandeRel.Host
             // off the UI thread: its awaits must not wait for a UI thread that the app may block (.Result on a request)
             var session = new HostSession(api ?? Task.Run(() => ApiStandIn.Start()).Result, api == null);
             AppSettings.MobileAppsApiBaseUrl = session.Api.MobileAppsApiBaseUrl;
+            Internet.Start();   // outside addresses answer while online
             session.App = new App(app => session.Devices.Register(app));
             MarketManager.InitPreferences();   // its preferences belong to this App's container
             session.Screen = new Screen(session.App, ui, session.Renderers);

@@ -352,7 +352,7 @@ namespace LandeRel.Host
             var selectable = iv as SelectableItemsView;
             foreach (var item in (iv.ItemsSource ?? Array.Empty<object>()).Cast<object>())
             {
-                if (!mRealised.TryGetValue(item, out var view))
+                if (!mRealised.TryGetValue(item, out var view) || view.Parent != iv)   // the same item may be shown by another items view
                 {
                     var template = iv.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, iv) : iv.ItemTemplate;
                     view = template?.CreateContent() as View ?? new Label { Text = item?.ToString() };

@@ -54,7 +54,7 @@ namespace LandeRel.Tests
             Assert.True(second.IsProductsLastPage);
             Assert.NotEqual(first.Products[0].Key, second.Products[0].Key);
 
-            Assert.Equal("PRO_10002", Run(() => search.Search("Vlea", 20, 0)).Products.Single().Key);   // nothing exact: retried fuzzy
+            Assert.Equal("PRO_10001", Run(() => search.Search("Acro", 20, 0)).Products.Single().Key);   // nothing exact: retried fuzzy
             Assert.Equal("PRO_10001", Run(() => search.Search("115.770", 20, 0)).Products.Single().Key);   // incomplete article number
 
             var empty = Run(() => search.Search("qwertzuiop", 20, 0));
@@ -94,8 +94,8 @@ namespace LandeRel.Tests
             Assert.Equal(("10001", "Flush plate Arco", 2), (product.ProductId, product.Name, product.Articles.ArticlesList.Count));
             Assert.Equal("Fill valve type 380", Run(() => spareParts.SearchSparePartById("SPA_240001")).SparePartOverview.Name);
 
-            Assert.Equal(HttpStatusCode.NotFound, Assert.ThrowsAsync<ApiException>(() => Task.Run(() => products.GetProduct(Market, "PRO_99999"))).Result.StatusCode);
-            Assert.Equal(HttpStatusCode.NotFound, Assert.ThrowsAsync<ApiException>(() => Task.Run(() => spareParts.SearchSparePartById("SPA_999999"))).Result.StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, Run(() => Assert.ThrowsAsync<ApiException>(() => products.GetProduct(Market, "PRO_99999"))).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, Run(() => Assert.ThrowsAsync<ApiException>(() => spareParts.SearchSparePartById("SPA_999999"))).StatusCode);
         }
 
         [Fact]

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using ApiServer;
 using LandeRel.Calculators;
+using LandeRel.Common.Extensions;
 using LandeRel.Common.Infrastructure;
 using LandeRel.Common.Models.ImageRecognitionApi;
 using LandeRel.Common.Services;
@@ -21,6 +22,7 @@ using Xamarin.Forms;
 using Xunit;
 using ZXing;
 using ZXing.Common;
+using IImageRecognitionService = LandeRel.Common.Services.IImageRecognitionService;
 
 namespace LandeRel.Tests
 {
@@ -66,6 +68,17 @@ namespace LandeRel.Tests
         {
             for (int i = 0; i < 10 && !condition(session.Screen.CurrentPage); i++) session.Screen.Back();
             Assert.True(condition(session.Screen.CurrentPage), session.Screen.Render());
+        }
+
+        /// <summary>A PNG file (in the session's data folder) showing the text as a barcode of the given format.</summary>
+        static string BarcodeFile(HostSession session, BarcodeFormat format, string text)
+        {
+            var pixels = new BarcodeWriterPixelData { Format = format, Options = new EncodingOptions { Width = 400, Height = 240, Margin = 20 } }.Write(text);
+            using var bitmap = new SKBitmap(new SKImageInfo(pixels.Width, pixels.Height, SKColorType.Bgra8888, SKAlphaType.Premul));
+            System.Runtime.InteropServices.Marshal.Copy(pixels.Pixels, 0, bitmap.GetPixels(), pixels.Pixels.Length);
+            var file = Path.Combine(session.DataDirectory, text.GetHashCode().ToString("x") + ".png");
+            using (var png = bitmap.Encode(SKEncodedImageFormat.Png, 100)) File.WriteAllBytes(file, png.ToArray());
+            return file;
         }
 
         static string[] Items(Page finderPage) => ((ProductFinderStepViewModel)finderPage.BindingContext).ItemViewModels.Select(i => Path.GetFileName(i.ImageSource)).ToArray();
@@ -185,5 +198,128 @@ namespace LandeRel.Tests
             Assert.Contains("Cisterns", failing.Screen.Text);
         }
 
+
+        [Fact]
+        public void ShutterUploadsThePhotoAtTheConnectionsQualityAndOpensThePredictedModelsFirst()
+        {
+            using var session = TestApp.StartAtHome();
+            session.Devices.NetworkInfo.Fast = false;
+            session.Screen.Tap("Product finder");
+            TestApp.CloseTutorial(session);
+            session.Screen.Tap("Continue");
+            var camera = WaitFor<ImageRecognitionPage>(session).FindByName<CameraView>("mCameraView");
+            Assert.Equal(QualityLevel.Low, camera.ImageQualityLevel);
+
+            session.Renderers.ChooseCameraFile = () => DataFile("cistern-tera.png");
+            session.Screen.Tap("icon_camera");
+            var finder = WaitFor<FinderPage>(session);
+            Assert.Equal(new[] { "cistern-tera.png", "icon_search_unsatisfying" }, Items(finder));
+            Assert.Contains("Identify manually", session.Screen.Render());
+            Assert.DoesNotContain(finder.Navigation.NavigationStack, page => page is ImageRecognitionPage);
+        }
+
+        [Fact]
+        public void GalleryUploadsTheChosenImageAndCancelReturnsToReady()
+        {
+            using var session = OpenCamera();
+            var viewModel = (ImageRecognitionViewModel)session.Screen.CurrentPage.BindingContext;
+            session.Devices.Gallery.ChooseFile = () => null;
+            session.Screen.Tap("icon_gallery");
+            Assert.True(viewModel.ShowCamera);
+            Assert.Contains("Point the camera at the product", session.Screen.Render());
+
+            session.Devices.Gallery.ChooseFile = () => DataFile("cistern-alta.png");
+            session.Screen.Tap("icon_gallery");
+            Assert.Equal("cistern-alta.png", Items(WaitFor<FinderPage>(session))[0]);
+        }
+
+        [Fact]
+        public void NoMatchWarnsWithTryAgainAndTheServiceDownOffersRetryAndManualIdentification()
+        {
+            using var session = OpenCamera();
+            var screen = session.Screen;
+            var noModel = Path.Combine(session.DataDirectory, "no-model.bin");
+            File.WriteAllBytes(noModel, Enumerable.Repeat((byte)'A', 1000).ToArray());   // bytes like no model's picture
+            session.Renderers.ChooseCameraFile = () => noModel;
+            screen.Tap("icon_camera");
+            Assert.True(screen.WaitUntil(() => screen.Render().Contains("Product not recognised")), screen.Text);
+            screen.Tap("Try again");
+            Assert.Contains("Point the camera at the product", screen.Render());
+            screen.Tap("icon_camera");
+            Assert.True(screen.WaitUntil(() => screen.Render().Contains("Product not recognised")), screen.Text);
+            screen.Tap("Identify manually");
+            Assert.Equal(4, Items(WaitFor<FinderPage>(session)).Length);
+
+            BackTo(session, page => page is ImageRecognitionPage);
+            screen.Tap("Try again");
+            AppSettings.IsImageRecognitionApiBroken = true;   // the app's own switch for trying its error handling
+            try
+            {
+                screen.Tap("icon_camera");
+                Assert.True(screen.WaitUntil(() => screen.Render().Contains("Image recognition is currently unavailable")), screen.Text);
+            }
+            finally { AppSettings.IsImageRecognitionApiBroken = false; }
+            Assert.Contains("IDENTIFY MANUALLY", screen.Text);
+            screen.Tap("TRY AGAIN");
+            Assert.Contains("Point the camera at the product", screen.Render());
+        }
+
+        /// <summary>The app's recognition service, keeping what the service answered to each choice sent back.</summary>
+        sealed class RecordingRecognition : IImageRecognitionService
+        {
+            readonly IImageRecognitionService mService;
+            public RecordingRecognition(IImageRecognitionService service) { mService = service; }
+            public PredictionResult Answer { get; private set; }
+            public Task<HomeResult> GetHome(string marketCode) => mService.GetHome(marketCode);
+            public Task<PredictionResult> UploadImage(string marketCode, string url, byte[] imageBytes) => mService.UploadImage(marketCode, url, imageBytes);
+            public PredictionResult UploadPrediction(string marketCode, PredictionDto predictionDto) => Answer = mService.UploadPrediction(marketCode, predictionDto);
+        }
+
+        [Fact]
+        public void GoingOnFromAPredictedItemSendsTheChoiceBack()
+        {
+            using var session = OpenCamera();
+            var recording = new RecordingRecognition(App.Current.Services.GetService<IImageRecognitionService>());
+            App.Current.Services.ConfigureService<IImageRecognitionService>(recording);
+            session.Renderers.ChooseCameraFile = () => DataFile("cistern-nova.png");
+            session.Screen.Tap("icon_camera");
+            WaitFor<FinderPage>(session);
+            session.Screen.Tap("Continue");
+            Assert.True(session.Screen.WaitUntil(() => recording.Answer != null));
+            Assert.Equal("nova-12", recording.Answer.Data.ExpectedModel);   // as the service stored it
+        }
+
+        [Fact]
+        public void BarcodeOpensTheProductTheWebPageOrNothingFound()
+        {
+            using var session = TestApp.StartAtHome();
+            var screen = session.Screen;
+            void Scan(string file)
+            {
+                screen.Tap("Barcode scanner");
+                WaitFor<BarcodeScannerPage>(session);
+                session.Renderers.ChooseCameraFile = () => file;
+                screen.Tap("icon_camera");
+            }
+
+            Scan(BarcodeFile(session, BarcodeFormat.CODE_128, "4025416000066"));   // the stand-in's EANs carry no valid EAN-13 check digit
+            Assert.Equal("Urinal control Pura", ((ProductPageViewModel)WaitFor<ProductPage>(session).BindingContext).Name);
+            BackTo(session, page => screen.Render().Contains("/HomeTab)"));
+
+            Scan(BarcodeFile(session, BarcodeFormat.QR_CODE, "https://www.example.com/pura"));
+            Assert.True(screen.WaitUntil(() => DesktopPlatform.Opened.Contains("https://www.example.com/pura")));
+
+            Scan(BarcodeFile(session, BarcodeFormat.EAN_13, "402541699999"));
+            WaitFor<NothingFoundPage>(session);
+            Assert.Contains("Barcode not found", screen.Render());
+            screen.Tap("Product finder");
+            WaitFor<ChooserPage>(session);
+
+            BackTo(session, page => screen.Render().Contains("/HomeTab)"));
+            screen.Tap("Barcode scanner");
+            WaitFor<BarcodeScannerPage>(session);
+            screen.Back();   // cancel
+            Assert.True(screen.WaitUntil(() => screen.Render().Contains("/HomeTab)")), screen.Text);
+        }
     }
 }

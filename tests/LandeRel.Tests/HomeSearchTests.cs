@@ -1,47 +1,260 @@
-using System;
+// Home, catalogue and search jobs: Home's recent items, tiles, search hand-over and offline view; the catalogue pages
+// (sub-categories, a leaf's products/spare parts, documents); the Search tab (tabs, hits, nothing found, offline, market change).
 using System.Linq;
 using LandeRel.Search;
+using Xamarin.Essentials;
+using Xamarin.Forms;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace LandeRel.Tests
 {
     public class HomeSearchTests
     {
-        readonly ITestOutputHelper mOut;
-        public HomeSearchTests(ITestOutputHelper output) { mOut = output; }
+        const string SearchBar = "search Search products";
+
+        static bool Shows(Host.HostSession session, string text, int ms = 5000) =>
+            session.Screen.WaitUntil(() => session.Screen.Render().Contains(text), ms);
+
+        /// <summary>Opens the Search tab and closes its tutorial.</summary>
+        static void OpenSearchTab(Host.HostSession session)
+        {
+            session.Screen.Tap("icon_search");
+            TestApp.CloseTutorial(session);
+        }
+
+        /// <summary>Types the text into the shown search bar and submits it.</summary>
+        static void Search(Host.HostSession session, string text)
+        {
+            session.Screen.TypeInto(SearchBar, text);
+            session.Screen.Tap(SearchBar);
+        }
+
+        static System.Collections.Generic.IEnumerable<Element> Descendants(Element element) =>
+            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
 
         [Fact]
-        public void Explore()
+        public void ASuggestionOpensItsPageAndHomeThenListsItAsRecent()
+        {
+            var sw = System.Diagnostics.Stopwatch.StartNew();
+            using var session = TestApp.StartAtHome();
+            Assert.DoesNotContain("Recently viewed", session.Screen.Render());
+            System.Console.Error.WriteLine("T " + sw.ElapsedMilliseconds + " Assert.DoesNotContain('Recently viewed', session.S");
+            session.Screen.TypeInto(SearchBar, "flush plate");
+            System.Console.Error.WriteLine("T " + sw.ElapsedMilliseconds + " session.Screen.TypeInto(SearchBar, 'flush plate');");
+            Assert.True(Shows(session, "Actuator mechanism", 150000), session.Screen.Text);
+            System.Console.Error.WriteLine("T " + sw.ElapsedMilliseconds + " Assert.True(Shows(session, 'Actuator mechanism'), ");
+            session.Screen.Tap("Actuator mechanism");
+            System.Console.Error.WriteLine("T " + sw.ElapsedMilliseconds + " session.Screen.Tap('Actuator mechanism');");
+            Assert.True(Shows(session, "(SparePartsPage)"), session.Screen.Text);
+            System.Console.Error.WriteLine("T " + sw.ElapsedMilliseconds + " Assert.True(Shows(session, '(SparePartsPage)'), se");
+
+            session.Screen.Back();
+            System.Console.Error.WriteLine("T " + sw.ElapsedMilliseconds + " session.Screen.Back();");
+            TestApp.CloseTutorial(session);
+            System.Console.Error.WriteLine("T " + sw.ElapsedMilliseconds + " TestApp.CloseTutorial(session);");
+            var home = session.Screen.Render();
+            System.Console.Error.WriteLine("T " + sw.ElapsedMilliseconds + " var home = session.Screen.Render();");
+            Assert.Contains("Recently viewed", home);
+            System.Console.Error.WriteLine("T " + sw.ElapsedMilliseconds + " Assert.Contains('Recently viewed', home);");
+            Assert.Contains("tap: (sp-actuator.png) | Actuator mechanism for flush plates", home);
+            System.Console.Error.WriteLine("T " + sw.ElapsedMilliseconds + " Assert.Contains('tap: (sp-actuator.png) | Actuator");
+            Assert.DoesNotContain("KNOW-HOW", home);   // the suggestions are gone
+        }
+
+        [Fact]
+        public void HomeSearchRunsInTheSearchTabAndItsCancelReturnsHome()
         {
             using var session = TestApp.StartAtHome();
-            var s = session.Screen;
-            s.Tap("icon_search");
+            Search(session, "flush plate");
             TestApp.CloseTutorial(session);
-            s.TypeInto("search Search products", "flush plate");
-            s.Tap("search Search products");
-            s.WaitUntil(() => s.Render().Contains("5 Results"), 5000);
-            s.Tap("Know-how");
-            var vm = (SearchTabViewModel)((Xamarin.Forms.View)null ?? null)?.BindingContext;
-            var items = session.App.MainPage.ToString();
-            var tab = FindVm(session);
-            var item = tab.CurrentSearchResults.OfType<KnowHowSearchItemViewModel>().First();
-            try { item.NavigateToItemPageAsync().Wait(5000); } catch (Exception e) { mOut.WriteLine(e.ToString()); }
-            s.Wait(500);
-            mOut.WriteLine(s.Render());
+            Assert.True(Shows(session, "5 Results"), session.Screen.Text);
+            Assert.Contains("(NavigationContentPage/SearchTab)", session.Screen.Text);
+
+            // the search bar's close icon, as its renderer handles it
+            var bar = Descendants(session.Screen.CurrentPage).OfType<LandeRelSearchBar>().First();
+            bar.Text = string.Empty;
+            bar.Unfocus();
+            bar.BackCommand.Execute(null);
+            TestApp.CloseTutorial(session);
+            var home = session.Screen.Render();
+            Assert.Contains("(NavigationContentPage/HomeTab)", home);
+            Assert.Contains("SearchBar \"\"", home);
+            Assert.DoesNotContain("Flush plate Arco", home);
         }
 
-        static SearchTabViewModel FindVm(Host.HostSession session)
+        [Fact]
+        public void TilesOpenTheCatalogueAndTheWebTileTheBrowserWhenTheMarketNamesOne()
         {
-            foreach (var e in Descendants(session.App.MainPage)) if (e.BindingContext is SearchTabViewModel v) return v;
-            return null;
+            using (var session = TestApp.StartAtHome())
+            {
+                session.Screen.Tap("Bathroom systems");
+                Assert.True(Shows(session, "WC and urinal"), session.Screen.Text);
+                Assert.Contains("BATHROOM SYSTEMS", session.Screen.Text);
+                session.Screen.Tap("toolbar <icon_close_dark>");
+                session.Screen.Tap("See all");
+                Assert.True(Shows(session, "Web catalogue"), session.Screen.Text);
+                Assert.Contains("BROWSE CATALOGUE", session.Screen.Text);
+                session.Screen.Tap("toolbar <icon_close_dark>");
+
+                DesktopPlatform.Opened.Clear();
+                session.Screen.Tap("tap: (cover_webcatalog) | (icon_nav_collections) | Web catalogue");
+                Assert.True(session.Screen.WaitUntil(() => DesktopPlatform.Opened.Any(), 3000));
+                Assert.Contains("/catalog-svc/pages/webcatalog.html?market=en-GB", DesktopPlatform.Opened.Single());
+            }
+
+            using (var session = TestApp.StartAtHome("France"))   // its settings name no web catalogue
+            {
+                Assert.True(Shows(session, "Weltavia series"), session.Screen.Text);
+                Assert.DoesNotContain("(cover_webcatalog) | (icon_nav_collections) | Web", session.Screen.Text);
+            }
         }
 
-        static System.Collections.Generic.IEnumerable<Xamarin.Forms.Element> Descendants(Xamarin.Forms.Element e)
+        [Fact]
+        public void OfflineHomeShowsTheErrorViewAndLoadsTheTilesOnceOnline()
         {
-            yield return e;
-            foreach (var c in ((Xamarin.Forms.IElementController)e).LogicalChildren)
-                foreach (var d in Descendants(c)) yield return d;
+            using var session = TestApp.Start();
+            session.Screen.Tap("United Kingdom");
+            session.Screen.Tap("Done");
+            DesktopPlatform.SetNetworkAccess(NetworkAccess.None);
+            session.Screen.Tap("Let's go");
+            TestApp.CloseTutorial(session);
+            Assert.Contains("No internet connection", session.Screen.Render());
+            session.Screen.Tap("RETRY");
+            Assert.Contains("No internet connection", session.Screen.Render());
+            Assert.DoesNotContain("Bathroom systems", session.Screen.Text);
+
+            DesktopPlatform.SetNetworkAccess(NetworkAccess.Internet);
+            TestApp.CloseTutorial(session);
+            Assert.True(Shows(session, "Bathroom systems"), session.Screen.Text);
+            Assert.DoesNotContain("No internet connection", session.Screen.Text);
+        }
+
+        [Fact]
+        public void SubCategoriesLeadToALeafWhoseProductsAndSparePartsOpenTheirPages()
+        {
+            using var session = TestApp.StartAtHome();
+            session.Screen.Tap("Bathroom systems");
+            Assert.True(Shows(session, "WC and urinal"));
+            session.Screen.Tap("tap: (c-wc.png) | WC and urinal");
+            Assert.True(Shows(session, "Urinal controls"), session.Screen.Text);
+
+            // the spare-parts footer switches this page to the spare parts of the category
+            session.Screen.Tap("Spare parts | WC and urinal");
+            Assert.True(Shows(session, "tap: (sp-electronics.png) | Urinal control electronics"), session.Screen.Text);
+            Assert.Contains("tap: (sp-seal.png) | Trap seal set", session.Screen.Text);
+
+            session.Screen.Tap("tap: (c-flush.png) | Flush plates");
+            Assert.True(Shows(session, "tap: (p-arco.png) | Flush plate Arco"), session.Screen.Text);
+            Assert.Contains("tap: (p-vela.png) | Flush plate Vela", session.Screen.Text);
+            Assert.DoesNotContain("Actuator", session.Screen.Text);
+            session.Screen.Tap("Spare parts");
+            Assert.True(Shows(session, "tap: (sp-actuator.png) | Actuator mechanism"), session.Screen.Text);
+            Assert.DoesNotContain("Flush plate Arco", session.Screen.Text);
+            session.Screen.Tap("tap: (sp-actuator.png)");
+            Assert.True(Shows(session, "(SparePartsPage)"), session.Screen.Text);
+            Assert.Contains("ACTUATOR MECHANISM FOR FLUSH PLATES", session.Screen.Text);
+
+            session.Screen.Back();
+            TestApp.CloseTutorial(session);
+            session.Screen.Tap("Products");
+            session.Screen.Tap("tap: (p-arco.png) | Flush plate Arco");
+            Assert.True(Shows(session, "(ProductPage)"), session.Screen.Text);
+        }
+
+        [Fact]
+        public void TheDocumentsCellListsTheCategorysDocumentsAndARowOpensIt()
+        {
+            using var session = TestApp.StartAtHome();
+            session.Screen.Tap("Bathroom systems");
+            Assert.True(Shows(session, "2 PDF"), session.Screen.Text);
+            session.Screen.Tap("Documents | 2 PDF");
+            Assert.True(Shows(session, "Price list bathroom systems"), session.Screen.Text);
+            Assert.Contains("(CatalogDocumentsPage)", session.Screen.Text);
+
+            DesktopPlatform.Opened.Clear();
+            session.Screen.Tap("tap: (icon_pdf) | Bathroom systems brochure");
+            Assert.True(session.Screen.WaitUntil(() => DesktopPlatform.Opened.Any(), 3000));
+            Assert.EndsWith("/catalog-data/files/brochure-bath.pdf", DesktopPlatform.Opened.Single());
+        }
+
+        [Fact]
+        public void SearchTabsShowTheirTotalsAndAKnowHowHitOpensTheProductsKnowHow()
+        {
+            using var session = TestApp.StartAtHome();
+            OpenSearchTab(session);
+            Search(session, "flush plate");
+            Assert.True(Shows(session, "5 Results"), session.Screen.Text);
+            session.Screen.Tap("Products");
+            Assert.Contains("2 Results", session.Screen.Render());
+            Assert.DoesNotContain("SPARE PART", session.Screen.Text);
+            session.Screen.Tap("Spare parts");
+            Assert.Contains("1 Results", session.Screen.Render());
+            Assert.DoesNotContain("| PRODUCT", session.Screen.Text);
+            session.Screen.Tap("Know-how");
+            Assert.Contains("2 Results", session.Screen.Render());
+
+            session.Screen.Tap("row: (p-vela.png) | Flush plate Vela | (icon_pdf)");
+            Assert.True(Shows(session, "(ProductPage)"), session.Screen.Text);
+            Assert.Contains("Installation instructions Vela", session.Screen.Text);
+        }
+
+        [Fact]
+        public void NothingFoundOffersItsOptionsAndBrowsingOpensTheRootCatalogueOnHome()
+        {
+            using var session = TestApp.StartAtHome();
+            OpenSearchTab(session);
+            Search(session, "nothingmatches");
+            Assert.True(Shows(session, "We could not find anything"), session.Screen.Text);
+            foreach (var option in new[] { "BARCODE SCANNER", "PRODUCT FINDER", "BROWSE CATALOGUE" })
+                Assert.Contains(option, session.Screen.Text);
+
+            session.Screen.Tap("Button <icon_scan_rect_white>");
+            TestApp.CloseTutorial(session);
+            Assert.True(Shows(session, "BROWSE CATALOGUE"), session.Screen.Text);
+            Assert.Contains("(CatalogPage)", session.Screen.Text);
+            session.Screen.Tap("toolbar <icon_close_dark>");
+            Assert.Contains("(NavigationContentPage/HomeTab)", session.Screen.Render());
+        }
+
+        [Fact]
+        public void ShortTextsAreNotSearchedAndOfflineTheSearchIsDisabledUntilOnline()
+        {
+            using var session = TestApp.StartAtHome();
+            OpenSearchTab(session);
+            Search(session, " fl ");
+            session.Screen.Wait(300);
+            Assert.DoesNotContain("Results", session.Screen.Render());
+            Assert.DoesNotContain("We could not find anything", session.Screen.Text);
+
+            DesktopPlatform.SetNetworkAccess(NetworkAccess.None);
+            session.Screen.TypeInto(SearchBar, "flush plate");
+            Assert.Contains("(disabled)", session.Screen.Render());
+            session.Screen.Tap("RETRY");
+            Assert.Contains("No internet connection", session.Screen.Render());
+
+            DesktopPlatform.SetNetworkAccess(NetworkAccess.Internet);
+            session.Screen.Tap(SearchBar);
+            Assert.True(Shows(session, "5 Results"), session.Screen.Text);
+        }
+
+        [Fact]
+        public void AMarketChangeClearsTheSearchTextAndResults()
+        {
+            using var session = TestApp.StartAtHome();
+            OpenSearchTab(session);
+            Search(session, "flush plate");
+            Assert.True(Shows(session, "5 Results"), session.Screen.Text);
+
+            session.Screen.Tap("icon_menu_burger");
+            session.Screen.Tap("Country");
+            session.Screen.Tap("Deutschland");
+            session.Screen.Tap("Done");
+            session.Screen.Tap("icon_search");
+            TestApp.CloseTutorial(session);
+            var search = session.Screen.Render();
+            Assert.Contains("SearchBar \"\" (Produkte", search);
+            Assert.DoesNotContain("Flush plate", search);
+            Assert.DoesNotContain("Ergebnisse", search);
         }
     }
 }

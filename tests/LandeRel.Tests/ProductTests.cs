@@ -9,7 +9,8 @@ namespace LandeRel.Tests
     public class ProductTests
     {
         static void Log(HostSession s, string what) => File.AppendAllText("/tmp/j7/out.txt", "### " + what + "\n" + s.Screen.Render());
-        static void Try(HostSession s, string what, Action a) { try { a(); } catch (Exception e) { File.AppendAllText("/tmp/j7/out.txt", "!!! " + what + ": " + e + "\n"); } Log(s, what); }
+        static void Note(string t) => File.AppendAllText("/tmp/j7/out.txt", t + "\n");
+        static void Try(HostSession s, string what, Action a) { try { a(); } catch (Exception e) { Note("!!! " + what + ": " + e); } Log(s, what); }
 
         [Fact]
         public void Explore()
@@ -22,21 +23,27 @@ namespace LandeRel.Tests
             screen.Tap("row (p-arco.png) | Flush plate Arco | 2 articles");
             screen.Wait(1000);
             TestApp.CloseTutorial(session);
-            Try(session, "show more", () => screen.Tap("SHOW MORE"));
-            Try(session, "show less", () => screen.Tap("SHOW LESS"));
-            Try(session, "intended use", () => screen.Tap("Flush plates overview"));
-            File.AppendAllText("/tmp/j7/out.txt", "opened: " + string.Join(",", Xamarin.Essentials.DesktopPlatform.Opened) + "\n");
-            Try(session, "spare parts tab", () => { screen.Tap("Spare parts"); screen.Wait(1500); });
-            Try(session, "know-how tab", () => { screen.Tap("Know-how"); screen.Wait(500); TestApp.CloseTutorial(session); });
+            Try(session, "fullscreen", () => { screen.Tap("tap Image <p-arco-2.png>"); });
+            Try(session, "close", () => { screen.Tap("button CloseButton"); TestApp.CloseTutorial(session); });
             Try(session, "text size", () => screen.Tap("toolbar <icon_textsize>"));
-            Try(session, "fullscreen", () => { screen.Tap("Product"); screen.Tap("icon_fullscreen"); });
-            Try(session, "back", () => screen.Back());
+            Note("size " + LandeRel.Common.Infrastructure.FontSizeProvider.Instance.SectionContentSize);
+            Try(session, "bigger", () => screen.Tap(screen.Find("tap BoxView") + 1));
+            Note("size " + LandeRel.Common.Infrastructure.FontSizeProvider.Instance.SectionContentSize);
+            Try(session, "outside", () => screen.Tap("tap: StackLayout"));
             Try(session, "bookmark", () => screen.Tap("toolbar Bookmark"));
             Try(session, "share", () => screen.Tap("toolbar Share"));
-            File.AppendAllText("/tmp/j7/out.txt", "shared: " + string.Join(",", session.Devices.Share.SharedLinks) + "\n");
+            Note("shared: " + string.Join(",", session.Devices.Share.SharedLinks));
             Try(session, "datasheet", () => { screen.Tap("toolbar View data sheet"); screen.Wait(1500); });
-            Try(session, "back", () => screen.Back());
-            Try(session, "accessory", () => { screen.Tap("Installation frame WC 112 cm"); screen.Wait(1500); TestApp.CloseTutorial(session); });
+            Try(session, "back", () => { screen.Back(); TestApp.CloseTutorial(session); });
+            Try(session, "know-how tab", () => { screen.Tap("Know-how"); screen.Wait(500); TestApp.CloseTutorial(session); });
+            Try(session, "doc", () => { screen.Tap("tap: KnowHowItemView"); screen.Wait(1500); });
+            Try(session, "back", () => { screen.Back(); TestApp.CloseTutorial(session); });
+            Try(session, "video", () => { screen.Tap(screen.Find("tap: KnowHowItemView") + 2); screen.Wait(1500); });
+            Note("internet: " + string.Join(",", Internet.Requested));
+            Try(session, "back", () => { screen.Back(); TestApp.CloseTutorial(session); });
+            Try(session, "ellipsis", () => { screen.Tap("tap: (icon_ellipsis)"); });
+            Try(session, "spare parts tab", () => { screen.Tap("Spare parts"); screen.Wait(1500); });
+            Try(session, "open details", () => { screen.Tap("icon_arrow_right"); screen.Wait(1500); TestApp.CloseTutorial(session); });
         }
     }
 }

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using ApiServer;
 using LandeRel.Host;
+using LandeRel.Resources;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;
 using Xunit;
@@ -46,7 +47,7 @@ namespace LandeRel.Tests
             screen.Tap(country);
             if (language != null) screen.Tap(language);
             screen.Tap("Done");
-            if (screen.Render().Contains("OnboardingWelcomePage")) screen.Tap("Let's go");
+            if (screen.Render().Contains("OnboardingWelcomePage")) screen.Tap(Strings.GetString("LetsGo"));
             CloseTutorial(session);
             return session;
         }

@@ -55,7 +55,9 @@ namespace LandeRel.Common.Services
                     return EanSearchResult.NoEanSearchResult();
                 }
 
-                return new EanSearchResult { Product = firstProduct, ProductNumber = firstProduct.ProductId};
+                // A search hit without CanBeCombinedWith is incomplete; the product page needs the full product.
+                var product = firstProduct.CanBeCombinedWith == null ? await mApiServices.GetCatalogApiClient().GetProduct(MarketManager.CurrentMarketCode, firstProduct.Key) : firstProduct;
+                return new EanSearchResult { Product = product, ProductNumber = firstProduct.ProductId};
             }
             catch (Exception)
             {
