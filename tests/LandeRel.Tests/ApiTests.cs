@@ -37,7 +37,7 @@ namespace LandeRel.Tests
             Assert.DoesNotContain("Flush plate Arco", home);
 
             session.Screen.TypeInto("search Search products", "arco");
-            Assert.True(session.Screen.WaitUntil(() => session.Screen.Render().Contains("Flush plate Arco"), 5000), session.Screen.Text);
+            Assert.True(session.Screen.WaitUntil(() => session.Screen.Render().Contains("Flush plate Arco")), session.Screen.Text);
         }
 
         [Fact]
@@ -185,6 +185,7 @@ namespace LandeRel.Tests
             finally
             {
                 DesktopPlatform.SetNetworkAccess(NetworkAccess.Internet);
+                TestApp.CloseTutorial(session);   // Home shows it again once online: let that happen in this session
             }
             Assert.NotNull(Run(() => settings.GetOnlineSettingsAsync(Market)).Data);
             Assert.True(ConnectivityProvider.IsCatalogReachable());

@@ -88,9 +88,12 @@ namespace LandeRel.Tests
         [Fact]
         public void ProductFinderListsTheMarketsFindersAndKeepsTheImageRecognitionSwitch()
         {
-            using var session = OpenChooser();
+            using var session = TestApp.StartAtHome();
+            session.Screen.Tap("icon_search");   // the Search tab's button (Home's: OpenChooser)
+            TestApp.CloseTutorial(session);
+            session.Screen.Tap("icon_product_identifier");
+            WaitFor<ChooserPage>(session);
             var screen = session.Screen.Render();
-            Assert.IsType<ChooserPage>(session.Screen.CurrentPage);
             foreach (var text in new[] { "Identify your product step by step", "Cisterns", "Concealed and exposed cisterns", "(8)", "Urinal controls", "(3)", "Switch on" })
                 Assert.Contains(text, screen);
 
@@ -158,6 +161,9 @@ namespace LandeRel.Tests
             screen.Tap("urinal-pura.png");
             screen.Tap("Continue");
             WaitFor<ChooserPage>(session);
+            screen.Tap("Continue");   // the spare part, selected first
+            Assert.Equal("Urinal control electronics", ((SparePartsPageViewModel)WaitFor<SparePartsPage>(session).BindingContext).Name);
+            BackTo(session, page => page is ChooserPage);
             screen.Tap("Retrofit advisor");
             screen.Tap("Continue");
             var advisor = WaitFor<CalculatorPage>(session);
@@ -214,8 +220,10 @@ namespace LandeRel.Tests
             session.Screen.Tap("icon_camera");
             var finder = WaitFor<FinderPage>(session);
             Assert.Equal(new[] { "cistern-tera.png", "icon_search_unsatisfying" }, Items(finder));
-            Assert.Contains("Identify manually", session.Screen.Render());
             Assert.DoesNotContain(finder.Navigation.NavigationStack, page => page is ImageRecognitionPage);
+            session.Screen.Tap("icon_search_unsatisfying");   // swipe to it
+            session.Screen.Tap("Identify manually");
+            Assert.Equal(4, Items(WaitFor<FinderPage>(session)).Length);
         }
 
         [Fact]
@@ -296,6 +304,7 @@ namespace LandeRel.Tests
             var screen = session.Screen;
             void Scan(string file)
             {
+                TestApp.CloseTutorial(session);
                 screen.Tap("Barcode scanner");
                 WaitFor<BarcodeScannerPage>(session);
                 session.Renderers.ChooseCameraFile = () => file;
@@ -312,14 +321,15 @@ namespace LandeRel.Tests
             Scan(BarcodeFile(session, BarcodeFormat.EAN_13, "402541699999"));
             WaitFor<NothingFoundPage>(session);
             Assert.Contains("Barcode not found", screen.Render());
-            screen.Tap("Product finder");
+            screen.Tap("icon_product_identifier");
             WaitFor<ChooserPage>(session);
 
             BackTo(session, page => screen.Render().Contains("/HomeTab)"));
             screen.Tap("Barcode scanner");
             WaitFor<BarcodeScannerPage>(session);
             screen.Back();   // cancel
-            Assert.True(screen.WaitUntil(() => screen.Render().Contains("/HomeTab)")), screen.Text);
+            TestApp.CloseTutorial(session);
+            Assert.Contains("/HomeTab)", screen.Render());
         }
     }
 }

@@ -12,8 +12,9 @@ namespace LandeRel.Tests
     {
         const string SearchBar = "search Search products";
 
+        /// <summary>Waits until the screen shows the text, closing the tutorial popups that come up meanwhile.</summary>
         static bool Shows(Host.HostSession session, string text, int ms = 5000) =>
-            session.Screen.WaitUntil(() => session.Screen.Render().Contains(text), ms);
+            session.Screen.WaitUntil(() => session.Screen.Popups.Any() ? !session.Screen.Back() : session.Screen.Render().Contains(text), ms);
 
         /// <summary>Opens the Search tab and closes its tutorial.</summary>
         static void OpenSearchTab(Host.HostSession session)
@@ -35,29 +36,21 @@ namespace LandeRel.Tests
         [Fact]
         public void ASuggestionOpensItsPageAndHomeThenListsItAsRecent()
         {
-            var sw = System.Diagnostics.Stopwatch.StartNew();
             using var session = TestApp.StartAtHome();
             Assert.DoesNotContain("Recently viewed", session.Screen.Render());
-            System.Console.Error.WriteLine("T " + sw.ElapsedMilliseconds + " Assert.DoesNotContain('Recently viewed', session.S");
+            session.Screen.TypeInto(SearchBar, "pro_100");   // all 9 products: suggestions show 5 of them
+            Assert.True(Shows(session, "| PRODUCT"), session.Screen.Text);
+            Assert.Equal(5, session.Screen.Targets.Count(t => t.EndsWith("| PRODUCT")));
             session.Screen.TypeInto(SearchBar, "flush plate");
-            System.Console.Error.WriteLine("T " + sw.ElapsedMilliseconds + " session.Screen.TypeInto(SearchBar, 'flush plate');");
-            Assert.True(Shows(session, "Actuator mechanism", 150000), session.Screen.Text);
-            System.Console.Error.WriteLine("T " + sw.ElapsedMilliseconds + " Assert.True(Shows(session, 'Actuator mechanism'), ");
+            Assert.True(Shows(session, "Actuator mechanism"), session.Screen.Text);
             session.Screen.Tap("Actuator mechanism");
-            System.Console.Error.WriteLine("T " + sw.ElapsedMilliseconds + " session.Screen.Tap('Actuator mechanism');");
             Assert.True(Shows(session, "(SparePartsPage)"), session.Screen.Text);
-            System.Console.Error.WriteLine("T " + sw.ElapsedMilliseconds + " Assert.True(Shows(session, '(SparePartsPage)'), se");
 
             session.Screen.Back();
-            System.Console.Error.WriteLine("T " + sw.ElapsedMilliseconds + " session.Screen.Back();");
             TestApp.CloseTutorial(session);
-            System.Console.Error.WriteLine("T " + sw.ElapsedMilliseconds + " TestApp.CloseTutorial(session);");
             var home = session.Screen.Render();
-            System.Console.Error.WriteLine("T " + sw.ElapsedMilliseconds + " var home = session.Screen.Render();");
             Assert.Contains("Recently viewed", home);
-            System.Console.Error.WriteLine("T " + sw.ElapsedMilliseconds + " Assert.Contains('Recently viewed', home);");
             Assert.Contains("tap: (sp-actuator.png) | Actuator mechanism for flush plates", home);
-            System.Console.Error.WriteLine("T " + sw.ElapsedMilliseconds + " Assert.Contains('tap: (sp-actuator.png) | Actuator");
             Assert.DoesNotContain("KNOW-HOW", home);   // the suggestions are gone
         }
 
@@ -97,7 +90,7 @@ namespace LandeRel.Tests
                 session.Screen.Tap("toolbar <icon_close_dark>");
 
                 DesktopPlatform.Opened.Clear();
-                session.Screen.Tap("tap: (cover_webcatalog) | (icon_nav_collections) | Web catalogue");
+                session.Screen.Tap("tap (cover_webcatalog) | (icon_nav_collections) | Web catalogue");
                 Assert.True(session.Screen.WaitUntil(() => DesktopPlatform.Opened.Any(), 3000));
                 Assert.Contains("/catalog-svc/pages/webcatalog.html?market=en-GB", DesktopPlatform.Opened.Single());
             }
@@ -135,30 +128,31 @@ namespace LandeRel.Tests
             using var session = TestApp.StartAtHome();
             session.Screen.Tap("Bathroom systems");
             Assert.True(Shows(session, "WC and urinal"));
-            session.Screen.Tap("tap: (c-wc.png) | WC and urinal");
+            session.Screen.Tap("tap (c-wc.png) | WC and urinal");
             Assert.True(Shows(session, "Urinal controls"), session.Screen.Text);
-
-            // the spare-parts footer switches this page to the spare parts of the category
-            session.Screen.Tap("Spare parts | WC and urinal");
-            Assert.True(Shows(session, "tap: (sp-electronics.png) | Urinal control electronics"), session.Screen.Text);
-            Assert.Contains("tap: (sp-seal.png) | Trap seal set", session.Screen.Text);
-
-            session.Screen.Tap("tap: (c-flush.png) | Flush plates");
+            session.Screen.Tap("tap (c-flush.png) | Flush plates");
             Assert.True(Shows(session, "tap: (p-arco.png) | Flush plate Arco"), session.Screen.Text);
             Assert.Contains("tap: (p-vela.png) | Flush plate Vela", session.Screen.Text);
             Assert.DoesNotContain("Actuator", session.Screen.Text);
             session.Screen.Tap("Spare parts");
             Assert.True(Shows(session, "tap: (sp-actuator.png) | Actuator mechanism"), session.Screen.Text);
             Assert.DoesNotContain("Flush plate Arco", session.Screen.Text);
-            session.Screen.Tap("tap: (sp-actuator.png)");
-            Assert.True(Shows(session, "(SparePartsPage)"), session.Screen.Text);
-            Assert.Contains("ACTUATOR MECHANISM FOR FLUSH PLATES", session.Screen.Text);
-
+            session.Screen.Tap("tap (sp-actuator.png)");
+            Assert.True(Shows(session, "ACTUATOR MECHANISM FOR FLUSH PLATES"), session.Screen.Text);
             session.Screen.Back();
             TestApp.CloseTutorial(session);
             session.Screen.Tap("Products");
-            session.Screen.Tap("tap: (p-arco.png) | Flush plate Arco");
+            session.Screen.Tap("tap (p-arco.png) | Flush plate Arco");
             Assert.True(Shows(session, "(ProductPage)"), session.Screen.Text);
+            session.Screen.Back();
+            TestApp.CloseTutorial(session);
+
+            // Back pops the leaf inside the tab; the spare-parts footer switches the same page to the category's spare parts
+            Assert.True(session.Screen.Back());
+            session.Screen.Tap("Spare parts | WC and urinal");
+            Assert.True(Shows(session, "tap: (sp-seal.png) | Trap seal set"), session.Screen.Text);
+            Assert.Contains("tap: (sp-electronics.png) | Urinal control electronics", session.Screen.Text);
+            Assert.Contains("WC AND URINAL", session.Screen.Text);
         }
 
         [Fact]
@@ -172,7 +166,7 @@ namespace LandeRel.Tests
             Assert.Contains("(CatalogDocumentsPage)", session.Screen.Text);
 
             DesktopPlatform.Opened.Clear();
-            session.Screen.Tap("tap: (icon_pdf) | Bathroom systems brochure");
+            session.Screen.Tap("tap (icon_pdf) | Bathroom systems brochure");
             Assert.True(session.Screen.WaitUntil(() => DesktopPlatform.Opened.Any(), 3000));
             Assert.EndsWith("/catalog-data/files/brochure-bath.pdf", DesktopPlatform.Opened.Single());
         }
@@ -193,7 +187,7 @@ namespace LandeRel.Tests
             session.Screen.Tap("Know-how");
             Assert.Contains("2 Results", session.Screen.Render());
 
-            session.Screen.Tap("row: (p-vela.png) | Flush plate Vela | (icon_pdf)");
+            session.Screen.Tap("row (p-vela.png) | Flush plate Vela | (icon_pdf)");
             Assert.True(Shows(session, "(ProductPage)"), session.Screen.Text);
             Assert.Contains("Installation instructions Vela", session.Screen.Text);
         }
@@ -208,7 +202,7 @@ namespace LandeRel.Tests
             foreach (var option in new[] { "BARCODE SCANNER", "PRODUCT FINDER", "BROWSE CATALOGUE" })
                 Assert.Contains(option, session.Screen.Text);
 
-            session.Screen.Tap("Button <icon_scan_rect_white>");
+            session.Screen.Tap("button icon_scan_rect_white");
             TestApp.CloseTutorial(session);
             Assert.True(Shows(session, "BROWSE CATALOGUE"), session.Screen.Text);
             Assert.Contains("(CatalogPage)", session.Screen.Text);
@@ -227,12 +221,14 @@ namespace LandeRel.Tests
             Assert.DoesNotContain("We could not find anything", session.Screen.Text);
 
             DesktopPlatform.SetNetworkAccess(NetworkAccess.None);
+            Assert.True(Shows(session, "RETRY"), session.Screen.Text);
             session.Screen.TypeInto(SearchBar, "flush plate");
             Assert.Contains("(disabled)", session.Screen.Render());
             session.Screen.Tap("RETRY");
-            Assert.Contains("No internet connection", session.Screen.Render());
+            Assert.True(Shows(session, "No internet connection"), session.Screen.Text);
 
             DesktopPlatform.SetNetworkAccess(NetworkAccess.Internet);
+            TestApp.CloseTutorial(session);
             session.Screen.Tap(SearchBar);
             Assert.True(Shows(session, "5 Results"), session.Screen.Text);
         }

@@ -8,19 +8,20 @@ namespace LandeRel.Tests
 {
     public class ProductTests
     {
-        static void Log(HostSession s, string what) => File.AppendAllText("/tmp/j7/out.txt", "### " + what + "\n" + s.Screen.Render());
-        static void Note(string t) => File.AppendAllText("/tmp/j7/out.txt", t + "\n");
+        static readonly string sOut = "/tmp/j7/out-" + Environment.ProcessId + ".txt";
+        static void Log(HostSession s, string what) => File.AppendAllText(sOut, "### " + what + "\n" + s.Screen.Render());
+        static void Note(string t) => File.AppendAllText(sOut, t + "\n");
         static void Try(HostSession s, string what, Action a) { try { a(); } catch (Exception e) { Note("!!! " + what + ": " + e); } Log(s, what); }
 
         [Fact]
         public void Explore()
         {
-            File.WriteAllText("/tmp/j7/out.txt", "");
+            if (Environment.GetEnvironmentVariable("J7") == null) return;
             using var session = TestApp.StartAtHome();
             var screen = session.Screen;
             screen.TypeInto("search Search", "Arco");
             screen.WaitUntil(() => screen.Render().Contains("PRODUCT"));
-            screen.Tap("row (p-arco.png) | Flush plate Arco | 2 articles");
+            Log(session, "home"); screen.Tap("Flush plate Arco | 2 articles");
             screen.Wait(1000);
             TestApp.CloseTutorial(session);
             Try(session, "fullscreen", () => { screen.Tap("tap Image <p-arco-2.png>"); });

@@ -46,6 +46,8 @@ namespace LandeRel.MyStuff
 
 		public Action<ProductDefinition> OnDeleteAction { get; set; }
 
+		public bool IsMultilineInfo => false;
+
 		public string StateImageSource => mBookmarkItem.GetStateImageSource();
 
 		/// <summary>

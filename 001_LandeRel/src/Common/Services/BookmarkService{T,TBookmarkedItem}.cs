@@ -98,6 +98,14 @@ namespace LandeRel.Common.Services
 
             foreach (var bookmarkedItem in mBookmarkedItems)
             {
+                // Marked cancelled first, so the cancelled callbacks do not finish it as offline
+                // available, and it resumes when the connection returns.
+                if (bookmarkedItem.BookmarkItemStatus == BookmarkItemStatus.Downloading)
+                {
+                    bookmarkedItem.BookmarkItemStatus = BookmarkItemStatus.DownloadCancelled;
+                    SaveBookmarkItem(GetSaveItemId(bookmarkedItem), bookmarkedItem);
+                }
+
                 CancelDownload(bookmarkedItem);
             }
         }
@@ -404,7 +412,7 @@ namespace LandeRel.Common.Services
         }
 
         /// <summary>
-        /// Local name is the URL's string hash plus its extension, e.g. a URL ending in ".png"
+        /// Local name is the URL's MD5 hash plus its extension, e.g. a URL ending in ".png"
         /// gives "&lt;hash&gt;.png"; with no extension the default is used, and null leaves none.
         /// </summary>
         protected string GetFileKey(string fileUrl, string defaultFileExtension)
@@ -420,9 +428,7 @@ namespace LandeRel.Common.Services
                 fileExtension = defaultFileExtension;
             }
 
-            // string.GetHashCode can differ between runs on some runtimes, which would make stored
-            // names not match again after a restart.
-            return fileUrl.GetHashCode() + fileExtension;
+            return fileUrl.GetLowerInvariantMd5Hash() + fileExtension;
         }
 
         private string GetRelativeStorageFileName(string id)

@@ -39,6 +39,14 @@ namespace LandeRel.Common.Views
             set => SetValue(CurrentPageProperty, value);
         }
 
+        /// <summary>
+        /// Back goes to the shown tab page first, so a page pushed inside a tab is popped, as in a TabbedPage.
+        /// </summary>
+        protected override bool OnBackButtonPressed()
+        {
+            return CurrentPage?.SendBackButtonPressed() == true || base.OnBackButtonPressed();
+        }
+
         private void OnItemsChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             if (CurrentPage == null)
