@@ -1,29 +1,78 @@
 // Stand-in for Xamarin.Forms' Android platform (Forms.Init on the phone): the platform hooks Forms needs, on this machine.
 using System;
+using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Threading.Tasks;
+using LandeRel.Common.Infrastructure;
+using Microsoft.AppCenter.Analytics;
+using Microsoft.AppCenter.Crashes;
+using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
 namespace LandeRel.Host
 {
     /// <summary>
-    /// The main (UI) thread: a queue pumped by the thread that owns it (the console loop or a test).
+    /// The main (UI) thread of one session: a thread of its own that runs the work queued for it. The driver (console loop
+    /// or test) waits for it to settle and hands it work with <see cref="Invoke{T}"/>; when the session ends it stops, and a
+    /// UI thread the app has blocked is left behind.
     /// </summary>
-    public sealed class UiThread : SynchronizationContext
+    public sealed class UiThread : SynchronizationContext, IDisposable
     {
         readonly BlockingCollection<(SendOrPostCallback cb, object st)> mQueue = new BlockingCollection<(SendOrPostCallback, object)>();
+        readonly CancellationTokenSource mEnd = new CancellationTokenSource();
+        readonly ConcurrentQueue<ExceptionDispatchInfo> mErrors = new ConcurrentQueue<ExceptionDispatchInfo>();   // thrown by queued work
+        readonly Thread mThread;
         int mRunning;   // async void methods (async commands and handlers) not yet finished
+        int mPending;   // work queued or running
+        long mQuietSince = Environment.TickCount64;   // when the last work ended
 
-        /// <summary>Managed id of the thread that created this UI thread.</summary>
-        public int Id { get; } = Environment.CurrentManagedThreadId;
+        /// <summary>Starts the thread.</summary>
+        public UiThread()
+        {
+            mThread = new Thread(Run) { IsBackground = true, Name = "UI thread" };
+            mThread.Start();
+        }
 
-        /// <summary>Queues work for the UI thread.</summary>
-        public override void Post(SendOrPostCallback cb, object st) => mQueue.Add((cb, st));
+        /// <summary>Managed id of the UI thread.</summary>
+        public int Id => mThread.ManagedThreadId;
+
+        /// <summary>Whether the caller runs on this UI thread.</summary>
+        public bool IsCurrent => Environment.CurrentManagedThreadId == Id;
+
+        /// <summary>Whether the session of this UI thread has ended.</summary>
+        public bool Ended => mQueue.IsAddingCompleted;
+
+        /// <summary>Longest wait in ms for the UI thread to take work handed to it (it is blocked after that).</summary>
+        public int TimeoutMs { get; set; } = 15000;
+
+        void Run()
+        {
+            SetSynchronizationContext(this);
+            try
+            {
+                foreach (var (cb, st) in mQueue.GetConsumingEnumerable(mEnd.Token))
+                {
+                    try { cb(st); }
+                    catch (Exception e) { mErrors.Enqueue(ExceptionDispatchInfo.Capture(e)); }
+                    finally { Volatile.Write(ref mQuietSince, Environment.TickCount64); Interlocked.Decrement(ref mPending); }
+                }
+            }
+            catch (OperationCanceledException) { }   // the session ended
+        }
+
+        /// <summary>Queues work for the UI thread (dropped once the session ended).</summary>
+        public override void Post(SendOrPostCallback cb, object st)
+        {
+            Interlocked.Increment(ref mPending);
+            try { mQueue.Add((cb, st)); }
+            catch (InvalidOperationException) { Interlocked.Decrement(ref mPending); }
+        }
 
         /// <summary>Queues work for the UI thread (Forms and await only post).</summary>
         public override void Send(SendOrPostCallback cb, object st) => Post(cb, st);
@@ -34,16 +83,53 @@ namespace LandeRel.Host
         /// <summary>An async void method finished.</summary>
         public override void OperationCompleted() => Interlocked.Decrement(ref mRunning);
 
+        /// <summary>Runs func on the UI thread and returns its result (at once on the UI thread itself); throws what it throws,
+        /// or TimeoutException when the UI thread does not get to it within <see cref="TimeoutMs"/>.</summary>
+        public T Invoke<T>(Func<T> func)
+        {
+            if (IsCurrent) return func();
+            if (Ended) throw new ObjectDisposedException(nameof(UiThread), "the session has ended");
+            T result = default;
+            ExceptionDispatchInfo error = null;
+            var done = new ManualResetEventSlim();
+            Post(_ => { try { result = func(); } catch (Exception e) { error = ExceptionDispatchInfo.Capture(e); } finally { done.Set(); } }, null);
+            if (!done.Wait(TimeoutMs))
+                throw new TimeoutException($"the UI thread is blocked: it took no work for {TimeoutMs} ms");
+            error?.Throw();
+            return result;
+        }
+
+        /// <summary>Runs action on the UI thread, as <see cref="Invoke{T}"/>.</summary>
+        public void Invoke(Action action) => Invoke(() => { action(); return 0; });
+
         /// <summary>
-        /// Runs queued work until the queue stays empty for idleMs and no async void method runs
-        /// (or those that run wait for the user), at most maxMs.
+        /// Waits (at most maxMs) until the UI thread has had no work for idleMs, no request of the app waits for its answer,
+        /// and no async void method runs (or those that run wait for the user, or nothing happened for a second). Throws
+        /// the first exception queued work threw.
         /// </summary>
         public void Pump(int idleMs = 30, int maxMs = 10000, Func<bool> waitingForUser = null)
         {
-            var deadline = DateTime.UtcNow.AddMilliseconds(maxMs);
-            while (DateTime.UtcNow < deadline)
-                if (mQueue.TryTake(out var w, idleMs)) w.cb(w.st);
-                else if (Volatile.Read(ref mRunning) == 0 || waitingForUser?.Invoke() == true) break;
+            var deadline = Environment.TickCount64 + maxMs;
+            while (!IsCurrent && Environment.TickCount64 < deadline)
+            {
+                ThrowError();
+                long quiet = Volatile.Read(ref mPending) == 0 ? Environment.TickCount64 - Volatile.Read(ref mQuietSince) : 0;
+                if (quiet >= idleMs && !Internet.Busy && (Volatile.Read(ref mRunning) == 0 || quiet >= 1000 || waitingForUser?.Invoke() == true)) break;
+                Thread.Sleep(5);
+            }
+            ThrowError();
+        }
+
+        void ThrowError()
+        {
+            if (mErrors.TryDequeue(out var error)) error.Throw();
+        }
+
+        /// <summary>Ends the UI thread after the work it runs (if that never ends, the thread is left behind); queued work is dropped.</summary>
+        public void Dispose()
+        {
+            mQueue.CompleteAdding();
+            mEnd.Cancel();
         }
     }
 
@@ -54,21 +140,45 @@ namespace LandeRel.Host
     public static class FormsPlatform
     {
         /// <summary>
-        /// Initialises Forms on the calling thread, which becomes the UI thread. Call again for a new App in the same
-        /// process: the previous application and its MessagingCenter subscriptions are dropped.
+        /// Starts a new UI thread and initialises Forms for it, as a new process would: the previous application, its
+        /// MessagingCenter subscriptions, popups and handlers of static events are dropped, static app state is reset.
         /// </summary>
         public static UiThread Init()
         {
+            Reset();
             var ui = new UiThread();
-            SynchronizationContext.SetSynchronizationContext(ui);
-            Application.ClearCurrent();
-            typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.NonPublic | BindingFlags.Static)?.Invoke(null, null);
             Device.PlatformServices = new PlatformServices(ui);
             Device.Info = new PhoneInfo();
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, SystemResources>();
             DependencyService.Register<IDeserializer, MemoryProperties>();
             return ui;
+        }
+
+        /// <summary>
+        /// Drops what outlives an app in this process but not on the phone: the current application, MessagingCenter
+        /// subscribers, popups, handlers of Essentials' static events, the text size, the cached online settings and
+        /// App Center's started state.
+        /// </summary>
+        public static void Reset()
+        {
+            const BindingFlags any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
+            static FieldInfo Field(Type type, string name) => type.GetField(name, any) ?? throw new MissingFieldException(type.Name, name);
+            Application.ClearCurrent();
+            typeof(MessagingCenter).GetMethod("ClearSubscribers", any).Invoke(null, null);
+            ((IList)Field(PopupNavigation.Instance.GetType(), "mPopupStack").GetValue(PopupNavigation.Instance)).Clear();
+            Field(typeof(Xamarin.Essentials.Connectivity), "ConnectivityChanged").SetValue(null, null);
+            Field(typeof(Xamarin.Essentials.DeviceDisplay), "MainDisplayInfoChanged").SetValue(null, null);
+            Field(typeof(FontSizeProvider), "mAdditionalIncrease").SetValue(FontSizeProvider.Instance, 0);
+            Field(typeof(FontSizeProvider), nameof(FontSizeProvider.PropertyChanged)).SetValue(FontSizeProvider.Instance, null);
+            Field(typeof(OnlineSettingsManager), "sSettings").SetValue(null, null);
+            foreach (var cache in new[] { "sMarketSettings", "sCatalogMarketSettings" })
+            {
+                var dictionary = (IDictionary)Field(typeof(OnlineSettingsManager), cache).GetValue(null);
+                lock (dictionary) dictionary.Clear();
+            }
+            Field(typeof(Analytics), "sStarted").SetValue(null, false);
+            Field(typeof(Crashes), "sStarted").SetValue(null, false);
         }
 
         sealed class PlatformServices : IPlatformServices
@@ -82,7 +192,7 @@ namespace LandeRel.Host
             public void StartTimer(TimeSpan interval, Func<bool> callback)
             {
                 Timer timer = null;
-                timer = new Timer(_ => mUi.Post(__ => { if (!callback()) timer.Dispose(); }, null), null, interval, interval);
+                timer = new Timer(_ => { if (mUi.Ended) timer.Dispose(); else mUi.Post(__ => { if (!callback()) timer.Dispose(); }, null); }, null, interval, interval);
             }
             public Ticker CreateTicker() => new InstantTicker();
             public Assembly[] GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies();

@@ -1,23 +1,25 @@
 // Stand-in for the phone's launch of the app (MainActivity.OnCreate on Android): Forms, the API stand-in, the App, the screen.
 using System;
 using System.IO;
-using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using ApiServer;
 using LandeRel.Resources;
-using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;
 
 namespace LandeRel.Host
 {
     /// <summary>
-    /// One run of the app on this machine: Forms initialised on the calling thread, app data in a data folder, the API
+    /// One run of the app on this machine: Forms initialised on a UI thread of its own, app data in a data folder, the API
     /// stand-in on 127.0.0.1, the real App created with this machine's device services, start and appearing sent.
-    /// Sessions run one at a time (Forms state is process-global); a new session replaces the previous one.
+    /// Sessions run one at a time (Forms state is process-global); a new session ends the previous one.
     /// </summary>
     public sealed class HostSession : IDisposable
     {
+        static HostSession sCurrent;
         readonly bool mOwnsApi;
+        UiThread mUi;
+        SynchronizationContext mDriverContext;
 
         HostSession(ApiStandIn api, bool ownsApi) { Api = api; mOwnsApi = ownsApi; }
 
@@ -39,33 +41,65 @@ namespace LandeRel.Host
         /// <summary>The folder of the app's data (preferences, files).</summary>
         public string DataDirectory => DesktopPlatform.DataDirectory;
 
+        /// <summary>The session's UI thread.</summary>
+        public UiThread UiThread => mUi;
+
         /// <summary>
         /// Starts the app with its data in dataDirectory (null: LANDEREL_DATA, else ./landerel-data; a new folder is a new
-        /// user). Uses the given API stand-in (start it where no UI thread is current, e.g. before the first session), or
-        /// starts one that the session stops on dispose.
+        /// user) on a new UI thread, as a new process on the phone. Uses the given API stand-in, or starts one that the
+        /// session stops on dispose. The calling thread (the driver) keeps going: its own calls into the app continue on
+        /// the UI thread after their first await, and what it posts to the main thread through Essentials runs there at once.
         /// </summary>
         public static HostSession Start(string dataDirectory = null, ApiStandIn api = null)
         {
-            var ui = FormsPlatform.Init();
-            foreach (var popup in PopupNavigation.Instance.PopupStack.ToList()) PopupNavigation.Instance.RemovePageAsync(popup, false);   // a new process has none
-            ui.Pump();
-            DesktopPlatform.MainThreadInvoker = action => ui.Post(_ => action(), null);   // Essentials' main thread is the UI thread
+            sCurrent?.Dispose();
             if (dataDirectory != null) DesktopPlatform.DataDirectory = Path.GetFullPath(dataDirectory);
             Directory.CreateDirectory(DesktopPlatform.DataDirectory);
-            // off the UI thread: its awaits must not wait for a UI thread that the app may block (.Result on a request)
-            var session = new HostSession(api ?? Task.Run(() => ApiStandIn.Start()).Result, api == null);
-            AppSettings.MobileAppsApiBaseUrl = session.Api.MobileAppsApiBaseUrl;
-            Internet.Start();   // outside addresses answer while online
-            session.App = new App(app => session.Devices.Register(app));
-            MarketManager.InitPreferences();   // its preferences belong to this App's container
-            session.Screen = new Screen(session.App, ui, session.Renderers);
-            session.Screen.Start();
-            return session;
+            lock (DesktopPlatform.Opened) DesktopPlatform.Opened.Clear();
+            lock (Internet.Requested) Internet.Requested.Clear();
+            // on a pool thread: the stand-in's awaits must not wait for a UI thread
+            var session = sCurrent = new HostSession(api ?? Task.Run(() => ApiStandIn.Start()).Result, api == null);
+            try
+            {
+                var ui = session.mUi = FormsPlatform.Init();
+                AppSettings.MobileAppsApiBaseUrl = session.Api.MobileAppsApiBaseUrl;
+                Internet.Start();   // outside addresses answer while online
+                int driver = Environment.CurrentManagedThreadId;
+                session.mDriverContext = SynchronizationContext.Current;
+                SynchronizationContext.SetSynchronizationContext(ui);
+                ui.TimeoutMs = 60000;   // the first App of a process loads for a while
+                session.App = ui.Invoke(() =>
+                {
+                    // Essentials' main thread is the UI thread; the driver's posts run there before it goes on
+                    DesktopPlatform.MainThreadInvoker = action => { if (Environment.CurrentManagedThreadId == driver) ui.Invoke(action); else ui.Post(_ => action(), null); };
+                    var app = new App(a => session.Devices.Register(a));
+                    MarketManager.InitPreferences();   // its preferences belong to this App's container
+                    return app;
+                });
+                session.Screen = new Screen(session.App, ui, session.Renderers);
+                session.Screen.Start();
+                ui.TimeoutMs = 15000;
+                return session;
+            }
+            catch
+            {
+                session.Dispose();
+                throw;
+            }
         }
 
-        /// <summary>Stops the API stand-in if this session started it.</summary>
+        /// <summary>
+        /// Ends the session: its UI thread stops (one the app has blocked is left behind), subscriptions and popups are
+        /// dropped; stops the API stand-in if this session started it.
+        /// </summary>
         public void Dispose()
         {
+            if (sCurrent != this) return;
+            sCurrent = null;
+            if (mUi != null && SynchronizationContext.Current == mUi) SynchronizationContext.SetSynchronizationContext(mDriverContext);
+            DesktopPlatform.MainThreadInvoker = null;
+            mUi?.Dispose();
+            FormsPlatform.Reset();
             if (mOwnsApi) Api.Dispose();
         }
     }

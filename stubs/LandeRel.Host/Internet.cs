@@ -3,6 +3,7 @@
 // this machine with 200 and an empty page, as a reachable site answers. Requests to this machine (the API stand-in) and
 // every request while the phone is offline go their own way.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Net;
@@ -18,8 +19,22 @@ namespace LandeRel.Host
     {
         static string sBaseUrl;
 
+        static readonly ConcurrentDictionary<object, long> sInFlight = new ConcurrentDictionary<object, long>();   // request id -> when sent
+
         /// <summary>Every outside URL the app requested while online, in order.</summary>
         public static List<string> Requested { get; } = new List<string>();
+
+        /// <summary>Whether a request sent in the last 5 seconds still waits for its answer (older ones count as hung).</summary>
+        public static bool Busy
+        {
+            get
+            {
+                foreach (var request in sInFlight)
+                    if (Environment.TickCount64 - request.Value < 5000) return true;
+                    else sInFlight.TryRemove(request.Key, out _);
+                return false;
+            }
+        }
 
         /// <summary>Starts answering outside requests (once a process).</summary>
         public static void Start()
@@ -45,8 +60,20 @@ namespace LandeRel.Host
             DiagnosticListener.AllListeners.Subscribe(new Observer<DiagnosticListener>(source =>
             {
                 if (source.Name == "HttpHandlerDiagnosticListener")
-                    source.Subscribe(new Observer<KeyValuePair<string, object>>(Redirect), name => name == "System.Net.Http.Request");
+                    source.Subscribe(new Observer<KeyValuePair<string, object>>(Track), name => name == "System.Net.Http.Request" || name == "System.Net.Http.Response");
             }));
+        }
+
+        /// <summary>Keeps the requests that wait for their answers; redirects outside requests.</summary>
+        static void Track(KeyValuePair<string, object> e)
+        {
+            var id = e.Value?.GetType().GetProperty("LoggingRequestId")?.GetValue(e.Value) ?? "";
+            if (e.Key == "System.Net.Http.Response") sInFlight.TryRemove(id, out _);
+            else
+            {
+                sInFlight[id] = Environment.TickCount64;
+                Redirect(e);
+            }
         }
 
         /// <summary>Sends an outside request to this machine while the phone is online.</summary>

@@ -39,6 +39,7 @@ namespace LandeRel.Host
             {
                 session.Devices.Gallery.ChooseFile = () => Ask("gallery");
                 session.Renderers.ChooseCameraFile = () => Ask("camera");
+                session.UiThread.TimeoutMs = System.Threading.Timeout.Infinite;   // the UI thread waits for the person's answers
                 var screen = session.Screen;
                 Console.WriteLine($"LandeRel on this machine. Data: {session.DataDirectory}  API: {session.Api.BaseUrl}  ('?' for help)");
                 Show(screen);

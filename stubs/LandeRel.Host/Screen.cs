@@ -61,38 +61,43 @@ namespace LandeRel.Host
         /// <summary>Sends start to the application, then shows its first page (appearing), as the phone does at launch.</summary>
         public void Start()
         {
-            mApp.SendStart();
+            mUi.Invoke(mApp.SendStart);
             Settle();
         }
 
         /// <summary>
-        /// Runs the main thread until it is idle, then does what the platform does: appearing/disappearing of the pages that
-        /// came and went, and renderers for the views that came.
+        /// Waits (at most maxMs) until the main thread is idle, then does what the platform does: appearing/disappearing of
+        /// the pages that came and went, and renderers for the views that came.
         /// </summary>
-        public void Settle(int idleMs = 30)
+        public void Settle(int idleMs = 30, int maxMs = 10000)
         {
+            var deadline = Environment.TickCount64 + maxMs;
             for (int round = 0; round < 10; round++)
             {
-                mUi.Pump(idleMs, waitingForUser: () => mDialogs.Count > 0);
-                var now = ShownPages();
-                foreach (var page in now) mRenderers.AttachAll(page);
-                if (now.SequenceEqual(mShown)) break;
-                foreach (var page in Enumerable.Reverse(mShown).Except(now)) page.SendDisappearing();
-                foreach (var page in now.Except(mShown)) { page.IsPlatformEnabled = true; page.SendAppearing(); }   // enabled: queued alerts go out
-                mShown = now;
+                mUi.Pump(idleMs, (int)Math.Max(0, deadline - Environment.TickCount64), () => mDialogs.Count > 0 || PopupNavigation.Instance.PopupStack.Count > 0);
+                if (!mUi.Invoke(() =>
+                {
+                    var now = ShownPages();
+                    foreach (var page in now) mRenderers.AttachAll(page);
+                    if (now.SequenceEqual(mShown)) return false;
+                    foreach (var page in Enumerable.Reverse(mShown).Except(now)) page.SendDisappearing();
+                    foreach (var page in now.Except(mShown)) { page.IsPlatformEnabled = true; page.SendAppearing(); }   // enabled: queued alerts go out
+                    mShown = now;
+                    return true;
+                })) break;
             }
         }
 
-        /// <summary>Runs the main thread until the condition holds (true) or the time is up (false).</summary>
+        /// <summary>Lets the main thread run until the condition holds (true) or the time is up (false).</summary>
         public bool WaitUntil(Func<bool> condition, int timeoutMs = 10000)
         {
-            var deadline = DateTime.UtcNow.AddMilliseconds(timeoutMs);
+            var deadline = Environment.TickCount64 + timeoutMs;
             while (true)
             {
-                Settle();
+                Settle(maxMs: (int)Math.Max(100, deadline - Environment.TickCount64));
                 if (condition()) return true;
-                if (DateTime.UtcNow > deadline) return false;
-                mUi.Pump(50, 50);
+                if (Environment.TickCount64 > deadline) return false;
+                System.Threading.Thread.Sleep(20);
             }
         }
 
@@ -100,7 +105,7 @@ namespace LandeRel.Host
         public void Wait(int ms) => WaitUntil(() => false, ms);
 
         /// <summary>Popups on screen, bottom first.</summary>
-        public IReadOnlyList<PopupPage> Popups => PopupNavigation.Instance.PopupStack.ToList();
+        public IReadOnlyList<PopupPage> Popups => mUi.Invoke(() => PopupNavigation.Instance.PopupStack.ToList());
 
         /// <summary>The page under the popups: the top modal page (a popup shown as modal does not count) or the main page.</summary>
         Page RootPage => mApp.MainPage?.Navigation.ModalStack.LastOrDefault(p => !(p is PopupPage)) ?? mApp.MainPage;
@@ -128,7 +133,7 @@ namespace LandeRel.Host
         List<Page> ShownPages() => PageChain().Concat(Popups).ToList();
 
         /// <summary>The page the user looks at: the top popup, else the current page of the page chain.</summary>
-        public Page CurrentPage => (Page)Popups.LastOrDefault() ?? PageChain().LastOrDefault();
+        public Page CurrentPage => mUi.Invoke(() => (Page)Popups.LastOrDefault() ?? PageChain().LastOrDefault());
 
         #endregion
 
@@ -141,6 +146,11 @@ namespace LandeRel.Host
         public string Render()
         {
             Settle();
+            return mUi.Invoke(Draw);
+        }
+
+        string Draw()
+        {
             mTargets.Clear();
             var sb = new StringBuilder();
             var popup = Popups.LastOrDefault();
@@ -402,7 +412,7 @@ namespace LandeRel.Host
         }
 
         /// <summary>Taps target n of the last render, then settles.</summary>
-        public void Tap(int n) { Target(n).tap(); Settle(); }
+        public void Tap(int n) { mUi.Invoke(() => Target(n).tap()); Settle(); }
 
         /// <summary>Renders, then taps the first target whose description contains the text.</summary>
         public void Tap(string text) => Tap(FindOrThrow(text));
@@ -410,8 +420,11 @@ namespace LandeRel.Host
         /// <summary>Types text into target n of the last render (entry, search bar, editor, prompt; a picker takes an index).</summary>
         public void TypeInto(int n, string text)
         {
-            var target = Target(n);
-            (target.type ?? throw new InvalidOperationException(target.what + " takes no text"))(text);
+            mUi.Invoke(() =>
+            {
+                var target = Target(n);
+                (target.type ?? throw new InvalidOperationException(target.what + " takes no text"))(text);
+            });
             Settle();
         }
 
@@ -419,15 +432,18 @@ namespace LandeRel.Host
         public void TypeInto(string what, string text) => TypeInto(FindOrThrow(what), text);
 
         /// <summary>Whether a dialog (alert, action sheet, prompt) is open.</summary>
-        public bool HasDialog => mDialogs.Count > 0;
+        public bool HasDialog => mUi.Invoke(() => mDialogs.Count > 0);
 
         /// <summary>Answers the open dialog with the button of that text.</summary>
         public void Answer(string button)
         {
-            var d = mDialogs.LastOrDefault() ?? throw new InvalidOperationException("no dialog is open");
-            int i = Array.FindIndex(d.Buttons, b => string.Equals(b, button, StringComparison.OrdinalIgnoreCase));
-            if (i < 0) throw new InvalidOperationException($"the dialog has no button \"{button}\": {string.Join(", ", d.Buttons)}");
-            Close(d, i, null);
+            mUi.Invoke(() =>
+            {
+                var d = mDialogs.LastOrDefault() ?? throw new InvalidOperationException("no dialog is open");
+                int i = Array.FindIndex(d.Buttons, b => string.Equals(b, button, StringComparison.OrdinalIgnoreCase));
+                if (i < 0) throw new InvalidOperationException($"the dialog has no button \"{button}\": {string.Join(", ", d.Buttons)}");
+                Close(d, i, null);
+            });
             Settle();
         }
 
@@ -439,13 +455,16 @@ namespace LandeRel.Host
         public bool Back()
         {
             bool handled = true;
-            if (mDialogs.Count > 0)
+            mUi.Invoke(() =>
             {
-                var d = mDialogs.Last();
-                mDialogs.Remove(d);
-                d.Cancel();
-            }
-            else Popup.SendBackPressed(() => handled = RootPage?.SendBackButtonPressed() ?? false);   // as MainActivity.OnBackPressed
+                if (mDialogs.Count > 0)
+                {
+                    var d = mDialogs.Last();
+                    mDialogs.Remove(d);
+                    d.Cancel();
+                }
+                else Popup.SendBackPressed(() => handled = RootPage?.SendBackButtonPressed() ?? false);   // as MainActivity.OnBackPressed
+            });
             Settle();
             return handled;
         }

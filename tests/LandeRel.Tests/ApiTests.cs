@@ -25,6 +25,7 @@ namespace LandeRel.Tests
         /// <summary>Runs an async call off the UI thread (whose context only the screen pumps) and waits for it.</summary>
         static T Run<T>(Func<Task<T>> call) => Task.Run(call).GetAwaiter().GetResult();
 
+        static object Dbg(Xamarin.Forms.Element e) => e.BindingContext is LandeRel.Home.HomeTabViewModel ? e.BindingContext : ((Xamarin.Forms.IElementController)e).LogicalChildren.Select(Dbg).FirstOrDefault(x => x != null);
         static string Market => MarketManager.CurrentMarketCode;
 
         [Fact]
@@ -37,7 +38,8 @@ namespace LandeRel.Tests
             Assert.DoesNotContain("Flush plate Arco", home);
 
             session.Screen.TypeInto("search Search products", "arco");
-            Assert.True(session.Screen.WaitUntil(() => session.Screen.Render().Contains("Flush plate Arco")), session.Screen.Text);
+            var ok = session.Screen.WaitUntil(() => session.Screen.Render().Contains("Flush plate Arco"));
+            if (!ok) { dynamic vm = Dbg(session.Screen.CurrentPage); Assert.True(ok, $"DBG text={vm.SearchText} visible={vm.SearchResultsVisible} refreshing={vm.IsRefreshing} err={vm.HasError} n={vm.CurrentSearchResults.Count} mode={vm.CurrentSearchMode} " + session.Screen.Text); }
         }
 
         [Fact]

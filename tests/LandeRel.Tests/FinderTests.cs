@@ -63,6 +63,17 @@ namespace LandeRel.Tests
             return (T)screen.CurrentPage;
         }
 
+        /// <summary>Waits until the screen (its tutorial closed) shows the text.</summary>
+        static void WaitForText(HostSession session, string text)
+        {
+            var screen = session.Screen;
+            Assert.True(screen.WaitUntil(() =>
+            {
+                while (screen.Popups.Count > 0) screen.Back();
+                return screen.Render().Contains(text);
+            }), text + " not in " + screen.Text);
+        }
+
         /// <summary>Presses Back until the page shown is one the condition accepts.</summary>
         static void BackTo(HostSession session, Func<Page, bool> condition)
         {
@@ -129,7 +140,7 @@ namespace LandeRel.Tests
             screen.Tap("Continue");
             foreach (var row in new[] { "2005 - today", "14 cm", "3/8\"", "22 cm" })
             {
-                Assert.True(screen.WaitUntil(() => screen.Render().Contains(row)), row + " not in " + screen.Text);
+                WaitForText(session, row);
                 screen.Tap(row);
                 screen.Tap("Continue");
             }
@@ -169,7 +180,7 @@ namespace LandeRel.Tests
             var advisor = WaitFor<CalculatorPage>(session);
             Assert.EndsWith("/catalog-svc/pages/ura.html?ufcimage=urinal-pura.png", ((CalculatorViewModel)advisor.BindingContext).Url);
             // an article link in the advisor (the phone's web view client hands over its article number)
-            ((CalculatorViewModel)advisor.BindingContext).OpenArticleCommand.Execute("116.025.00.1");
+            session.UiThread.Invoke(() => ((CalculatorViewModel)advisor.BindingContext).OpenArticleCommand.Execute("116.025.00.1"));
             Assert.Equal("Urinal control Pura", ((ProductPageViewModel)WaitFor<ProductPage>(session).BindingContext).Name);
         }
 
@@ -182,9 +193,9 @@ namespace LandeRel.Tests
                 TestApp.CloseTutorial(session);
                 session.Screen.Tap("Product finder");
                 WaitFor<ChooserPage>(session);
-                Assert.Contains("No internet connection", session.Screen.Render());
+                WaitForText(session, "No internet connection");
                 DesktopPlatform.SetNetworkAccess(NetworkAccess.Internet);
-                Assert.True(session.Screen.WaitUntil(() => session.Screen.Render().Contains("Urinal controls")), session.Screen.Text);
+                WaitForText(session, "Urinal controls");
             }
 
             // the spare-parts API failing (the app's own switch for trying its error handling)
@@ -194,16 +205,15 @@ namespace LandeRel.Tests
             {
                 failing.Screen.Tap("Product finder");
                 WaitFor<ChooserPage>(failing);
-                Assert.Contains("Something went wrong", failing.Screen.Render());
+                WaitForText(failing, "Something went wrong");
                 failing.Screen.Tap("Retry");   // still failing
-                Assert.DoesNotContain("Cisterns", failing.Screen.Render());
+                WaitForText(failing, "Something went wrong");
             }
             finally { AppSettings.IsSparePartsApiBroken = false; }
             failing.Screen.Tap("Retry");
-            Assert.DoesNotContain("Something went wrong", failing.Screen.Render());
-            Assert.Contains("Cisterns", failing.Screen.Text);
+            WaitForText(failing, "Cisterns");
+            Assert.DoesNotContain("Something went wrong", failing.Screen.Text);
         }
-
 
         [Fact]
         public void ShutterUploadsThePhotoAtTheConnectionsQualityAndOpensThePredictedModelsFirst()
@@ -234,7 +244,7 @@ namespace LandeRel.Tests
             session.Devices.Gallery.ChooseFile = () => null;
             session.Screen.Tap("icon_gallery");
             Assert.True(viewModel.ShowCamera);
-            Assert.Contains("Point the camera at the product", session.Screen.Render());
+            WaitForText(session, "Point the camera at the product");
 
             session.Devices.Gallery.ChooseFile = () => DataFile("cistern-alta.png");
             session.Screen.Tap("icon_gallery");
@@ -250,11 +260,11 @@ namespace LandeRel.Tests
             File.WriteAllBytes(noModel, Enumerable.Repeat((byte)'A', 1000).ToArray());   // bytes like no model's picture
             session.Renderers.ChooseCameraFile = () => noModel;
             screen.Tap("icon_camera");
-            Assert.True(screen.WaitUntil(() => screen.Render().Contains("Product not recognised")), screen.Text);
+            WaitForText(session, "Product not recognised");
             screen.Tap("Try again");
-            Assert.Contains("Point the camera at the product", screen.Render());
+            WaitForText(session, "Point the camera at the product");
             screen.Tap("icon_camera");
-            Assert.True(screen.WaitUntil(() => screen.Render().Contains("Product not recognised")), screen.Text);
+            WaitForText(session, "Product not recognised");
             screen.Tap("Identify manually");
             Assert.Equal(4, Items(WaitFor<FinderPage>(session)).Length);
 
@@ -264,12 +274,12 @@ namespace LandeRel.Tests
             try
             {
                 screen.Tap("icon_camera");
-                Assert.True(screen.WaitUntil(() => screen.Render().Contains("Image recognition is currently unavailable")), screen.Text);
+                WaitForText(session, "Image recognition is currently unavailable");
             }
             finally { AppSettings.IsImageRecognitionApiBroken = false; }
             Assert.Contains("IDENTIFY MANUALLY", screen.Text);
             screen.Tap("TRY AGAIN");
-            Assert.Contains("Point the camera at the product", screen.Render());
+            WaitForText(session, "Point the camera at the product");
         }
 
         /// <summary>The app's recognition service, keeping what the service answered to each choice sent back.</summary>
@@ -320,7 +330,7 @@ namespace LandeRel.Tests
 
             Scan(BarcodeFile(session, BarcodeFormat.EAN_13, "402541699999"));
             WaitFor<NothingFoundPage>(session);
-            Assert.Contains("Barcode not found", screen.Render());
+            WaitForText(session, "Barcode not found");
             screen.Tap("icon_product_identifier");
             WaitFor<ChooserPage>(session);
 

@@ -33,15 +33,27 @@ namespace LandeRel.Tests
         static System.Collections.Generic.IEnumerable<Element> Descendants(Element element) =>
             new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
 
+        /// <summary>
+        /// Types into Home's search bar as a user does: a tap focuses it (which clears it), then the text comes. (The screen's
+        /// typing focuses and types at once, and the two text changes race on their way to the view model.)
+        /// </summary>
+        static void TypeOnHome(Host.HostSession session, string text)
+        {
+            LandeRelSearchBar Bar() => Descendants(session.Screen.CurrentPage).OfType<LandeRelSearchBar>().First();
+            session.UiThread.Invoke(() => ((IElementController)Bar()).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true));
+            session.Screen.Wait(300);
+            session.UiThread.Invoke(() => ((IElementController)Bar()).SetValueFromRenderer(Xamarin.Forms.SearchBar.TextProperty, text));
+        }
+
         [Fact]
         public void ASuggestionOpensItsPageAndHomeThenListsItAsRecent()
         {
             using var session = TestApp.StartAtHome();
             Assert.DoesNotContain("Recently viewed", session.Screen.Render());
-            session.Screen.TypeInto(SearchBar, "pro_100");   // all 9 products: suggestions show 5 of them
+            TypeOnHome(session, "pro_100");   // all 9 products: suggestions show 5 of them
             Assert.True(Shows(session, "| PRODUCT"), session.Screen.Text);
             Assert.Equal(5, session.Screen.Targets.Count(t => t.EndsWith("| PRODUCT")));
-            session.Screen.TypeInto(SearchBar, "flush plate");
+            TypeOnHome(session, "flush plate");
             Assert.True(Shows(session, "Actuator mechanism"), session.Screen.Text);
             session.Screen.Tap("Actuator mechanism");
             Assert.True(Shows(session, "(SparePartsPage)"), session.Screen.Text);
@@ -58,16 +70,20 @@ namespace LandeRel.Tests
         public void HomeSearchRunsInTheSearchTabAndItsCancelReturnsHome()
         {
             using var session = TestApp.StartAtHome();
-            Search(session, "flush plate");
-            TestApp.CloseTutorial(session);
+            TypeOnHome(session, "flush plate");
+            Assert.True(Shows(session, "Actuator mechanism"), session.Screen.Text);
+            session.Screen.Tap(SearchBar);
             Assert.True(Shows(session, "5 Results"), session.Screen.Text);
             Assert.Contains("(NavigationContentPage/SearchTab)", session.Screen.Text);
 
             // the search bar's close icon, as its renderer handles it
-            var bar = Descendants(session.Screen.CurrentPage).OfType<LandeRelSearchBar>().First();
-            bar.Text = string.Empty;
-            bar.Unfocus();
-            bar.BackCommand.Execute(null);
+            session.UiThread.Invoke(() =>
+            {
+                var bar = Descendants(session.Screen.CurrentPage).OfType<LandeRelSearchBar>().First();
+                bar.Text = string.Empty;
+                bar.Unfocus();
+                bar.BackCommand.Execute(null);
+            });
             TestApp.CloseTutorial(session);
             var home = session.Screen.Render();
             Assert.Contains("(NavigationContentPage/HomeTab)", home);
@@ -88,8 +104,6 @@ namespace LandeRel.Tests
                 Assert.True(Shows(session, "Web catalogue"), session.Screen.Text);
                 Assert.Contains("BROWSE CATALOGUE", session.Screen.Text);
                 session.Screen.Tap("toolbar <icon_close_dark>");
-
-                DesktopPlatform.Opened.Clear();
                 session.Screen.Tap("tap (cover_webcatalog) | (icon_nav_collections) | Web catalogue");
                 Assert.True(session.Screen.WaitUntil(() => DesktopPlatform.Opened.Any(), 3000));
                 Assert.Contains("/catalog-svc/pages/webcatalog.html?market=en-GB", DesktopPlatform.Opened.Single());
@@ -164,8 +178,6 @@ namespace LandeRel.Tests
             session.Screen.Tap("Documents | 2 PDF");
             Assert.True(Shows(session, "Price list bathroom systems"), session.Screen.Text);
             Assert.Contains("(CatalogDocumentsPage)", session.Screen.Text);
-
-            DesktopPlatform.Opened.Clear();
             session.Screen.Tap("tap (icon_pdf) | Bathroom systems brochure");
             Assert.True(session.Screen.WaitUntil(() => DesktopPlatform.Opened.Any(), 3000));
             Assert.EndsWith("/catalog-data/files/brochure-bath.pdf", DesktopPlatform.Opened.Single());
@@ -189,6 +201,7 @@ namespace LandeRel.Tests
 
             session.Screen.Tap("row (p-vela.png) | Flush plate Vela | (icon_pdf)");
             Assert.True(Shows(session, "(ProductPage)"), session.Screen.Text);
+            Assert.Contains("tap: KnowHowItemView", session.Screen.Text);   // on its know-how tab
             Assert.Contains("Installation instructions Vela", session.Screen.Text);
         }
 

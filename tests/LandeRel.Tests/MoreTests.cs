@@ -1,5 +1,6 @@
 // More-tab jobs (rows, market change, support, app hub, live chat, tutorial reset), the Tools tab and analytics.
 using System.Linq;
+using LandeRel.Common.Models;
 using LandeRel.Common.Models.CatalogApi;
 using LandeRel.Common.Services;
 using LandeRel.Host;
@@ -52,6 +53,8 @@ namespace LandeRel.Tests
             var screen = session.Screen;
             var bookmarks = session.App.Services.GetService<IBookmarkService>();
             bookmarks.ProductSaveItems.Save(new BookmarkItem<ProductDefinition>(new ProductDefinition { ProductId = "p1", Key = "p1", Name = "Tap" }));
+            var recent = session.App.Services.GetService<IRecentSearchService>();
+            recent.SaveItem(new RecentSearchItem { SearchResultType = SearchResultTypes.Product, Key = "p1" });
 
             screen.Tap("Country");
             screen.Tap("Schweiz / Suisse");
@@ -62,6 +65,7 @@ namespace LandeRel.Tests
 
             Assert.Equal("fr-CH", MarketManager.CurrentMarketCode);
             Assert.False(bookmarks.AnyBookmarkedItems());
+            Assert.Empty(recent.GetRecentItems());
             Assert.Contains("https://example.com/ch-fr/support", session.App.Services.GetService<ISupportService>().GetSupportItems().Select(i => i.Data));
             var text = screen.Render();
             Assert.Contains("(NavigationContentPage/MoreTab)", text);   // not the country page again

@@ -1,5 +1,6 @@
 // My stuff jobs: bookmarks from the pages listed per tab and market, offline copies per tab, opening a bookmark online /
 // offline / neither, the row menu, downloads across a connection drop, market change and first selection, old versions.
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -25,15 +26,15 @@ namespace LandeRel.Tests
         /// <summary>Runs the screen until it shows the text, closing the tutorial popups that come up meanwhile.</summary>
         static bool Shows(HostSession session, string text, int ms = 5000) => session.Screen.WaitUntil(() =>
         {
-            if (!PopupNavigation.Instance.PopupStack.Any()) return session.Screen.Render().Contains(text);
+            if (!PopupNavigation.Instance.PopupStack.Any() || session.Screen.HasDialog) return session.Screen.Render().Contains(text);
             session.Screen.Back();
             return false;
         }, ms);
 
-        /// <summary>Closes the tutorial popups that are shown or come up within half a second.</summary>
+        /// <summary>Closes the tutorial popups that are shown or come up within 0.3 s.</summary>
         static void Calm(HostSession session)
         {
-            while (!session.Screen.HasDialog && session.Screen.WaitUntil(() => PopupNavigation.Instance.PopupStack.Any(), 500)) session.Screen.Back();
+            while (!session.Screen.HasDialog && session.Screen.WaitUntil(() => PopupNavigation.Instance.PopupStack.Any(), 300)) session.Screen.Back();
         }
 
         /// <summary>Taps the target (after closing a shown tutorial), then closes the tutorial it may bring.</summary>
@@ -58,15 +59,15 @@ namespace LandeRel.Tests
             Calm(session);
         }
 
-        /// <summary>Taps the n-th (0-based) target whose description contains the text.</summary>
+        /// <summary>Taps the n-th (0-based) target of that description.</summary>
         static void TapNth(HostSession session, string text, int n)
         {
             Calm(session);
             session.Screen.Render();
-            session.Screen.Tap(session.Screen.Targets.Select((t, i) => (t, i)).Where(x => x.t.Contains(text)).ElementAt(n).i + 1);
+            session.Screen.Tap(session.Screen.Targets.Select((t, i) => (t, i)).Where(x => x.t == text).ElementAt(n).i + 1);
         }
 
-        static string Folder(HostSession session, string market = "en-GB") => Path.Combine(session.DataDirectory, "files", "bookmark", market);
+        static string Folder(HostSession session) => Path.Combine(session.DataDirectory, "files", "bookmark", "en-GB");
 
         /// <summary>Bookmarks the product of the API as its page's Bookmark item does.</summary>
         static BookmarkItem<ProductDefinition> BookmarkProduct(string key, string name = null)
@@ -76,6 +77,20 @@ namespace LandeRel.Tests
             var item = new BookmarkItem<ProductDefinition>(product);
             Bookmarks.ProductSaveItems.Save(item);
             return item;
+        }
+
+        /// <summary>Starts the app in the phone stand-in host (a new process) on the data folder, runs the commands, quits.</summary>
+        static string RunHost(string data, params string[] commands)
+        {
+            var start = new ProcessStartInfo(Path.Combine(System.AppContext.BaseDirectory, "LandeRel.Host"), $"--data \"{data}\"")
+            {
+                RedirectStandardInput = true, RedirectStandardOutput = true
+            };
+            using var host = Process.Start(start);
+            host.StandardInput.Write(string.Join("\n", commands.Append("q")) + "\n");
+            var output = host.StandardOutput.ReadToEnd();
+            host.WaitForExit();
+            return output;
         }
 
         [Fact]
@@ -88,9 +103,9 @@ namespace LandeRel.Tests
             Go(session, "Flush plate Arco | 2 articles");
             Go(session, "toolbar Bookmark");
             Go(session, "Know-how");
-            TapNth(session, "(icon_ellipsis)", 0);
+            TapNth(session, "tap (icon_ellipsis)", 0);
             Answer(session, "BOOKMARK");   // the document
-            TapNth(session, "(icon_ellipsis)", 1);
+            TapNth(session, "tap (icon_ellipsis)", 1);
             Answer(session, "BOOKMARK");   // the first video
             Go(session, "Spare parts");
             Go(session, "icon_arrow_right");
@@ -170,6 +185,11 @@ namespace LandeRel.Tests
                     AppSettings.IsCatalogApiBroken = false;
                 }
             }
+
+            // a start in a new process (hash codes of strings differ per process) finds the copy's files too
+            var output = RunHost(data, "offline", "b", "b", "b", "icon_profile", "b", "b", "r");
+            var image = Regex.Matches(output, @"row: \((/[^)]+)\) \| Flush plate Arco").Last().Groups[1].Value;
+            Assert.True(File.Exists(image), output);
         }
 
         [Fact]
@@ -204,7 +224,7 @@ namespace LandeRel.Tests
             var screen = session.Screen;
             BookmarkProduct("PRO_10001");
             Go(session, "icon_profile");
-            string Menu() { Go(session, "(icon_ellipsis)"); return screen.Render(); }
+            string Menu() { Go(session, "tap (icon_"); return screen.Render(); }
 
             Assert.Contains("AVAILABLE OFFLINE", Menu());
             Assert.DoesNotContain("REMOVE OFFLINE DATA", screen.Text);
@@ -280,7 +300,7 @@ namespace LandeRel.Tests
                 Go(session, "toolbar ");
             }
             ChooseCountry("Deutschland");
-            Assert.Contains("ALERT : " + Strings.RemovedBookmarksAlert, screen.Render());
+            Assert.True(Shows(session, "ALERT : " + Strings.RemovedBookmarksAlert), screen.Text);
             Answer(session, "OK");
             Go(session, "icon_profile");
             Assert.Contains(Strings.CategoriesNoContent, screen.Render());

@@ -1,7 +1,9 @@
 // scratch (jobs7)
 using System;
 using System.IO;
+using System.Linq;
 using LandeRel.Host;
+using LandeRel.Search.Product;
 using Xunit;
 
 namespace LandeRel.Tests
@@ -12,6 +14,13 @@ namespace LandeRel.Tests
         static void Log(HostSession s, string what) => File.AppendAllText(sOut, "### " + what + "\n" + s.Screen.Render());
         static void Note(string t) => File.AppendAllText(sOut, t + "\n");
         static void Try(HostSession s, string what, Action a) { try { a(); } catch (Exception e) { Note("!!! " + what + ": " + e); } Log(s, what); }
+        static void TapT(Screen screen, string start, int nth = 0)
+        {
+            screen.Render();
+            var t = screen.Targets.Select((d, i) => (d, i)).Where(x => x.d.StartsWith(start)).ElementAt(nth);
+            screen.Tap(t.i + 1);
+        }
+        static void Ready(HostSession s) { s.Screen.WaitUntil(() => s.Screen.CurrentPage is ProductPage || s.Screen.CurrentPage is LandeRel.SpareParts.SparePartsPage); s.Screen.Wait(300); TestApp.CloseTutorial(s); }
 
         [Fact]
         public void Explore()
@@ -21,30 +30,32 @@ namespace LandeRel.Tests
             var screen = session.Screen;
             screen.TypeInto("search Search", "Arco");
             screen.WaitUntil(() => screen.Render().Contains("PRODUCT"));
-            Log(session, "home"); screen.Tap("Flush plate Arco | 2 articles");
-            screen.Wait(1000);
-            TestApp.CloseTutorial(session);
-            Try(session, "fullscreen", () => { screen.Tap("tap Image <p-arco-2.png>"); });
-            Try(session, "close", () => { screen.Tap("button CloseButton"); TestApp.CloseTutorial(session); });
+            screen.Tap("Flush plate Arco | 2 articles");
+            Ready(session);
+            Try(session, "fullscreen", () => TapT(screen, "tap (p-arco-2.png)"));
+            Try(session, "close", () => { TapT(screen, "button icon_close_dark", 1); Ready(session); });
             Try(session, "text size", () => screen.Tap("toolbar <icon_textsize>"));
+            Try(session, "bigger", () => TapT(screen, "tap (icon_smallertext", 2));
             Note("size " + LandeRel.Common.Infrastructure.FontSizeProvider.Instance.SectionContentSize);
-            Try(session, "bigger", () => screen.Tap(screen.Find("tap BoxView") + 1));
+            Try(session, "smaller", () => TapT(screen, "tap (icon_smallertext", 1));
             Note("size " + LandeRel.Common.Infrastructure.FontSizeProvider.Instance.SectionContentSize);
-            Try(session, "outside", () => screen.Tap("tap: StackLayout"));
-            Try(session, "bookmark", () => screen.Tap("toolbar Bookmark"));
-            Try(session, "share", () => screen.Tap("toolbar Share"));
-            Note("shared: " + string.Join(",", session.Devices.Share.SharedLinks));
-            Try(session, "datasheet", () => { screen.Tap("toolbar View data sheet"); screen.Wait(1500); });
-            Try(session, "back", () => { screen.Back(); TestApp.CloseTutorial(session); });
+            Try(session, "outside", () => TapT(screen, "tap (icon_smallertext", 0));
             Try(session, "know-how tab", () => { screen.Tap("Know-how"); screen.Wait(500); TestApp.CloseTutorial(session); });
-            Try(session, "doc", () => { screen.Tap("tap: KnowHowItemView"); screen.Wait(1500); });
-            Try(session, "back", () => { screen.Back(); TestApp.CloseTutorial(session); });
-            Try(session, "video", () => { screen.Tap(screen.Find("tap: KnowHowItemView") + 2); screen.Wait(1500); });
+            Note(string.Join("\n", screen.Targets));
+            Try(session, "doc", () => { TapT(screen, "tap (icon_pdf) | Flush plate Arco"); screen.Wait(1500); });
+            Try(session, "back", () => { screen.Back(); Ready(session); });
+            Try(session, "video", () => { TapT(screen, "tap (icon_video)"); screen.Wait(1500); });
             Note("internet: " + string.Join(",", Internet.Requested));
-            Try(session, "back", () => { screen.Back(); TestApp.CloseTutorial(session); });
-            Try(session, "ellipsis", () => { screen.Tap("tap: (icon_ellipsis)"); });
+            Try(session, "back", () => { screen.Back(); Ready(session); });
+            Try(session, "ellipsis", () => { TapT(screen, "tap (icon_ellipsis)"); });
+            Try(session, "save", () => { screen.Answer("BOOKMARK"); });
+            Try(session, "ellipsis video", () => { TapT(screen, "tap (icon_ellipsis)", 1); });
+            Try(session, "share video", () => { screen.Answer("SHARE"); Note("shared: " + string.Join(",", session.Devices.Share.SharedLinks)); });
+            Try(session, "ellipsis doc again", () => { TapT(screen, "tap (icon_ellipsis)", 0); });
+            Try(session, "cancel", () => { screen.Answer("Cancel"); });
             Try(session, "spare parts tab", () => { screen.Tap("Spare parts"); screen.Wait(1500); });
-            Try(session, "open details", () => { screen.Tap("icon_arrow_right"); screen.Wait(1500); TestApp.CloseTutorial(session); });
+            Try(session, "open details", () => { screen.Tap("icon_arrow_right"); Ready(session); });
+            Try(session, "spt link", () => { screen.Tap("Flush valve type 212"); Ready(session); });
         }
     }
 }
