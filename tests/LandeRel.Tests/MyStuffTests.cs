@@ -340,5 +340,22 @@ namespace LandeRel.Tests
             Assert.False(Directory.Exists(Path.Combine(Folder(session), "7.videos")));
             Assert.Equal("1.0", Preferences.Get(PreferenceKeys.BookmarkVideoConvertVersionKey, null));
         }
+
+        [Fact]
+        public void ZTiming()
+        {
+            using var session = TestApp.StartAtHome();
+            var screen = session.Screen;
+            var sw = System.Diagnostics.Stopwatch.StartNew();
+            screen.TypeInto("search Search products", "Arco");
+            var log = "typed " + sw.ElapsedMilliseconds + "\n";
+            Assert.True(Shows(session, "Flush plate Arco | 2 articles", 60000), screen.Text);
+            log += "shown " + sw.ElapsedMilliseconds + "\n";
+            Go(session, "Flush plate Arco | 2 articles");
+            for (int i = 0; i < 3; i++) { sw.Restart(); screen.Render(); log += "render " + sw.ElapsedMilliseconds + "\n"; }
+            sw.Restart(); screen.Settle(); log += "settle " + sw.ElapsedMilliseconds + "\n";
+            sw.Restart(); screen.WaitUntil(() => false, 300); log += "wait300 " + sw.ElapsedMilliseconds + "\n";
+            File.WriteAllText("/tmp/j8/timing.txt", log + screen.Text);
+        }
     }
 }

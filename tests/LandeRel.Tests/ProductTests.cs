@@ -23,6 +23,34 @@ namespace LandeRel.Tests
         static void Ready(HostSession s) { s.Screen.WaitUntil(() => s.Screen.CurrentPage is ProductPage || s.Screen.CurrentPage is LandeRel.SpareParts.SparePartsPage); s.Screen.Wait(300); TestApp.CloseTutorial(s); }
 
         [Fact]
+        public void Explore2()
+        {
+            if (Environment.GetEnvironmentVariable("J7") == null) return;
+            using var session = TestApp.StartAtHome();
+            var screen = session.Screen;
+            screen.TypeInto("search Search", "Fill valve");
+            screen.WaitUntil(() => screen.Render().Contains("SPARE"));
+            Log(session, "home");
+            screen.Tap("Fill valve type 380");
+            Ready(session);
+            Log(session, "page");
+            Try(session, "information", () => screen.Tap("Information"));
+            Note(string.Join("\n", screen.Targets));
+            Try(session, "expand", () => TapT(screen, "tap SHOW MORE"));
+            Try(session, "related", () => { TapT(screen, "tap (sp-212"); Ready(session); });
+            Try(session, "back", () => { screen.Back(); Ready(session); });
+            Try(session, "articles", () => screen.Tap("Article list"));
+            Try(session, "art row", () => screen.Tap("Float"));
+            Try(session, "spt row", () => { screen.Tap("Flush valve type 212"); Ready(session); });
+            Try(session, "back", () => { screen.Back(); Ready(session); });
+            Try(session, "image", () => { TapT(screen, "tap (sp-380"); });
+            Try(session, "close", () => { TapT(screen, "button icon_close_dark"); Ready(session); });
+            Try(session, "share", () => { screen.Tap("toolbar Share"); Note("shared: " + string.Join(",", session.Devices.Share.SharedLinks)); });
+            Try(session, "bookmark", () => { screen.Tap("toolbar Bookmark"); });
+            Try(session, "datasheet", () => { screen.Tap("toolbar View data sheet"); screen.Wait(1000); });
+        }
+
+        [Fact]
         public void Explore()
         {
             if (Environment.GetEnvironmentVariable("J7") == null) return;
