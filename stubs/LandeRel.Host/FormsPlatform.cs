@@ -118,6 +118,7 @@ namespace LandeRel.Host
                 Thread.Sleep(5);
             }
             ThrowError();
+            if (Environment.GetEnvironmentVariable("HOST2_TRACE") != null && Environment.TickCount64 - (deadline - maxMs) > 300) Console.WriteLine($"[pump] {Environment.TickCount64 - (deadline - maxMs)} ms running={mRunning} busy={Internet.Busy} pending={mPending} user={waitingForUser?.Invoke()}");
         }
 
         void ThrowError()

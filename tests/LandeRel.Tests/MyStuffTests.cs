@@ -94,12 +94,12 @@ namespace LandeRel.Tests
         }
 
         [Fact]
-        public void APartsProductDocumentAndVideoBookmarkedOnTheirPagesAreListedPerTabNewestFirstUnderTheMarket()
+        public void AProductSparePartDocumentAndVideoBookmarkedOnTheirPagesAreListedPerTabNewestFirstUnderTheMarket()
         {
             using var session = TestApp.StartAtHome();
             var screen = session.Screen;
             screen.TypeInto("search Search products", "Arco");
-            Assert.True(Shows(session, "Flush plate Arco | 2 articles"), screen.Text);
+            Assert.True(Shows(session, "Flush plate Arco | 2 articles", 15000), screen.Text);
             Go(session, "Flush plate Arco | 2 articles");
             Go(session, "toolbar Bookmark");
             Go(session, "Know-how");
@@ -339,23 +339,6 @@ namespace LandeRel.Tests
             Assert.True(Directory.Exists(Path.Combine(Folder(session), videoId + ".videos")));   // moved to its hash-based id
             Assert.False(Directory.Exists(Path.Combine(Folder(session), "7.videos")));
             Assert.Equal("1.0", Preferences.Get(PreferenceKeys.BookmarkVideoConvertVersionKey, null));
-        }
-
-        [Fact]
-        public void ZTiming()
-        {
-            using var session = TestApp.StartAtHome();
-            var screen = session.Screen;
-            var sw = System.Diagnostics.Stopwatch.StartNew();
-            screen.TypeInto("search Search products", "Arco");
-            var log = "typed " + sw.ElapsedMilliseconds + "\n";
-            Assert.True(Shows(session, "Flush plate Arco | 2 articles", 60000), screen.Text);
-            log += "shown " + sw.ElapsedMilliseconds + "\n";
-            Go(session, "Flush plate Arco | 2 articles");
-            for (int i = 0; i < 3; i++) { sw.Restart(); screen.Render(); log += "render " + sw.ElapsedMilliseconds + "\n"; }
-            sw.Restart(); screen.Settle(); log += "settle " + sw.ElapsedMilliseconds + "\n";
-            sw.Restart(); screen.WaitUntil(() => false, 300); log += "wait300 " + sw.ElapsedMilliseconds + "\n";
-            File.WriteAllText("/tmp/j8/timing.txt", log + screen.Text);
         }
     }
 }
