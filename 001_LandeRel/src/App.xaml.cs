@@ -38,6 +38,7 @@ namespace LandeRel
             set { sCurrentApp = value; }
         }
         private static IApp sCurrentApp;
+        private MarketChangeHandler mMarketChangeHandler;
 
 
         /// <summary>
@@ -279,9 +280,10 @@ namespace LandeRel
                     AppCenter.Start($"android={AppCenterAndroidTestId};ios={AppCenterIosTestId}",  typeof(Analytics), typeof(Crashes));
             }
 
-            // Market change events are registered on start no matter whether analytics is enabled.
-            var marketChangeHandler = new MarketChangeHandler(this);
-            marketChangeHandler.RegisterEvents();
+            // Market change events are registered on start no matter whether analytics is enabled;
+            // the field keeps the handler alive, as MessagingCenter holds its subscribers weakly.
+            mMarketChangeHandler = new MarketChangeHandler(this);
+            mMarketChangeHandler.RegisterEvents();
         }
 
 		protected override void OnSleep()

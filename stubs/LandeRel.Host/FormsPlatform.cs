@@ -30,6 +30,7 @@ namespace LandeRel.Host
         readonly Thread mThread;
         int mRunning;   // async void methods (async commands and handlers) not yet finished
         int mPending;   // work queued or running
+        int mStarted, mWaitingAt = -1;   // async void methods started; how many had started when those running waited for the user
         long mQuietSince = Environment.TickCount64;   // when the last work ended
 
         /// <summary>Starts the thread.</summary>
@@ -49,7 +50,7 @@ namespace LandeRel.Host
         public bool Ended => mQueue.IsAddingCompleted;
 
         /// <summary>Longest wait in ms for the UI thread to take work handed to it (it is blocked after that).</summary>
-        public int TimeoutMs { get; set; } = 15000;
+        public int TimeoutMs { get; set; } = 10000;
 
         void Run()
         {
@@ -78,7 +79,7 @@ namespace LandeRel.Host
         public override void Send(SendOrPostCallback cb, object st) => Post(cb, st);
 
         /// <summary>An async void method started.</summary>
-        public override void OperationStarted() => Interlocked.Increment(ref mRunning);
+        public override void OperationStarted() { Interlocked.Increment(ref mStarted); Interlocked.Increment(ref mRunning); }
 
         /// <summary>An async void method finished.</summary>
         public override void OperationCompleted() => Interlocked.Decrement(ref mRunning);
@@ -102,10 +103,17 @@ namespace LandeRel.Host
         /// <summary>Runs action on the UI thread, as <see cref="Invoke{T}"/>.</summary>
         public void Invoke(Action action) => Invoke(() => { action(); return 0; });
 
+        /// <summary>Runs the user's input on the UI thread, as <see cref="Invoke{T}"/>: what waited for the user may go on.</summary>
+        public void Input(Action action)
+        {
+            mWaitingAt = -1;
+            Invoke(action);
+        }
+
         /// <summary>
         /// Waits (at most maxMs) until the UI thread has had no work for idleMs, no request of the app waits for its answer,
-        /// and no async void method runs (or those that run wait for the user, or nothing happened for a second). Throws
-        /// the first exception queued work threw.
+        /// and no async void method runs (or those that run wait for the user: for a dialog or popup, or nothing happened
+        /// for a second, or they did so at the last wait and none started since). Throws the first exception queued work threw.
         /// </summary>
         public void Pump(int idleMs = 30, int maxMs = 10000, Func<bool> waitingForUser = null)
         {
@@ -114,11 +122,13 @@ namespace LandeRel.Host
             {
                 ThrowError();
                 long quiet = Volatile.Read(ref mPending) == 0 ? Environment.TickCount64 - Volatile.Read(ref mQuietSince) : 0;
-                if (quiet >= idleMs && !Internet.Busy && (Volatile.Read(ref mRunning) == 0 || quiet >= 1000 || waitingForUser?.Invoke() == true)) break;
+                if (quiet < idleMs || Internet.Busy) { Thread.Sleep(5); continue; }
+                int started = Volatile.Read(ref mStarted);
+                if (Volatile.Read(ref mRunning) == 0) break;
+                if (started == mWaitingAt || quiet >= 1000 || waitingForUser?.Invoke() == true) { mWaitingAt = started; break; }
                 Thread.Sleep(5);
             }
             ThrowError();
-            if (Environment.GetEnvironmentVariable("HOST2_TRACE") != null && Environment.TickCount64 - (deadline - maxMs) > 300) Console.WriteLine($"[pump] {Environment.TickCount64 - (deadline - maxMs)} ms running={mRunning} busy={Internet.Busy} pending={mPending} user={waitingForUser?.Invoke()}");
         }
 
         void ThrowError()

@@ -67,6 +67,7 @@ namespace LandeRel.Host
                 int driver = Environment.CurrentManagedThreadId;
                 session.mDriverContext = SynchronizationContext.Current;
                 SynchronizationContext.SetSynchronizationContext(ui);
+                int timeout = ui.TimeoutMs;
                 ui.TimeoutMs = 60000;   // the first App of a process loads for a while
                 session.App = ui.Invoke(() =>
                 {
@@ -78,7 +79,7 @@ namespace LandeRel.Host
                 });
                 session.Screen = new Screen(session.App, ui, session.Renderers);
                 session.Screen.Start();
-                ui.TimeoutMs = 15000;
+                ui.TimeoutMs = timeout;
                 return session;
             }
             catch

@@ -1,5 +1,6 @@
 // Stand-in for the Android renderers of 002_LandeRelDroid/src/Renderers that jobs need: PdfViewRenderer, VideoViewRenderer,
-// BrowserWebViewRenderer (they report the page they loaded) and CameraViewRenderer (captures an image file the user names).
+// BrowserWebViewRenderer (they report the page they loaded) and CameraViewRenderer (captures an image file the user names);
+// also Forms' own ScrollViewRenderer (scrolls where asked).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,7 +18,7 @@ using Xamarin.Forms;
 namespace LandeRel.Host
 {
     /// <summary>
-    /// Creates a renderer stand-in for each PdfView, VideoView, BrowserWebView and CameraView the screen shows, as the
+    /// Creates a renderer stand-in for each PdfView, VideoView, BrowserWebView, CameraView and ScrollView the screen shows, as the
     /// platform creates renderers for the views of a page it shows.
     /// </summary>
     public sealed class Renderers
@@ -67,6 +68,10 @@ namespace LandeRel.Host
                 case CameraView camera:
                     mAttached.Add(camera, "");
                     AttachCamera(camera);
+                    break;
+                case ScrollView scroll:
+                    mAttached.Add(scroll, "");
+                    scroll.ScrollToRequested += (sender, args) => Scroll(scroll, args);
                     break;
             }
         }
@@ -148,6 +153,14 @@ namespace LandeRel.Host
             browser.Title = title;
             Report(browser, $"web {(result == WebNavigationResult.Success ? "loaded" : "failed")} {url}{(string.IsNullOrEmpty(title) ? "" : $" \"{title}\"")}");
             browser.SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, source, url, result));
+        }
+
+        /// <summary>As ScrollViewRenderer: scrolls to the position (an element's, or the one given) and reports the scroll finished.</summary>
+        static void Scroll(ScrollView scroll, ScrollToRequestedEventArgs args)
+        {
+            var to = args.Mode == ScrollToMode.Element ? scroll.GetScrollPositionForElement((VisualElement)args.Element, args.Position) : new Point(args.ScrollX, args.ScrollY);
+            ((IScrollViewController)scroll).SetScrolledPosition(to.X, to.Y);
+            ((IScrollViewController)scroll).SendScrollFinished();
         }
 
         /// <summary>

@@ -412,7 +412,7 @@ namespace LandeRel.Host
         }
 
         /// <summary>Taps target n of the last render, then settles.</summary>
-        public void Tap(int n) { mUi.Invoke(() => Target(n).tap()); Settle(); }
+        public void Tap(int n) { mUi.Input(() => Target(n).tap()); Settle(); }
 
         /// <summary>Renders, then taps the first target whose description contains the text.</summary>
         public void Tap(string text) => Tap(FindOrThrow(text));
@@ -420,7 +420,7 @@ namespace LandeRel.Host
         /// <summary>Types text into target n of the last render (entry, search bar, editor, prompt; a picker takes an index).</summary>
         public void TypeInto(int n, string text)
         {
-            mUi.Invoke(() =>
+            mUi.Input(() =>
             {
                 var target = Target(n);
                 (target.type ?? throw new InvalidOperationException(target.what + " takes no text"))(text);
@@ -437,7 +437,7 @@ namespace LandeRel.Host
         /// <summary>Answers the open dialog with the button of that text.</summary>
         public void Answer(string button)
         {
-            mUi.Invoke(() =>
+            mUi.Input(() =>
             {
                 var d = mDialogs.LastOrDefault() ?? throw new InvalidOperationException("no dialog is open");
                 int i = Array.FindIndex(d.Buttons, b => string.Equals(b, button, StringComparison.OrdinalIgnoreCase));
@@ -455,7 +455,7 @@ namespace LandeRel.Host
         public bool Back()
         {
             bool handled = true;
-            mUi.Invoke(() =>
+            mUi.Input(() =>
             {
                 if (mDialogs.Count > 0)
                 {

@@ -56,6 +56,7 @@ namespace LandeRel.Tests
             var recent = session.App.Services.GetService<IRecentSearchService>();
             recent.SaveItem(new RecentSearchItem { SearchResultType = SearchResultTypes.Product, Key = "p1" });
 
+            System.GC.Collect();   // the app's market-change handler must outlive a collection
             screen.Tap("Country");
             screen.Tap("Schweiz / Suisse");
             screen.Tap("Français");

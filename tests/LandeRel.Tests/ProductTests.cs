@@ -1,89 +1,308 @@
-// scratch (jobs7)
-using System;
-using System.IO;
+// Product page, spare-part page, know-how documents and videos, gallery, text size and the page menus.
 using System.Linq;
+using System.Threading.Tasks;
+using LandeRel.Common.Infrastructure;
+using LandeRel.Common.Models;
+using LandeRel.Common.Services;
+using LandeRel.Common.Views;
 using LandeRel.Host;
+using LandeRel.MyStuff;
 using LandeRel.Search.Product;
+using LandeRel.SpareParts;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xunit;
 
 namespace LandeRel.Tests
 {
     public class ProductTests
     {
-        static readonly string sOut = "/tmp/j7/out-" + Environment.ProcessId + ".txt";
-        static void Log(HostSession s, string what) => File.AppendAllText(sOut, "### " + what + "\n" + s.Screen.Render());
-        static void Note(string t) => File.AppendAllText(sOut, t + "\n");
-        static void Try(HostSession s, string what, Action a) { try { a(); } catch (Exception e) { Note("!!! " + what + ": " + e); } Log(s, what); }
-        static void TapT(Screen screen, string start, int nth = 0)
+        const string Arco = "Flush plate Arco | 2 articles";
+
+        static IBookmarkService Bookmarks => App.Current.Services.GetService<IBookmarkService>();
+
+        /// <summary>Starts at Home, searches and taps the hit, then waits for its page.</summary>
+        static HostSession Open<TPage>(string search = "Arco", string hit = Arco) where TPage : Page
+        {
+            var session = TestApp.StartAtHome();
+            session.Screen.TypeInto("search Search", search);
+            Assert.True(session.Screen.WaitUntil(() => session.Screen.Render().Contains(hit)), session.Screen.Text);
+            session.Screen.Tap(hit);
+            Await<TPage>(session);
+            return session;
+        }
+
+        /// <summary>Runs the screen until the page shows, closing the tutorial popups that come up meanwhile.</summary>
+        static void Await<TPage>(HostSession session) where TPage : Page
+        {
+            var screen = session.Screen;
+            Assert.True(screen.WaitUntil(() =>
+            {
+                if (screen.Popups.Any() && !screen.HasDialog) screen.Back();
+                return screen.CurrentPage is TPage;
+            }), screen.Render());
+            TestApp.CloseTutorial(session);
+        }
+
+        /// <summary>Taps the n-th (0-based) target whose description starts with the text.</summary>
+        static void TapNth(Screen screen, string text, int n = 0)
         {
             screen.Render();
-            var t = screen.Targets.Select((d, i) => (d, i)).Where(x => x.d.StartsWith(start)).ElementAt(nth);
-            screen.Tap(t.i + 1);
+            screen.Tap(screen.Targets.Select((t, i) => (t, i)).Where(x => x.t.StartsWith(text)).ElementAt(n).i + 1);
         }
-        static void Ready(HostSession s) { s.Screen.WaitUntil(() => s.Screen.CurrentPage is ProductPage || s.Screen.CurrentPage is LandeRel.SpareParts.SparePartsPage); s.Screen.Wait(300); TestApp.CloseTutorial(s); }
 
-        [Fact]
-        public void Explore2()
+        /// <summary>Turns the phone: the screen, Forms' orientation and the layout of the page shown, as the phone does.</summary>
+        static void Turn(HostSession session, bool landscape)
         {
-            if (Environment.GetEnvironmentVariable("J7") == null) return;
-            using var session = TestApp.StartAtHome();
-            var screen = session.Screen;
-            screen.TypeInto("search Search", "Fill valve");
-            screen.WaitUntil(() => screen.Render().Contains("SPARE"));
-            Log(session, "home");
-            screen.Tap("Fill valve type 380");
-            Ready(session);
-            Log(session, "page");
-            Try(session, "information", () => screen.Tap("Information"));
-            Note(string.Join("\n", screen.Targets));
-            Try(session, "expand", () => TapT(screen, "tap SHOW MORE"));
-            Try(session, "related", () => { TapT(screen, "tap (sp-212"); Ready(session); });
-            Try(session, "back", () => { screen.Back(); Ready(session); });
-            Try(session, "articles", () => screen.Tap("Article list"));
-            Try(session, "art row", () => screen.Tap("Float"));
-            Try(session, "spt row", () => { screen.Tap("Flush valve type 212"); Ready(session); });
-            Try(session, "back", () => { screen.Back(); Ready(session); });
-            Try(session, "image", () => { TapT(screen, "tap (sp-380"); });
-            Try(session, "close", () => { TapT(screen, "button icon_close_dark"); Ready(session); });
-            Try(session, "share", () => { screen.Tap("toolbar Share"); Note("shared: " + string.Join(",", session.Devices.Share.SharedLinks)); });
-            Try(session, "bookmark", () => { screen.Tap("toolbar Bookmark"); });
-            Try(session, "datasheet", () => { screen.Tap("toolbar View data sheet"); screen.Wait(1000); });
+            DesktopPlatform.SetMainDisplayInfo(landscape
+                ? new DisplayInfo(1920, 1080, 3, DisplayOrientation.Landscape, DisplayRotation.Rotation90, 60)
+                : new DisplayInfo(1080, 1920, 3, DisplayOrientation.Portrait, DisplayRotation.Rotation0, 60));
+            var page = session.Screen.CurrentPage;
+            session.UiThread.Invoke(() =>
+            {
+                Device.Info.CurrentOrientation = landscape ? DeviceOrientation.Landscape : DeviceOrientation.Portrait;
+                page.Layout(landscape ? new Rectangle(0, 0, 640, 360) : new Rectangle(0, 0, 360, 640));
+            });
+            session.Screen.Settle();
         }
 
         [Fact]
-        public void Explore()
+        public void AProductHitOpensTheFullProductWithImagesAndTabsSavedAsRecentAndACombinableRowOpensThatProduct()
         {
-            if (Environment.GetEnvironmentVariable("J7") == null) return;
-            using var session = TestApp.StartAtHome();
+            using var session = Open<ProductPage>();
+            var screen = session.Screen.Render();
+            // the hit has no "can be combined" list: its rows come from the full product
+            foreach (var text in new[] { "item: (p-arco.png)", "item: (p-arco-2.png)", "FLUSH PLATE ARCO", "\"Product\"", "\"Spare parts\"", "\"Know-how\"", "Flush plate Vela | 1 article" })
+                Assert.Contains(text, screen);
+            var recent = App.Current.Services.GetService<IRecentSearchService>().GetRecentItems().Single();
+            Assert.Equal(("PRO_10001", SearchResultTypes.Product), (recent.Key, recent.SearchResultType));
+
+            session.Screen.Tap("Flush plate Vela | 1 article");
+            Assert.True(session.Screen.WaitUntil(() => session.Screen.Render().Contains("FLUSH PLATE VELA")), session.Screen.Text);
+        }
+
+        [Fact]
+        public void TheProductsTabListsItsSectionsEachExpandButtonShowsAllAndCollapsesAndItsLinksOpen()
+        {
+            using var session = Open<ProductPage>();
             var screen = session.Screen;
-            screen.TypeInto("search Search", "Arco");
-            screen.WaitUntil(() => screen.Render().Contains("PRODUCT"));
-            screen.Tap("Flush plate Arco | 2 articles");
-            Ready(session);
-            Try(session, "fullscreen", () => TapT(screen, "tap (p-arco-2.png)"));
-            Try(session, "close", () => { TapT(screen, "button icon_close_dark", 1); Ready(session); });
-            Try(session, "text size", () => screen.Tap("toolbar <icon_textsize>"));
-            Try(session, "bigger", () => TapT(screen, "tap (icon_smallertext", 2));
-            Note("size " + LandeRel.Common.Infrastructure.FontSizeProvider.Instance.SectionContentSize);
-            Try(session, "smaller", () => TapT(screen, "tap (icon_smallertext", 1));
-            Note("size " + LandeRel.Common.Infrastructure.FontSizeProvider.Instance.SectionContentSize);
-            Try(session, "outside", () => TapT(screen, "tap (icon_smallertext", 0));
-            Try(session, "know-how tab", () => { screen.Tap("Know-how"); screen.Wait(500); TestApp.CloseTutorial(session); });
-            Note(string.Join("\n", screen.Targets));
-            Try(session, "doc", () => { TapT(screen, "tap (icon_pdf) | Flush plate Arco"); screen.Wait(1500); });
-            Try(session, "back", () => { screen.Back(); Ready(session); });
-            Try(session, "video", () => { TapT(screen, "tap (icon_video)"); screen.Wait(1500); });
-            Note("internet: " + string.Join(",", Internet.Requested));
-            Try(session, "back", () => { screen.Back(); Ready(session); });
-            Try(session, "ellipsis", () => { TapT(screen, "tap (icon_ellipsis)"); });
-            Try(session, "save", () => { screen.Answer("BOOKMARK"); });
-            Try(session, "ellipsis video", () => { TapT(screen, "tap (icon_ellipsis)", 1); });
-            Try(session, "share video", () => { screen.Answer("SHARE"); Note("shared: " + string.Join(",", session.Devices.Share.SharedLinks)); });
-            Try(session, "ellipsis doc again", () => { TapT(screen, "tap (icon_ellipsis)", 0); });
-            Try(session, "cancel", () => { screen.Answer("Cancel"); });
-            Try(session, "spare parts tab", () => { screen.Tap("Spare parts"); screen.Wait(1500); });
-            Try(session, "open details", () => { screen.Tap("icon_arrow_right"); Ready(session); });
-            Try(session, "spt link", () => { screen.Tap("Flush valve type 212"); Ready(session); });
+            foreach (var text in new[] { "246 mm", "• For concealed cisterns Nova 12 cm", "• Dual flush", "• Fixing frame", "• Cistern", "115.770.DW.5", "chrome", "Front actuation" })
+                Assert.Contains(text, screen.Render());
+            // technical data and additional information (four items in one group) show three until expanded
+            foreach (var (button, hidden) in new[] { (0, "13 mm"), (1, "Mounting without screws") })
+            {
+                Assert.DoesNotContain(hidden, screen.Render());
+                TapNth(screen, "tap SHOW MORE", button);
+                Assert.Contains(hidden, screen.Render());
+                TapNth(screen, "tap SHOW LESS");
+                Assert.DoesNotContain(hidden, screen.Render());
+            }
+
+            screen.Tap("Flush plates overview");
+            Assert.Contains(session.Api.BaseUrl + "/catalog-data/files/overview-flush.pdf", DesktopPlatform.Opened);
+            screen.Tap("Installation frame WC 112 cm | 2 articles");
+            Assert.True(screen.WaitUntil(() => screen.Render().Contains("INSTALLATION FRAME WC 112 CM")), screen.Text);
+        }
+
+        [Fact]
+        public void TheSparePartsTabShowsTheFirstSparePartAndOpenDetailsPushesItsPageOnlyWhileTheCatalogueIsReachable()
+        {
+            using var session = Open<ProductPage>();
+            var screen = session.Screen;
+            screen.Tap("Spare parts");
+            Assert.True(screen.WaitUntil(() => screen.Render().Contains("ACTUATOR MECHANISM FOR FLUSH PLATES")), screen.Text);
+            Assert.Contains("Actuator rods", screen.Text);
+
+            DesktopPlatform.SetNetworkAccess(NetworkAccess.None);
+            screen.Tap("imagebutton icon_arrow_right");
+            Assert.IsType<ProductPage>(screen.CurrentPage);
+            DesktopPlatform.SetNetworkAccess(NetworkAccess.Internet);
+            screen.Settle();
+            screen.Tap("imagebutton icon_arrow_right");
+            Await<SparePartsPage>(session);
+            Assert.Contains("\"Information\"", screen.Render());
+        }
+
+        [Fact]
+        public void KnowHowListsDocumentsThenVideosOpensEachOnlineAndItsRowMenuBookmarksAndShares()
+        {
+            using var session = Open<ProductPage>();
+            var screen = session.Screen;
+            screen.Tap("Know-how");
+            TestApp.CloseTutorial(session);
+            var rows = screen.Targets.Where(t => t.StartsWith("tap (icon_")).ToList();
+            Assert.Equal(new[] { "pdf", "video", "video" }, rows.Where(t => !t.StartsWith("tap (icon_ellipsis")).Select(t => t.Substring(10, t.IndexOf(')') - 10)));
+
+            TapNth(screen, "tap (icon_pdf)");
+            Await<PdfDocumentPage>(session);
+            Assert.Contains("pdf loaded " + session.Api.BaseUrl + "/catalog-data/files/ii-arco.pdf", screen.Render());
+            screen.Back();
+            Await<ProductPage>(session);
+            TapNth(screen, "tap (icon_video)");
+            Await<VideoPage>(session);
+            Assert.Contains("video loaded https://www.youtube.com/embed/LRvidArco01?rel=0", screen.Render());
+            screen.Back();
+            Await<ProductPage>(session);
+            // offline the video link is not reachable: nothing opens
+            DesktopPlatform.SetNetworkAccess(NetworkAccess.None);
+            TapNth(screen, "tap (icon_video)");
+            Assert.IsType<ProductPage>(screen.CurrentPage);
+            DesktopPlatform.SetNetworkAccess(NetworkAccess.Internet);
+
+            TapNth(screen, "tap (icon_ellipsis)");
+            screen.Answer("BOOKMARK");
+            Assert.Equal("Installation instructions Arco", Bookmarks.DocumentSaveItems.GetBookmarkedItems().Single().Material.Description);
+            TapNth(screen, "tap (icon_ellipsis)");
+            screen.Answer("REMOVE BOOKMARK");
+            Assert.Empty(Bookmarks.DocumentSaveItems.GetBookmarkedItems());
+            TapNth(screen, "tap (icon_ellipsis)", 1);
+            screen.Answer("SHARE");
+            Assert.Equal(new[] { "https://www.youtube.com/embed/LRvidArco01?rel=0" }, session.Devices.Share.SharedLinks);
+        }
+
+        [Fact]
+        public void TheFullScreenButtonOpensTheGalleryAtTheCurrentImageAndCloseReturns()
+        {
+            using var session = Open<ProductPage>();
+            var screen = session.Screen;
+            screen.Tap("item (p-arco-2.png)");   // swipe to the second image
+            screen.Tap("button icon_fullscreen");
+            Await<FullscreenGalleryPage>(session);
+            Assert.Equal(1, ((FullscreenGalleryPageViewModel)screen.CurrentPage.BindingContext).SelectedIndex);
+            TapNth(screen, "button icon_close_dark", 1);
+            Await<ProductPage>(session);
+            screen.Tap("tap (p-arco.png)");
+            Await<FullscreenGalleryPage>(session);
+        }
+
+        [Fact]
+        public void TheTextSizeBubbleChangesTheSizeWithinItsLimitsAndATapOutsideClosesIt()
+        {
+            using var session = Open<ProductPage>();
+            var screen = session.Screen;
+            var sizes = FontSizeProvider.Instance;
+            screen.Tap("toolbar <icon_textsize>");
+            Assert.Contains("icon_smallertext_disabled", screen.Render());
+            const string bubble = "tap (icon_smaller";   // the tap area outside, then smaller, then bigger
+            for (int i = 0; i < 5; i++) TapNth(screen, bubble, 2);
+            Assert.Equal(22, sizes.SectionContentSize);
+            Assert.Contains("icon_biggertext_disabled", screen.Render());
+            for (int i = 0; i < 5; i++) TapNth(screen, bubble, 1);
+            Assert.Equal(14, sizes.SectionContentSize);
+            TapNth(screen, bubble, 0);
+            Assert.DoesNotContain("icon_smallertext", screen.Render());
+        }
+
+        [Fact]
+        public void TheMenuSavesTheBookmarkWithItsOfflineCopyRemovesItSharesTheCatalogueLinkAndShowsTheDataSheet()
+        {
+            using var session = Open<ProductPage>();
+            var screen = session.Screen;
+            App.Current.Services.GetService<IPreferencesProvider>().Set(LandeRel.PreferenceKeys.BookmarkProductDownloadKey, true.ToString());
+            screen.Tap("toolbar Bookmark");
+            Assert.True(screen.WaitUntil(() => Bookmarks.ProductSaveItems.GetBookmarkedItems().SingleOrDefault()?.BookmarkItemStatus == BookmarkItemStatus.OfflineAvailable), screen.Render());
+            screen.Tap("toolbar Remove bookmark");
+            Assert.Empty(Bookmarks.ProductSaveItems.GetBookmarkedItems());
+
+            screen.Tap("toolbar Share");
+            var link = Task.Run(() => OnlineSettingsManager.GetCatalogUrlAsync("PRO_10001")).Result;
+            Assert.True(screen.WaitUntil(() => session.Devices.Share.SharedLinks.Contains(link)), link);
+            screen.Tap("toolbar View data sheet (PDF)");
+            Await<PdfDocumentPage>(session);
+            Assert.True(screen.WaitUntil(() => screen.Render().Contains("pdf loaded " + session.Api.BaseUrl + "/catalog-svc/en-GB/products/PRO_10001/datasheet.pdf")), screen.Text);
+        }
+
+        [Fact]
+        public void ASparePartShowsItsArticlesMainArticlesInformationAndRelatedPartsAndItsLinksOpenOtherSpareParts()
+        {
+            using var session = Open<SparePartsPage>("Fill valve", "Fill valve type 380");
+            var screen = session.Screen;
+            Assert.Equal(SearchResultTypes.SpareParts, App.Current.Services.GetService<IRecentSearchService>().GetRecentItems().Single().SearchResultType);
+            screen.Tap("Float");   // an article row is no link
+            Assert.Contains("FILL VALVE TYPE 380", screen.Render());
+
+            screen.Tap("Information");
+            foreach (var text in new[] { "Fits cisterns Nova 12 cm from 2005", "3/8\"", "109.721.00.1", "Flush valve type 212 | 2005" })
+                Assert.Contains(text, screen.Render());
+            Assert.DoesNotContain("109.740.00.1", screen.Text);   // the seventh main article
+            screen.Tap("SHOW MORE");
+            Assert.Contains("109.740.00.1", screen.Render());
+            screen.Tap("SHOW LESS");
+            Assert.DoesNotContain("109.740.00.1", screen.Render());
+            screen.Tap("tap (sp-212.png)");
+            Assert.True(screen.WaitUntil(() => screen.Render().Contains("FLUSH VALVE TYPE 212")), screen.Text);
+
+            screen.Back();
+            Await<SparePartsPage>(session);
+            screen.Tap("Article list");
+            screen.Tap("Flush valve type 212");   // a spare-part row is a link
+            Assert.True(screen.WaitUntil(() => screen.Render().Contains("FLUSH VALVE TYPE 212")), screen.Text);
+        }
+
+        [Fact]
+        public void TheSparePartMenuBookmarksSharesAndShowsTheDataSheetAndItsTextSizeBubbleOpens()
+        {
+            using var session = Open<SparePartsPage>("Fill valve", "Fill valve type 380");
+            var screen = session.Screen;
+            screen.Tap("toolbar <icon_textsize>");
+            Assert.Contains("icon_biggertext_active", screen.Render());
+            screen.Tap("toolbar Bookmark");
+            Assert.Equal("SPA_240001", Bookmarks.SparePartSaveItems.GetBookmarkedItems().Single().SaveItem.SparePartOverview.Key);
+            Assert.Contains("toolbar [2] Remove bookmark", screen.Render());
+            screen.Tap("toolbar Share");
+            Assert.True(screen.WaitUntil(() => session.Devices.Share.SharedLinks.Any(l => l.EndsWith("nr=SPA_240001"))), screen.Text);
+            screen.Tap("toolbar View data sheet (PDF)");
+            Await<PdfDocumentPage>(session);
+            Assert.True(screen.WaitUntil(() => screen.Render().Contains("/catalog-svc/en-GB/spare-parts/SPA_240001/datasheet.pdf (")), screen.Text);
+        }
+
+        [Fact]
+        public void ADocumentPageShowsThePdfAndBookmarksItAndAPdfThatFailsShowsTheErrorViewWhoseButtonCloses()
+        {
+            using var session = Open<ProductPage>();
+            var screen = session.Screen;
+            screen.Tap("Know-how");
+            TestApp.CloseTutorial(session);
+            TapNth(screen, "tap (icon_pdf)");
+            Await<PdfDocumentPage>(session);
+            Assert.DoesNotContain("\"OK\"", screen.Render());
+            screen.Tap("toolbar Bookmark");
+            Assert.Single(Bookmarks.DocumentSaveItems.GetBookmarkedItems());
+            screen.Tap("toolbar Remove bookmark");
+            Assert.Empty(Bookmarks.DocumentSaveItems.GetBookmarkedItems());
+
+            // a PDF link of a web page opens this way (the Android web view client)
+            var url = session.Api.BaseUrl + "/catalog-svc/en-GB/products/PRO_99999/datasheet.pdf";
+            session.UiThread.Invoke(() => App.Current.MainNavigation.PushAsync(new PdfDocumentPage(url, url)));
+            Assert.True(screen.WaitUntil(() => screen.Render().Contains("pdf failed " + url)), screen.Text);
+            screen.Tap("button OK");
+            Await<PdfDocumentPage>(session);
+            Assert.Contains("ii-arco.pdf", screen.Render());
+        }
+
+        [Fact]
+        public void TheVideoPageHidesTheStatusBarInLandscapeShowsItInPortraitAndItsMenuBookmarksAndShares()
+        {
+            using var session = Open<ProductPage>();
+            var screen = session.Screen;
+            screen.Tap("Know-how");
+            TestApp.CloseTutorial(session);
+            TapNth(screen, "tap (icon_video)");
+            Await<VideoPage>(session);
+            try
+            {
+                Turn(session, true);
+                Assert.True(session.Devices.Orientation.StatusBarHidden);
+                Turn(session, false);
+                Assert.False(session.Devices.Orientation.StatusBarHidden);
+            }
+            finally { DesktopPlatform.SetMainDisplayInfo(new DisplayInfo(1080, 1920, 3, DisplayOrientation.Portrait, DisplayRotation.Rotation0, 60)); }
+
+            screen.Tap("toolbar Bookmark");
+            Assert.Equal("LRvidArco01", Bookmarks.VideoSaveItems.GetBookmarkedItems().Single().Material.YoutubeId);
+            screen.Tap("toolbar Share");
+            Assert.Equal(new[] { "https://www.youtube.com/embed/LRvidArco01?rel=0" }, session.Devices.Share.SharedLinks);
         }
     }
 }

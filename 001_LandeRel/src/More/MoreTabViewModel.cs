@@ -181,9 +181,7 @@ namespace LandeRel.More
 
         public bool IsMobileAppsApiBroken
         {
-            // The getter always returns false, so the switch never shows the stored AppSettings
-            // value. The same holds for the three properties below.
-            get => false;
+            get => AppSettings.IsMobileAppsApiBroken;
             set
             {
                 AppSettings.IsMobileAppsApiBroken = value;
@@ -193,7 +191,7 @@ namespace LandeRel.More
 
         public bool IsCatalogApiBroken
         {
-            get => false;
+            get => AppSettings.IsCatalogApiBroken;
             set
             {
                 AppSettings.IsCatalogApiBroken = value;
@@ -202,7 +200,7 @@ namespace LandeRel.More
         }
         public bool IsSparePartsApiBroken
         {
-            get => false;
+            get => AppSettings.IsSparePartsApiBroken;
             set
             {
                 AppSettings.IsSparePartsApiBroken = value;
@@ -212,7 +210,7 @@ namespace LandeRel.More
 
         public bool IsImageRecognitionApiBroken
         {
-            get => false;
+            get => AppSettings.IsImageRecognitionApiBroken;
             set
             {
                 AppSettings.IsImageRecognitionApiBroken = value;

@@ -106,11 +106,9 @@ namespace LandeRel.Resources
         /// </summary>
         public static bool ShowMarketCode
         {
-            // The getter does not read PreferenceKeys.ShowMarketCode, so the value written by the
-            // setter has no effect on what this property returns.
             get
             {
-                return false;
+                return sPreferences.GetBoolean(PreferenceKeys.ShowMarketCode, false);
             }
             set
             {

@@ -30,7 +30,7 @@ namespace LandeRel.SpareParts
             : base(app, context)
         {
             // IsLink is set first because the Key and command assignments below depend on it. Only
-            // SparePart items become links, including the Unknown default.
+            // SparePart items become links; the Unknown default (the table header) does not.
             IsLink = articleItemType == ArticleItemType.SparePart;
             Position = position;
             // Link rows hide the key; the original value is kept only inside OpenLinkCommand.

@@ -155,7 +155,7 @@ namespace LandeRel.Search.Product
       set => SetValue(ref mAccessoryItems, value);
     }
 
-    public bool IsAdditionalInfoItemsExpandable => Product.AdditionalInformation.List.Count > CollapseLimit;
+    public bool IsAdditionalInfoItemsExpandable => Product.AdditionalInformation.List.SelectMany(info => info.Items).Count() > CollapseLimit;
 
     public IList<string> AdditionalInfoItems
     {
