@@ -10,9 +10,12 @@ using LandeRel.Common.Infrastructure;
 using LandeRel.Common.Models.CatalogApi;
 using LandeRel.Common.Models.ImageRecognitionApi;
 using LandeRel.Common.Services;
+using LandeRel.Home;
 using LandeRel.Resources;
+using LandeRel.Search;
 using Refit;
 using Xamarin.Essentials;
+using Xamarin.Forms;
 using Xunit;
 
 namespace LandeRel.Tests
@@ -25,7 +28,9 @@ namespace LandeRel.Tests
         /// <summary>Runs an async call off the UI thread (whose context only the screen pumps) and waits for it.</summary>
         static T Run<T>(Func<Task<T>> call) => Task.Run(call).GetAwaiter().GetResult();
 
-        static object Dbg(Xamarin.Forms.Element e) => e.BindingContext is LandeRel.Home.HomeTabViewModel ? e.BindingContext : ((Xamarin.Forms.IElementController)e).LogicalChildren.Select(Dbg).FirstOrDefault(x => x != null);
+        static HomeTabViewModel HomeViewModel(Element e) =>
+            e.BindingContext as HomeTabViewModel ?? ((IElementController)e).LogicalChildren.Select(HomeViewModel).FirstOrDefault(vm => vm != null);
+
         static string Market => MarketManager.CurrentMarketCode;
 
         [Fact]
@@ -37,9 +42,12 @@ namespace LandeRel.Tests
                 Assert.Contains(name, home);
             Assert.DoesNotContain("Flush plate Arco", home);
 
+            // Focusing clears the bar (HomeTab.HandleSearchBarFocused); each text change reaches the view model through
+            // its own Task.Run, so the clearing must land before the typed text or it may arrive last and wipe the results.
+            session.Screen.TypeInto("search Search products", "");
+            Assert.True(session.Screen.WaitUntil(() => HomeViewModel(session.Screen.CurrentPage).CurrentSearchMode != SearchMode.None));
             session.Screen.TypeInto("search Search products", "arco");
-            var ok = session.Screen.WaitUntil(() => session.Screen.Render().Contains("Flush plate Arco"));
-            if (!ok) { dynamic vm = Dbg(session.Screen.CurrentPage); Assert.True(ok, $"DBG text={vm.SearchText} visible={vm.SearchResultsVisible} refreshing={vm.IsRefreshing} err={vm.HasError} n={vm.CurrentSearchResults.Count} mode={vm.CurrentSearchMode} " + session.Screen.Text); }
+            Assert.True(session.Screen.WaitUntil(() => session.Screen.Render().Contains("Flush plate Arco")), session.Screen.Text);
         }
 
         [Fact]
