@@ -32,6 +32,7 @@ namespace LandeRel.Host
         int mPending;   // work queued or running
         int mStarted, mWaitingAt = -1;   // async void methods started; how many had started when those running waited for the user
         long mQuietSince = Environment.TickCount64;   // when the last work ended
+        long mBusySince;   // when the work running now started (0: none runs)
 
         /// <summary>Starts the thread.</summary>
         public UiThread()
@@ -49,7 +50,7 @@ namespace LandeRel.Host
         /// <summary>Whether the session of this UI thread has ended.</summary>
         public bool Ended => mQueue.IsAddingCompleted;
 
-        /// <summary>Longest wait in ms for the UI thread to take work handed to it (it is blocked after that).</summary>
+        /// <summary>Longest time in ms the UI thread may take for one work (it is blocked after that; -1: no limit).</summary>
         public int TimeoutMs { get; set; } = 10000;
 
         void Run()
@@ -59,9 +60,10 @@ namespace LandeRel.Host
             {
                 foreach (var (cb, st) in mQueue.GetConsumingEnumerable(mEnd.Token))
                 {
+                    Volatile.Write(ref mBusySince, Environment.TickCount64);
                     try { cb(st); }
                     catch (Exception e) { mErrors.Enqueue(ExceptionDispatchInfo.Capture(e)); }
-                    finally { Volatile.Write(ref mQuietSince, Environment.TickCount64); Interlocked.Decrement(ref mPending); }
+                    finally { Volatile.Write(ref mBusySince, 0); Volatile.Write(ref mQuietSince, Environment.TickCount64); Interlocked.Decrement(ref mPending); }
                 }
             }
             catch (OperationCanceledException) { }   // the session ended
@@ -85,7 +87,7 @@ namespace LandeRel.Host
         public override void OperationCompleted() => Interlocked.Decrement(ref mRunning);
 
         /// <summary>Runs func on the UI thread and returns its result (at once on the UI thread itself); throws what it throws,
-        /// or TimeoutException when the UI thread does not get to it within <see cref="TimeoutMs"/>.</summary>
+        /// or TimeoutException when the UI thread does not get to it within <see cref="TimeoutMs"/> (or runs one work for longer).</summary>
         public T Invoke<T>(Func<T> func)
         {
             if (IsCurrent) return func();
@@ -94,8 +96,9 @@ namespace LandeRel.Host
             ExceptionDispatchInfo error = null;
             var done = new ManualResetEventSlim();
             Post(_ => { try { result = func(); } catch (Exception e) { error = ExceptionDispatchInfo.Capture(e); } finally { done.Set(); } }, null);
-            if (!done.Wait(TimeoutMs))
-                throw new TimeoutException($"the UI thread is blocked: it took no work for {TimeoutMs} ms");
+            for (long since = Environment.TickCount64; !done.Wait(50);)
+                if (TimeoutMs >= 0 && Environment.TickCount64 - since > TimeoutMs) throw Blocked();
+                else ThrowIfBlocked();
             error?.Throw();
             return result;
         }
@@ -113,7 +116,8 @@ namespace LandeRel.Host
         /// <summary>
         /// Waits (at most maxMs) until the UI thread has had no work for idleMs, no request of the app waits for its answer,
         /// and no async void method runs (or those that run wait for the user: for a dialog or popup, or nothing happened
-        /// for a second, or they did so at the last wait and none started since). Throws the first exception queued work threw.
+        /// for a second, or they did so at the last wait and none started since). Throws the first exception queued work threw,
+        /// or TimeoutException when one work has run for longer than <see cref="TimeoutMs"/>.
         /// </summary>
         public void Pump(int idleMs = 30, int maxMs = 10000, Func<bool> waitingForUser = null)
         {
@@ -131,8 +135,17 @@ namespace LandeRel.Host
             ThrowError();
         }
 
+        TimeoutException Blocked() => new TimeoutException($"the UI thread is blocked: busy for over {TimeoutMs} ms");
+
+        void ThrowIfBlocked()
+        {
+            long busy = Volatile.Read(ref mBusySince);
+            if (TimeoutMs >= 0 && busy != 0 && Environment.TickCount64 - busy > TimeoutMs) throw Blocked();
+        }
+
         void ThrowError()
         {
+            ThrowIfBlocked();
             if (mErrors.TryDequeue(out var error)) error.Throw();
         }
 

@@ -182,7 +182,7 @@ namespace LandeRel.Host
                 for (int i = 0; i < d.Buttons.Length; i++)
                 {
                     int k = i;
-                    sb.AppendLine($"  |   {Add("dialog " + d.Buttons[i], () => Close(d, k, null), d.Prompt && k == 0 ? s => Close(d, k, s) : null)} {d.Buttons[i]}");
+                    sb.AppendLine($"  |   {Add("dialog " + d.Buttons[i], () => Close(d, k, null), d.Prompt && k == 0 ? s => mUi.Input(() => Close(d, k, s)) : null)} {d.Buttons[i]}");
                 }
             }
             Text = sb.ToString();
@@ -242,7 +242,7 @@ namespace LandeRel.Host
                     sb.AppendLine($"{pad}{Add("checkbox", () => { if (cb.IsEnabled) cb.IsChecked = !cb.IsChecked; })} CheckBox {(cb.IsChecked ? "[x]" : "[ ]")}{off}");
                     return;
                 case Picker pk:
-                    sb.AppendLine($"{pad}{Add("picker " + pk.Title, () => { }, t => pk.SelectedIndex = int.Parse(t))} Picker \"{pk.SelectedItem}\" of [{string.Join(", ", pk.Items)}] - type an index{off}");
+                    sb.AppendLine($"{pad}{Add("picker " + pk.Title, () => { }, t => mUi.Input(() => pk.SelectedIndex = int.Parse(t)))} Picker \"{pk.SelectedItem}\" of [{string.Join(", ", pk.Items)}] - type an index{off}");
                     return;
                 case Image im:
                     if (im.Source != null || gestures != "") sb.AppendLine($"{pad}{gestures}Image <{ImageName(im.Source)}>");
@@ -386,11 +386,15 @@ namespace LandeRel.Host
             ((IElementController)cv).SetValueFromRenderer(CarouselView.CurrentItemProperty, item);
         }
 
-        static void Type(VisualElement v, BindableProperty property, string text)
+        /// <summary>As a user: taps the field (what focusing does settles), types the text (as the native control's
+        /// TextChanged), and leaves it.</summary>
+        void Type(VisualElement v, BindableProperty property, string text)
         {
-            ((IElementController)v).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
-            ((IElementController)v).SetValueFromRenderer(property, text);   // like the native control's TextChanged
-            ((IElementController)v).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+            mUi.Input(() => ((IElementController)v).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true));
+            Settle();
+            mUi.Input(() => ((IElementController)v).SetValueFromRenderer(property, text));
+            Settle();
+            mUi.Input(() => ((IElementController)v).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false));
         }
 
         #endregion
@@ -420,11 +424,8 @@ namespace LandeRel.Host
         /// <summary>Types text into target n of the last render (entry, search bar, editor, prompt; a picker takes an index).</summary>
         public void TypeInto(int n, string text)
         {
-            mUi.Input(() =>
-            {
-                var target = Target(n);
-                (target.type ?? throw new InvalidOperationException(target.what + " takes no text"))(text);
-            });
+            var target = mUi.Invoke(() => Target(n));
+            (target.type ?? throw new InvalidOperationException(target.what + " takes no text"))(text);
             Settle();
         }
 

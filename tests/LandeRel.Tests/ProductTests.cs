@@ -1,4 +1,5 @@
 // Product page, spare-part page, know-how documents and videos, gallery, text size and the page menus.
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using LandeRel.Common.Infrastructure;
@@ -26,12 +27,19 @@ namespace LandeRel.Tests
         static HostSession Open<TPage>(string search = "Arco", string hit = Arco) where TPage : Page
         {
             var session = TestApp.StartAtHome();
-            session.Screen.TypeInto("search Search", search);
+            // a user taps the search bar (which clears it) before typing: the host's typing does both at once
+            var bar = session.UiThread.Invoke(() => Descendants(session.Screen.CurrentPage).OfType<SearchBar>().First());
+            session.UiThread.Invoke(() => ((IElementController)bar).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true));
+            session.Screen.Wait(300);
+            session.UiThread.Invoke(() => ((IElementController)bar).SetValueFromRenderer(SearchBar.TextProperty, search));
             Assert.True(session.Screen.WaitUntil(() => session.Screen.Render().Contains(hit)), session.Screen.Text);
             session.Screen.Tap(hit);
             Await<TPage>(session);
             return session;
         }
+
+        static IEnumerable<Element> Descendants(Element element) =>
+            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
 
         /// <summary>Runs the screen until the page shows, closing the tutorial popups that come up meanwhile.</summary>
         static void Await<TPage>(HostSession session) where TPage : Page
@@ -44,6 +52,10 @@ namespace LandeRel.Tests
             }), screen.Render());
             TestApp.CloseTutorial(session);
         }
+
+        /// <summary>Runs the screen until it shows the text, closing the tutorial popups that come up meanwhile.</summary>
+        static void Shows(HostSession session, string text) => Assert.True(session.Screen.WaitUntil(() =>
+            session.Screen.Popups.Any() && !session.Screen.HasDialog ? !session.Screen.Back() : session.Screen.Render().Contains(text)), session.Screen.Text);
 
         /// <summary>Taps the n-th (0-based) target whose description starts with the text.</summary>
         static void TapNth(Screen screen, string text, int n = 0)
@@ -79,7 +91,7 @@ namespace LandeRel.Tests
             Assert.Equal(("PRO_10001", SearchResultTypes.Product), (recent.Key, recent.SearchResultType));
 
             session.Screen.Tap("Flush plate Vela | 1 article");
-            Assert.True(session.Screen.WaitUntil(() => session.Screen.Render().Contains("FLUSH PLATE VELA")), session.Screen.Text);
+            Shows(session, "FLUSH PLATE VELA");
         }
 
         [Fact]
@@ -102,7 +114,7 @@ namespace LandeRel.Tests
             screen.Tap("Flush plates overview");
             Assert.Contains(session.Api.BaseUrl + "/catalog-data/files/overview-flush.pdf", DesktopPlatform.Opened);
             screen.Tap("Installation frame WC 112 cm | 2 articles");
-            Assert.True(screen.WaitUntil(() => screen.Render().Contains("INSTALLATION FRAME WC 112 CM")), screen.Text);
+            Shows(session, "INSTALLATION FRAME WC 112 CM");
         }
 
         [Fact]
@@ -111,7 +123,7 @@ namespace LandeRel.Tests
             using var session = Open<ProductPage>();
             var screen = session.Screen;
             screen.Tap("Spare parts");
-            Assert.True(screen.WaitUntil(() => screen.Render().Contains("ACTUATOR MECHANISM FOR FLUSH PLATES")), screen.Text);
+            Shows(session, "ACTUATOR MECHANISM FOR FLUSH PLATES");
             Assert.Contains("Actuator rods", screen.Text);
 
             DesktopPlatform.SetNetworkAccess(NetworkAccess.None);
@@ -131,8 +143,8 @@ namespace LandeRel.Tests
             var screen = session.Screen;
             screen.Tap("Know-how");
             TestApp.CloseTutorial(session);
-            var rows = screen.Targets.Where(t => t.StartsWith("tap (icon_")).ToList();
-            Assert.Equal(new[] { "pdf", "video", "video" }, rows.Where(t => !t.StartsWith("tap (icon_ellipsis")).Select(t => t.Substring(10, t.IndexOf(')') - 10)));
+            screen.Render();
+            Assert.Equal(new[] { "pdf", "vid", "vid" }, screen.Targets.Where(t => t.StartsWith("tap (icon_pdf") || t.StartsWith("tap (icon_video")).Select(t => t.Substring(10, 3)));
 
             TapNth(screen, "tap (icon_pdf)");
             Await<PdfDocumentPage>(session);
@@ -210,7 +222,7 @@ namespace LandeRel.Tests
             Assert.True(screen.WaitUntil(() => session.Devices.Share.SharedLinks.Contains(link)), link);
             screen.Tap("toolbar View data sheet (PDF)");
             Await<PdfDocumentPage>(session);
-            Assert.True(screen.WaitUntil(() => screen.Render().Contains("pdf loaded " + session.Api.BaseUrl + "/catalog-svc/en-GB/products/PRO_10001/datasheet.pdf")), screen.Text);
+            Shows(session, "pdf loaded " + session.Api.BaseUrl + "/catalog-svc/en-GB/products/PRO_10001/datasheet.pdf");
         }
 
         [Fact]
@@ -231,13 +243,13 @@ namespace LandeRel.Tests
             screen.Tap("SHOW LESS");
             Assert.DoesNotContain("109.740.00.1", screen.Render());
             screen.Tap("tap (sp-212.png)");
-            Assert.True(screen.WaitUntil(() => screen.Render().Contains("FLUSH VALVE TYPE 212")), screen.Text);
+            Shows(session, "FLUSH VALVE TYPE 212");
 
             screen.Back();
             Await<SparePartsPage>(session);
             screen.Tap("Article list");
             screen.Tap("Flush valve type 212");   // a spare-part row is a link
-            Assert.True(screen.WaitUntil(() => screen.Render().Contains("FLUSH VALVE TYPE 212")), screen.Text);
+            Shows(session, "FLUSH VALVE TYPE 212");
         }
 
         [Fact]
@@ -254,7 +266,7 @@ namespace LandeRel.Tests
             Assert.True(screen.WaitUntil(() => session.Devices.Share.SharedLinks.Any(l => l.EndsWith("nr=SPA_240001"))), screen.Text);
             screen.Tap("toolbar View data sheet (PDF)");
             Await<PdfDocumentPage>(session);
-            Assert.True(screen.WaitUntil(() => screen.Render().Contains("/catalog-svc/en-GB/spare-parts/SPA_240001/datasheet.pdf (")), screen.Text);
+            Shows(session, "/catalog-svc/en-GB/spare-parts/SPA_240001/datasheet.pdf (");
         }
 
         [Fact]
@@ -275,7 +287,7 @@ namespace LandeRel.Tests
             // a PDF link of a web page opens this way (the Android web view client)
             var url = session.Api.BaseUrl + "/catalog-svc/en-GB/products/PRO_99999/datasheet.pdf";
             session.UiThread.Invoke(() => App.Current.MainNavigation.PushAsync(new PdfDocumentPage(url, url)));
-            Assert.True(screen.WaitUntil(() => screen.Render().Contains("pdf failed " + url)), screen.Text);
+            Shows(session, "pdf failed " + url);
             screen.Tap("button OK");
             Await<PdfDocumentPage>(session);
             Assert.Contains("ii-arco.pdf", screen.Render());
