@@ -1,6 +1,6 @@
 // Stand-in for the Android renderers of 002_LandeRelDroid/src/Renderers that jobs need: PdfViewRenderer, VideoViewRenderer,
 // BrowserWebViewRenderer (they report the page they loaded) and CameraViewRenderer (captures an image file the user names);
-// also Forms' own ScrollViewRenderer (scrolls where asked).
+// also Forms' own WebViewRenderer (loads as BrowserWebView's) and ScrollViewRenderer (scrolls where asked).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,7 +18,7 @@ using Xamarin.Forms;
 namespace LandeRel.Host
 {
     /// <summary>
-    /// Creates a renderer stand-in for each PdfView, VideoView, BrowserWebView, CameraView and ScrollView the screen shows, as the
+    /// Creates a renderer stand-in for each PdfView, VideoView, BrowserWebView, WebView, CameraView and ScrollView the screen shows, as the
     /// platform creates renderers for the views of a page it shows.
     /// </summary>
     public sealed class Renderers
@@ -60,7 +60,7 @@ namespace LandeRel.Host
                     LoadVideo(video);
                     video.PropertyChanged += (s, a) => { if (a.PropertyName == WebView.SourceProperty.PropertyName) LoadVideo(video); };
                     break;
-                case BrowserWebView browser:
+                case WebView browser when !(browser is PdfView):   // BrowserWebView or Forms' plain WebView
                     mAttached.Add(browser, "");
                     LoadWeb(browser);
                     browser.PropertyChanged += (s, a) => { if (a.PropertyName == WebView.SourceProperty.PropertyName) LoadWeb(browser); };
@@ -126,9 +126,9 @@ namespace LandeRel.Host
 
         /// <summary>
         /// As a web view: raises Navigating, loads the page (only pages on this machine can be reached) and raises Navigated
-        /// with the result; the title is the page's &lt;title&gt;.
+        /// with the result; a BrowserWebView's title is the page's &lt;title&gt;.
         /// </summary>
-        async void LoadWeb(BrowserWebView browser)
+        async void LoadWeb(WebView browser)
         {
             var source = browser.Source;
             var url = Url(source);
@@ -150,7 +150,7 @@ namespace LandeRel.Host
                 }
                 catch (Exception ex) when (ex is HttpRequestException || ex is TaskCanceledException) { }
             }
-            browser.Title = title;
+            if (browser is BrowserWebView titled) titled.Title = title;
             Report(browser, $"web {(result == WebNavigationResult.Success ? "loaded" : "failed")} {url}{(string.IsNullOrEmpty(title) ? "" : $" \"{title}\"")}");
             browser.SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, source, url, result));
         }

@@ -311,6 +311,8 @@ namespace LandeRel.Host
                     var cell = items[i];
                     RenderCell(lv, cell, () => lv.NotifyRowTapped(ii, cell), sb, pad);
                 }
+            if (!lv.IsGroupingEnabled && items.Count > 0)   // scrolling to the end: the last row appears (ItemAppearing)
+                sb.AppendLine($"{pad}  {Add("scroll to-end", () => lv.SendCellAppearing(items[items.Count - 1]))} scroll to the end");
             if (lv.FooterElement is View footer) Walk(footer, sb, pad.Length / 2 + 1);
         }
 

@@ -114,7 +114,7 @@ namespace LandeRel.Tests
             using var session = TestApp.StartAtHome();
             var ean = Get<IEanSearchService>();
 
-            var found = Run(() => ean.SearchEan("4025416000097"));   // the second article of PRO_10006
+            var found = Run(() => ean.SearchEan("4025416000099"));   // the second article of PRO_10006
             Assert.Equal(("10006", "PRO_10006"), (found.ProductNumber, found.Product.Key));
 
             var unknown = Run(() => ean.SearchEan("4025416999999"));

@@ -321,7 +321,7 @@ namespace LandeRel.Tests
                 screen.Tap("icon_camera");
             }
 
-            Scan(BarcodeFile(session, BarcodeFormat.CODE_128, "4025416000066"));   // the stand-in's EANs carry no valid EAN-13 check digit
+            Scan(BarcodeFile(session, BarcodeFormat.EAN_13, "4025416000068"));
             Assert.Equal("Urinal control Pura", ((ProductPageViewModel)WaitFor<ProductPage>(session).BindingContext).Name);
             BackTo(session, page => screen.Render().Contains("/HomeTab)"));
 

@@ -206,6 +206,22 @@ namespace LandeRel.Tests
         }
 
         [Fact]
+        public void ReachingTheEndOfTheHitsAppendsTheNextPage()
+        {
+            using var session = TestApp.StartAtHome();
+            OpenSearchTab(session);
+            Search(session, "gasket");   // 21 spare parts, 20 a page
+            Assert.True(Shows(session, "21 Results"), session.Screen.Text);
+            Assert.Equal(20, session.Screen.Targets.Count(t => t.StartsWith("row ")));
+            Assert.DoesNotContain("Gasket 21", session.Screen.Text);
+
+            session.Screen.Tap("scroll to-end");
+            Assert.True(Shows(session, "Gasket 21"), session.Screen.Text);
+            Assert.Equal(21, session.Screen.Targets.Count(t => t.StartsWith("row ")));
+            Assert.Contains("21 Results", session.Screen.Text);
+        }
+
+        [Fact]
         public void NothingFoundOffersItsOptionsAndBrowsingOpensTheRootCatalogueOnHome()
         {
             using var session = TestApp.StartAtHome();

@@ -108,6 +108,7 @@ namespace LandeRel.Tests
             Assert.True(session.Screen.WaitUntil(() => webView.IsVisible && webView.Source != null));
             Assert.Contains("An agent will be with you shortly.", ((HtmlWebViewSource)webView.Source).Html);
             Assert.DoesNotContain("Keine Internetverbindung", session.Screen.Render());
+            Assert.True(session.Screen.WaitUntil(() => session.Screen.Render() is var s && s.Contains("WebView web loaded (html") && !s.Contains("(spinner)")), session.Screen.Text);
         }
 
         [Fact]
