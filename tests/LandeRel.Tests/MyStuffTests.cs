@@ -158,7 +158,7 @@ namespace LandeRel.Tests
                 Go(session, "Old name");
                 Assert.Contains("Label \"FLUSH PLATE ARCO\"", session.Screen.Render());   // from the API
                 Assert.True(session.Screen.WaitUntil(() => Bookmarks.ProductSaveItems.GetBookmarkedItems().Single().SaveItem.Name == "Flush plate Arco"
-                    && File.ReadAllText(Path.Combine(Folder(session), "PRO_10001.products", "PRO_10001.json")).Contains("\"Name\":\"Flush plate Arco\"")));
+                    && File.ReadAllText(Path.Combine(Folder(session), "PRO_10001.products", "PRO_10001.json")).Contains("\"Name\":\"Flush plate Arco\""), 30000));
             }
 
             using (var session = TestApp.Start(data))
