@@ -1,6 +1,7 @@
 // Stand-in for the phone's launch of the app (MainActivity.OnCreate on Android): Forms, the API stand-in, the App, the screen.
 using System;
 using System.IO;
+using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using ApiServer;
@@ -58,7 +59,7 @@ namespace LandeRel.Host
             lock (DesktopPlatform.Opened) DesktopPlatform.Opened.Clear();
             lock (Internet.Requested) Internet.Requested.Clear();
             // on a pool thread: the stand-in's awaits must not wait for a UI thread
-            var session = sCurrent = new HostSession(api ?? Task.Run(() => ApiStandIn.Start()).Result, api == null);
+            var session = sCurrent = new HostSession(api ?? Task.Run(StartApi).Result, api == null);
             try
             {
                 var ui = session.mUi = FormsPlatform.Init();
@@ -87,6 +88,21 @@ namespace LandeRel.Host
                 session.Dispose();
                 throw;
             }
+        }
+
+        /// <summary>
+        /// Starts the API stand-in on the port kept in the data folder, as a phone's API address stays between starts;
+        /// a new folder (or a port taken meanwhile) gets a free port, which is kept for the next start.
+        /// </summary>
+        static ApiStandIn StartApi()
+        {
+            var file = Path.Combine(DesktopPlatform.DataDirectory, "api-port");
+            ApiStandIn api = null;
+            if (File.Exists(file) && int.TryParse(File.ReadAllText(file), out int port))
+                try { api = ApiStandIn.Start(port); } catch (HttpListenerException) { }
+            api ??= ApiStandIn.Start();
+            File.WriteAllText(file, new Uri(api.BaseUrl).Port.ToString());
+            return api;
         }
 
         /// <summary>

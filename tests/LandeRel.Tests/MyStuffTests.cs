@@ -193,9 +193,10 @@ namespace LandeRel.Tests
         }
 
         [Fact]
-        public void AKnowHowTapOpensThePdfOnlineOrItsDownloadedFileOrTheVideoPage()
+        public void AKnowHowTapOpensThePdfOnlineOrItsDownloadedFileOrTheVideoPageAlsoAfterTheNextStart()
         {
-            using var session = TestApp.StartAtHome();
+            var data = TestApp.NewDataDirectory();
+            using var session = TestApp.StartAtHome(dataDirectory: data, ownApi: true);
             var product = BookmarkProduct("PRO_10001").SaveItem;
             Bookmarks.DocumentSaveItems.Save(new ProductRelatedMaterial<Document>(product.Name, product.Documents.List[0]));
             Bookmarks.VideoSaveItems.Save(new ProductRelatedMaterial<Video>(product.Name, product.Videos.List[0]));
@@ -215,6 +216,15 @@ namespace LandeRel.Tests
             Go(session, "row (icon_pdf)");
             var file = Regex.Match(session.Screen.Render(), @"pdf loaded file://(\S+)").Groups[1].Value;
             Assert.True(File.Exists(file), session.Screen.Text);
+            session.Dispose();
+
+            // the next start finds the API at the address the bookmark keeps
+            using var next = TestApp.Start(data, ownApi: true);
+            Calm(next);
+            Go(next, "icon_profile");
+            Go(next, "Know-how");
+            Go(next, "row (icon_pdf)");
+            Assert.True(Shows(next, "pdf loaded " + product.Documents.List[0].Url), next.Screen.Text);
         }
 
         [Fact]

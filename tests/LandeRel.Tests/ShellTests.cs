@@ -30,6 +30,13 @@ namespace LandeRel.Tests
             DesktopPlatform.SetNetworkAccess(NetworkAccess.Internet);
             TestApp.CloseTutorial(session);
             Assert.True(screen.WaitUntil(() => screen.Render().Contains("Button <icon_tools>")));
+
+            // a first start offline: no tools from the start, the tab is disabled until they load online
+            using var offline = TestApp.StartAtHome(online: false);
+            Assert.Contains("Button <icon_tools_inactive> (disabled)", offline.Screen.Render());
+            DesktopPlatform.SetNetworkAccess(NetworkAccess.Internet);
+            TestApp.CloseTutorial(offline);
+            Assert.True(offline.Screen.WaitUntil(() => offline.Screen.Render().Contains("Button <icon_tools>")));
         }
     }
 }

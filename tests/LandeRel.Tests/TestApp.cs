@@ -29,20 +29,25 @@ namespace LandeRel.Tests
             return directory;
         }
 
-        /// <summary>Starts the app online with its data in dataDirectory (default: a new user).</summary>
-        public static HostSession Start(string dataDirectory = null)
+        /// <summary>
+        /// Starts the app online with its data in dataDirectory (default: a new user), on the shared API stand-in or, with
+        /// ownApi, on one that the session starts as the host does.
+        /// </summary>
+        public static HostSession Start(string dataDirectory = null, bool ownApi = false)
         {
             DesktopPlatform.SetNetworkAccess(NetworkAccess.Internet);
-            return HostSession.Start(dataDirectory ?? NewDataDirectory(), Api);
+            return HostSession.Start(dataDirectory ?? NewDataDirectory(), ownApi ? null : Api);
         }
 
         /// <summary>
         /// Starts as a new user, picks the country (and language) on the market selection page, taps Done, passes the
-        /// onboarding and closes the tutorial popups: the tab bar is then shown.
+        /// onboarding and closes the tutorial popups: the tab bar is then shown. Not online: the network is off from the market choice on.
         /// </summary>
-        public static HostSession StartAtHome(string country = "United Kingdom", string language = null, string dataDirectory = null)
+        public static HostSession StartAtHome(string country = "United Kingdom", string language = null, string dataDirectory = null,
+            bool ownApi = false, bool online = true)
         {
-            var session = Start(dataDirectory);
+            var session = Start(dataDirectory, ownApi);
+            if (!online) DesktopPlatform.SetNetworkAccess(NetworkAccess.None);
             var screen = session.Screen;
             screen.Tap(country);
             if (language != null) screen.Tap(language);

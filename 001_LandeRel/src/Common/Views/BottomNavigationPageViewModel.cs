@@ -29,7 +29,8 @@ namespace LandeRel.Common.Views
             ToolsNavigationPageViewModel = CreateNavigationPageViewModel(new CalculatorsTabViewModel(app, context), BottomNavigationTab.ToolsTab);
             MoreNavigationPagViewModel = CreateNavigationPageViewModel(new MoreTabViewModel(app, context), BottomNavigationTab.MoreTab);
 
-            ActivateTabCommand = new Command<NavigationPageViewModel>(ActivateTab);
+            // A button takes its command's CanExecute as IsEnabled; it follows the tab's own IsEnabled, which the tab bar binds.
+            ActivateTabCommand = new Command<NavigationPageViewModel>(ActivateTab, n => n?.TabContentViewModel.IsEnabled != false);
 
             // The home tab is shown first; its view model is activated when the page appears.
             mSelectedNavigationPageViewModel = HomeNavigationPageViewModel;
