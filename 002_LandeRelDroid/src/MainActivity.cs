@@ -68,6 +68,14 @@ namespace LandeRel.Droid
             OnActivityResultAction?.Invoke(requestCode, resultCode, data);
         }
 
+        /// <summary>
+        /// Back closes the top popup (quick tour, tutorial tips, loading popups) first; with none open, the default.
+        /// </summary>
+        public override void OnBackPressed()
+        {
+            Rg.Plugins.Popup.Popup.SendBackPressed(base.OnBackPressed);
+        }
+
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults)
         {
             // Essentials completes its pending permission requests (camera) from here.
