@@ -28,7 +28,7 @@ namespace Xamarin.Essentials
                 return;
             sNetworkAccess = access;
             sProfiles = profiles;
-            var e = new ConnectivityChangedEventArgs(access, profiles);
+            var e = new ConnectivityChangedEventArgs(access);
             MainThread.BeginInvokeOnMainThread(() => ConnectivityChanged?.Invoke(null, e));
         }
     }
@@ -39,33 +39,17 @@ namespace Xamarin.Essentials
     public class ConnectivityChangedEventArgs : EventArgs
     {
         /// <summary>Creates the arguments.</summary>
-        public ConnectivityChangedEventArgs(NetworkAccess access, IEnumerable<ConnectionProfile> connectionProfiles)
-        {
-            NetworkAccess = access;
-            ConnectionProfiles = connectionProfiles;
-        }
+        public ConnectivityChangedEventArgs(NetworkAccess access) => NetworkAccess = access;
 
         /// <summary>The new network access.</summary>
         public NetworkAccess NetworkAccess { get; }
-
-        /// <summary>The new connection types.</summary>
-        public IEnumerable<ConnectionProfile> ConnectionProfiles { get; }
-
-        /// <inheritdoc />
-        public override string ToString() => $"{nameof(NetworkAccess)}: {NetworkAccess}, {nameof(ConnectionProfiles)}: [{string.Join(", ", ConnectionProfiles)}]";
     }
 
     /// <summary>How far the network reaches.</summary>
     public enum NetworkAccess
     {
-        /// <summary>Not known.</summary>
-        Unknown = 0,
         /// <summary>No network.</summary>
         None = 1,
-        /// <summary>Local network only.</summary>
-        Local = 2,
-        /// <summary>Limited internet (e.g. a captive portal).</summary>
-        ConstrainedInternet = 3,
         /// <summary>Internet.</summary>
         Internet = 4
     }
@@ -73,14 +57,8 @@ namespace Xamarin.Essentials
     /// <summary>A type of connection.</summary>
     public enum ConnectionProfile
     {
-        /// <summary>Not known.</summary>
-        Unknown = 0,
-        /// <summary>Bluetooth.</summary>
-        Bluetooth = 1,
         /// <summary>Mobile data.</summary>
         Cellular = 2,
-        /// <summary>Wired.</summary>
-        Ethernet = 3,
         /// <summary>WiFi.</summary>
         WiFi = 4
     }

@@ -7,7 +7,7 @@ using System.Threading;
 namespace Xamarin.Essentials
 {
     /// <summary>
-    /// The desktop "phone" behind this Xamarin.Essentials: its data folder, network, display, permission answers, main thread and
+    /// The desktop "phone" behind this Xamarin.Essentials: its data folder, network, display, main thread and
     /// the record of everything the app asked it to open.
     /// </summary>
     public static class DesktopPlatform
@@ -22,7 +22,7 @@ namespace Xamarin.Essentials
         #region Properties
 
         /// <summary>
-        /// Root of the app's storage: FileSystem.AppDataDirectory ("files"), FileSystem.CacheDirectory ("cache") and the preferences file.
+        /// Root of the app's storage: FileSystem.AppDataDirectory ("files") and the preferences file.
         /// Defaults to the env var LANDEREL_DATA, else ./landerel-data.
         /// </summary>
         public static string DataDirectory
@@ -35,11 +35,6 @@ namespace Xamarin.Essentials
         /// Every URL, mail, dial or settings request the app asked the phone to open, in order (lock the list to read it from another thread).
         /// </summary>
         public static List<string> Opened { get; } = new List<string>();
-
-        /// <summary>
-        /// What the user answers to every permission check and request (Granted unless set).
-        /// </summary>
-        public static PermissionStatus PermissionAnswer { get; set; } = PermissionStatus.Granted;
 
         /// <summary>
         /// Posts an action to the UI thread; the thread that sets it counts as the main thread. Null (the default): everything runs inline
@@ -66,7 +61,7 @@ namespace Xamarin.Essentials
         /// Connectivity.ConnectivityChanged on the main thread when that changed anything.
         /// </summary>
         public static void SetNetworkAccess(NetworkAccess access) =>
-            Connectivity.Change(access, access == NetworkAccess.None || access == NetworkAccess.Unknown ? new ConnectionProfile[0] : new[] { ConnectionProfile.WiFi });
+            Connectivity.Change(access, access == NetworkAccess.None ? new ConnectionProfile[0] : new[] { ConnectionProfile.WiFi });
 
         /// <summary>
         /// Changes the main display (e.g. turns the phone) and raises DeviceDisplay.MainDisplayInfoChanged on the main thread when it changed.

@@ -29,12 +29,6 @@ namespace Xamarin.Essentials
     /// <summary>A screen's size (pixels), density, orientation, rotation and refresh rate.</summary>
     public readonly struct DisplayInfo : IEquatable<DisplayInfo>
     {
-        /// <summary>Creates a display description.</summary>
-        public DisplayInfo(double width, double height, double density, DisplayOrientation orientation, DisplayRotation rotation)
-            : this(width, height, density, orientation, rotation, 0)
-        {
-        }
-
         /// <summary>Creates a display description with a refresh rate.</summary>
         public DisplayInfo(double width, double height, double density, DisplayOrientation orientation, DisplayRotation rotation, float rate)
         {
@@ -68,16 +62,6 @@ namespace Xamarin.Essentials
 
         /// <inheritdoc />
         public override int GetHashCode() => (Width, Height, Density, Orientation, Rotation, RefreshRate).GetHashCode();
-
-        /// <inheritdoc />
-        public override string ToString() => $"{nameof(Height)}: {Height}, {nameof(Width)}: {Width}, {nameof(Density)}: {Density}, " +
-            $"{nameof(Orientation)}: {Orientation}, {nameof(Rotation)}: {Rotation}, {nameof(RefreshRate)}: {RefreshRate}";
-
-        /// <summary>Same display.</summary>
-        public static bool operator ==(DisplayInfo left, DisplayInfo right) => left.Equals(right);
-
-        /// <summary>Other display.</summary>
-        public static bool operator !=(DisplayInfo left, DisplayInfo right) => !left.Equals(right);
     }
 
     /// <summary>The screen's orientation.</summary>
@@ -94,16 +78,10 @@ namespace Xamarin.Essentials
     /// <summary>The screen's rotation.</summary>
     public enum DisplayRotation
     {
-        /// <summary>Not known.</summary>
-        Unknown = 0,
         /// <summary>Natural.</summary>
         Rotation0 = 1,
         /// <summary>90 degrees.</summary>
-        Rotation90 = 2,
-        /// <summary>180 degrees.</summary>
-        Rotation180 = 3,
-        /// <summary>270 degrees.</summary>
-        Rotation270 = 4
+        Rotation90 = 2
     }
 
     /// <summary>The screen after a change.</summary>

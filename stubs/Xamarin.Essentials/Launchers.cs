@@ -17,18 +17,7 @@ namespace Xamarin.Essentials
         {
             if (string.IsNullOrWhiteSpace(uri))
                 throw new ArgumentNullException(nameof(uri), "Uri cannot be empty.");
-            return OpenAsync(new Uri(uri), launchMode);
-        }
-
-        /// <summary>Opens the page in the system's preferred way.</summary>
-        public static Task OpenAsync(Uri uri) => OpenAsync(uri, BrowserLaunchMode.SystemPreferred);
-
-        /// <summary>Opens the page in an in-app or the external browser.</summary>
-        public static Task OpenAsync(Uri uri, BrowserLaunchMode launchMode)
-        {
-            if (uri == null)
-                throw new ArgumentNullException(nameof(uri));
-            DesktopPlatform.Open(uri.AbsoluteUri);
+            DesktopPlatform.Open(new Uri(uri).AbsoluteUri);
             return Task.CompletedTask;
         }
     }

@@ -1,6 +1,5 @@
 // Stand-in for Xamarin.Essentials.MainThread (platform half): runs on DesktopPlatform.MainThreadInvoker's thread, inline by default.
 using System;
-using System.Threading.Tasks;
 
 namespace Xamarin.Essentials
 {
@@ -19,30 +18,6 @@ namespace Xamarin.Essentials
                 action();
             else
                 DesktopPlatform.MainThreadInvoker(action);
-        }
-
-        /// <summary>Runs the action on the UI thread; the task ends when it has run.</summary>
-        public static Task InvokeOnMainThreadAsync(Action action)
-        {
-            if (IsMainThread)
-            {
-                action();
-                return Task.CompletedTask;
-            }
-            var tcs = new TaskCompletionSource<bool>();
-            BeginInvokeOnMainThread(() =>
-            {
-                try
-                {
-                    action();
-                    tcs.TrySetResult(true);
-                }
-                catch (Exception e)
-                {
-                    tcs.TrySetException(e);
-                }
-            });
-            return tcs.Task;
         }
     }
 }

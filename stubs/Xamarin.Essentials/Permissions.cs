@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Essentials.Permissions (platform half) and PermissionStatus: answered by DesktopPlatform.PermissionAnswer.
+// Stand-in for Xamarin.Essentials.Permissions (platform half) and PermissionStatus: the phone grants what the app asks for.
 using System.Threading.Tasks;
 
 namespace Xamarin.Essentials
@@ -22,30 +22,16 @@ namespace Xamarin.Essentials
 
             /// <summary>Asks the user.</summary>
             public abstract Task<PermissionStatus> RequestAsync();
-
-            /// <summary>Throws if the app does not declare the permission.</summary>
-            public abstract void EnsureDeclared();
-
-            /// <summary>Whether to explain the permission before asking.</summary>
-            public abstract bool ShouldShowRationale();
         }
 
-        /// <summary>A permission the platform grants: here as DesktopPlatform.PermissionAnswer says.</summary>
+        /// <summary>A permission the platform grants: granted here.</summary>
         public class BasePlatformPermission : BasePermission
         {
             /// <inheritdoc />
-            public override Task<PermissionStatus> CheckStatusAsync() => Task.FromResult(DesktopPlatform.PermissionAnswer);
+            public override Task<PermissionStatus> CheckStatusAsync() => Task.FromResult(PermissionStatus.Granted);
 
             /// <inheritdoc />
-            public override Task<PermissionStatus> RequestAsync() => Task.FromResult(DesktopPlatform.PermissionAnswer);
-
-            /// <inheritdoc />
-            public override void EnsureDeclared()
-            {
-            }
-
-            /// <inheritdoc />
-            public override bool ShouldShowRationale() => false;
+            public override Task<PermissionStatus> RequestAsync() => Task.FromResult(PermissionStatus.Granted);
         }
 
         /// <summary>The camera.</summary>
@@ -57,15 +43,7 @@ namespace Xamarin.Essentials
     /// <summary>The state of a permission.</summary>
     public enum PermissionStatus
     {
-        /// <summary>Not known.</summary>
-        Unknown = 0,
-        /// <summary>Refused.</summary>
-        Denied = 1,
-        /// <summary>Switched off.</summary>
-        Disabled = 2,
         /// <summary>Granted.</summary>
-        Granted = 3,
-        /// <summary>Restricted (e.g. parental controls).</summary>
-        Restricted = 4
+        Granted = 3
     }
 }

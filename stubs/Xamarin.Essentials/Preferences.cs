@@ -51,8 +51,5 @@ namespace Xamarin.Essentials
     {
         /// <summary>Folder for the app's own files ("files").</summary>
         public static string AppDataDirectory => DesktopPlatform.CreatedDirectory("files");
-
-        /// <summary>Folder for cached files ("cache").</summary>
-        public static string CacheDirectory => DesktopPlatform.CreatedDirectory("cache");
     }
 }
