@@ -41,7 +41,8 @@ namespace LandeRel.Droid.Listeners
             }
             catch (System.Exception)
             {
-                // ignored
+                // A failed read still ends the shot, without bytes, so the caller stops waiting.
+                mOnPhotoCaptured?.Invoke(null);
             }
             finally
             {

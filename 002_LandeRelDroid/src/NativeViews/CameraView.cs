@@ -120,10 +120,10 @@ namespace LandeRel.Droid.NativeViews
             mCameraTextureView = new CameraTextureView(Context) { SurfaceTextureListener = this };
             AddView(mCameraTextureView);
             mWindowManager = Context.GetSystemService("window").JavaCast<IWindowManager>();
-            sOrientations.Append((int)SurfaceOrientation.Rotation0, 0);
-            sOrientations.Append((int)SurfaceOrientation.Rotation90, 90);
-            sOrientations.Append((int)SurfaceOrientation.Rotation180, 180);
-            sOrientations.Append((int)SurfaceOrientation.Rotation270, 270);
+            sOrientations.Append((int)SurfaceOrientation.Rotation0, 90);
+            sOrientations.Append((int)SurfaceOrientation.Rotation90, 0);
+            sOrientations.Append((int)SurfaceOrientation.Rotation180, 270);
+            sOrientations.Append((int)SurfaceOrientation.Rotation270, 180);
         }
 
         internal CameraDevice CameraDevice
@@ -475,7 +475,7 @@ namespace LandeRel.Droid.NativeViews
         }
 
         /// <summary>
-        /// Maps display rotation plus sensor orientation to JPEG rotation; rotation 90 with sensor
+        /// Maps display rotation plus sensor orientation to JPEG rotation; rotation 0 with sensor
         /// 90 gives (90+90+270)%360 = 90.
         /// </summary>
         private static int GetOrientation(int rotation, int sensorOrientation)
@@ -585,6 +585,10 @@ namespace LandeRel.Droid.NativeViews
                 mCameraState = CameraState.WaitingPreCapture;
                 mCameraCaptureSession.Capture(mPreviewRequestBuilder.Build(),
                     mCameraCaptureListener, GetBackgroundThread());
+                // The trigger is one-shot, so later requests built from the builder must not
+                // repeat it.
+                mPreviewRequestBuilder.Set(CaptureRequest.ControlAePrecaptureTrigger,
+                    Integer.ValueOf((int)ControlAEPrecaptureTrigger.Idle));
             }
             catch (CameraAccessException cameraAccessException)
             {
@@ -635,12 +639,14 @@ namespace LandeRel.Droid.NativeViews
             try
             {
                 // Cancel releases the AF lock that LockFocus started, before the repeating preview
-                // resumes.
+                // resumes; the trigger then goes back to idle so later requests do not repeat it.
                 mPreviewRequestBuilder.Set(CaptureRequest.ControlAfTrigger,
                     Integer.ValueOf((int)ControlAFTrigger.Cancel));
                 SetCurrentFlashMode(mPreviewRequestBuilder);
                 mCameraCaptureSession.Capture(mPreviewRequestBuilder.Build(),
                     mCameraCaptureListener, GetBackgroundThread());
+                mPreviewRequestBuilder.Set(CaptureRequest.ControlAfTrigger,
+                    Integer.ValueOf((int)ControlAFTrigger.Idle));
                 mCameraState = CameraState.Preview;
                 mCameraCaptureSession.SetRepeatingRequest(mPreviewRequest,
                     mCameraCaptureListener, GetBackgroundThread());
@@ -779,18 +785,24 @@ namespace LandeRel.Droid.NativeViews
             var rotation = windowManager.DefaultDisplay.Rotation;
             var matrix = new Matrix();
             var viewRectF = new RectF(0, 0, viewWidth, viewHeight);
-            var bufferRectF = new RectF(0, 0, mPreviewSize.Width, mPreviewSize.Height);
+            var bufferRectF = new RectF(0, 0, mPreviewSize.Height, mPreviewSize.Width);
             float centerX = viewRectF.CenterX();
             var centerY = viewRectF.CenterY();
-            // Only landscape rotations need scaling and rotating; in portrait the identity matrix
-            // is applied.
+            // Landscape rotations need scaling and rotating, upside down only a half turn; in
+            // portrait the identity matrix is applied.
             if (rotation == SurfaceOrientation.Rotation90 || rotation == SurfaceOrientation.Rotation270)
             {
                 bufferRectF.Offset(centerX - bufferRectF.CenterX(), centerY - bufferRectF.CenterY());
                 matrix.SetRectToRect(viewRectF, bufferRectF, Matrix.ScaleToFit.Fill);
+                var scale = Math.Max((float)viewHeight / mPreviewSize.Height, (float)viewWidth / mPreviewSize.Width);
+                matrix.PostScale(scale, scale, centerX, centerY);
                 // Rotation90 gives -90 degrees and Rotation270 gives 90 degrees, about the view
                 // center.
                 matrix.PostRotate(90 * ((int)rotation - 2), centerX, centerY);
+            }
+            else if (rotation == SurfaceOrientation.Rotation180)
+            {
+                matrix.PostRotate(180, centerX, centerY);
             }
 
             mCameraTextureView.SetTransform(matrix);

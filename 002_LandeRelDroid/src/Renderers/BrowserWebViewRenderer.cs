@@ -50,7 +50,12 @@ namespace LandeRel.Droid.Renderers
                 Control?.RemoveJavascriptInterface(JavascriptInterfaceName);
             }
 
-            if (!(elementChangedEventArgs.NewElement is BrowserWebView browserWebView)) return;
+            // Without a browser element the base still runs, so it unhooks the old element.
+            if (!(elementChangedEventArgs.NewElement is BrowserWebView browserWebView))
+            {
+                base.OnElementChanged(elementChangedEventArgs);
+                return;
+            }
 
             // Must be set before base.OnElementChanged, which requests the web view client.
             mBrowserWebView = browserWebView;

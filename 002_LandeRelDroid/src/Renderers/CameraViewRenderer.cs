@@ -15,6 +15,7 @@ namespace LandeRel.Droid.Renderers
     {
         private NativeViews.CameraView mNativeCameraView;
         private QualityLevel mImageQualityLevel;
+        private bool mDisposed;
 
         public CameraViewRenderer(Context context) : base(context)
         {
@@ -167,14 +168,22 @@ namespace LandeRel.Droid.Renderers
 
         protected override void Dispose(bool disposing)
         {
-            if (disposing)
+            if (disposing && !mDisposed)
             {
+                mDisposed = true;
+
                 // Events are removed before the camera closes so no capture arrives on a disposed
                 // renderer.
-                Element.PropertyChanged -= OnPropertyChanged;
+                if (Element != null)
+                {
+                    Element.PropertyChanged -= OnPropertyChanged;
+                }
 
-                mNativeCameraView.PhotoCaptured -= OnPhoto;
-                mNativeCameraView.PhotoCapturing -= OnPhotoCapturing;
+                if (mNativeCameraView != null)
+                {
+                    mNativeCameraView.PhotoCaptured -= OnPhoto;
+                    mNativeCameraView.PhotoCapturing -= OnPhotoCapturing;
+                }
 
                 CloseCamera();
 

@@ -210,8 +210,8 @@ namespace LandeRel.Droid.Renderers
         public override void OnReceivedError(WebView webView, IWebResourceRequest request, WebResourceError error)
         {
 			// Unsupported-scheme errors are ignored so custom-scheme links do not stop the page or
-			// change the title.
-			if (error.ErrorCode.Equals(ClientError.UnsupportedScheme))
+			// change the title, and so are errors of sub-resources such as images or scripts.
+			if (error.ErrorCode.Equals(ClientError.UnsupportedScheme) || !request.IsForMainFrame)
 			{
 				return;
 			}

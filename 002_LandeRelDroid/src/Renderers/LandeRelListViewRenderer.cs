@@ -21,6 +21,11 @@ namespace LandeRel.Droid.Renderers
         {
             base.OnElementChanged(e);
 
+            if (e.OldElement is LandeRelListView oldListView)
+            {
+                oldListView.ScrollToTopRequested -= OnScrollToTopRequested;
+            }
+
             if (Element is LandeRelListView listView)
             {
                 // Unsubscribing first stops a repeated OnElementChanged for the same element from
@@ -45,6 +50,16 @@ namespace LandeRel.Droid.Renderers
                     Control.SetSelectionAfterHeaderView();
                 }
             }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && Element is LandeRelListView listView)
+            {
+                listView.ScrollToTopRequested -= OnScrollToTopRequested;
+            }
+
+            base.Dispose(disposing);
         }
     }
 }

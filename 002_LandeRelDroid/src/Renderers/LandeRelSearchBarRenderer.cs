@@ -41,7 +41,9 @@ namespace LandeRel.Droid.Renderers
             IWindowManager windowManager =
                 (IWindowManager)Context.GetSystemService(Context.WindowService).JavaCast<IWindowManager>();
             // The listener is attached to the renderer's root view, so it sees window-level layout
-            // changes such as the keyboard opening.
+            // changes such as the keyboard opening. A listener from an earlier element is removed
+            // first.
+            mGlobalLayoutListener?.Dispose();
             mGlobalLayoutListener = new GlobalLayoutListener(RootView, this, windowManager);
             RootView.ViewTreeObserver.AddOnGlobalLayoutListener(mGlobalLayoutListener);
 
@@ -106,7 +108,9 @@ namespace LandeRel.Droid.Renderers
         {
             if (Element is LandeRelSearchBar)
             {
-                Control.SetBackgroundResource(Resource.Drawable.searchbarBackground);
+                Control.SetBackgroundResource(Element.IsFocused
+                    ? Resource.Drawable.searchbarBackgroundActive
+                    : Resource.Drawable.searchbarBackground);
             }
         }
 
@@ -132,7 +136,8 @@ namespace LandeRel.Droid.Renderers
 
         /// <summary>
         /// Measures the keyboard once: it records the visible height while the frame reaches the
-        /// screen bottom, then computes the difference on the first layout where it does not.
+        /// screen bottom, then computes the difference on the first layout where it does not once a
+        /// height was recorded.
         /// </summary>
         private sealed class GlobalLayoutListener : Java.Lang.Object, ViewTreeObserver.IOnGlobalLayoutListener
         {
@@ -169,6 +174,12 @@ namespace LandeRel.Droid.Renderers
                 // shown.
                 if (screenSize.Y > r.Bottom)
                 {
+                    // Keyboard shown before any keyboard-free height was recorded: wait for one.
+                    if (mLayoutHeight == -1)
+                    {
+                        return;
+                    }
+
                     // Example: recorded height 1800 and visible height 1100 give keyboardHeight
                     // 700 and ratio 700/1800 ≈ 0.39.
                     var keyboardHeight = mLayoutHeight - r.Height();

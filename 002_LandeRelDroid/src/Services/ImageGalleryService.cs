@@ -46,12 +46,25 @@ namespace LandeRel.Droid.Services
                     }
 
                     // Read fully into memory before scaling; very large images cost their full
-                    // size in bytes.
-                    var stream = MainActivity.Instance.ContentResolver.OpenInputStream(uri);
-                    var bytes = ToByteArray(stream);
-                    stream.Close();
-                    stream.Dispose();
-                    imageIntent.Dispose();
+                    // size in bytes. A failed read completes with null, like a cancelled pick.
+                    Stream stream = null;
+                    byte[] bytes;
+                    try
+                    {
+                        stream = MainActivity.Instance.ContentResolver.OpenInputStream(uri);
+                        bytes = ToByteArray(stream);
+                    }
+                    catch (Exception)
+                    {
+                        taskCompletionSource.SetResult(null);
+                        return;
+                    }
+                    finally
+                    {
+                        stream?.Close();
+                        stream?.Dispose();
+                        imageIntent.Dispose();
+                    }
 
                     taskCompletionSource.SetResult(ImageHelper.GetBitmapData(bytes, uri.Path, imageQualityLevel));
                 }
