@@ -1,8 +1,11 @@
 // API rules: the app's own services (as App wires them to the API stand-in), called as the view models call them: text
-// search paging, fuzzy retry and empty answers, lookups of unknown keys, the offline path.
+// search paging, fuzzy retry and empty answers, lookups of unknown keys, a cancelled download, the offline path.
 using System;
+using System.Collections.Concurrent;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using System.Threading.Tasks;
 using LandeRel.Common.Infrastructure;
 using LandeRel.Common.Models.CatalogApi;
@@ -69,6 +72,28 @@ namespace LandeRel.Tests
             Assert.False(string.IsNullOrEmpty(Run(() => Task.FromResult(Get<IProductIdentificationService>().GetData(Market, "boilers"))).Error));
             var unknownPrediction = new PredictionDto { PredictionId = Guid.NewGuid().ToString(), ExpectedModel = "tera-8" };
             Assert.False(string.IsNullOrEmpty(Run(() => Task.FromResult(Get<Common.Services.IImageRecognitionService>().UploadPrediction(Market, unknownPrediction))).Error));
+        }
+
+        [Fact]
+        public void ADownloadCancelledWhileItsRequestRunsIsReportedOnce()
+        {
+            var slowServer = new TcpListener(IPAddress.Loopback, 0);   // accepts, never answers
+            slowServer.Start();
+            try
+            {
+                using var session = TestApp.StartAtHome();
+                var reports = new ConcurrentQueue<AsyncDownloadCompletedEventArgs>();
+                var cancellation = new CancellationTokenSource();
+                Get<IApiServices>().DownloadItemAsync($"http://127.0.0.1:{((IPEndPoint)slowServer.LocalEndpoint).Port}/slow.pdf", cancellation, reports.Enqueue);
+                Assert.True(slowServer.AcceptTcpClientAsync().Wait(5000));
+                cancellation.Cancel();
+                Task.Delay(1000).Wait();
+                Assert.True(reports.Single().Cancelled);
+            }
+            finally
+            {
+                slowServer.Stop();
+            }
         }
 
         [Fact]

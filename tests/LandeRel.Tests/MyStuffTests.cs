@@ -232,6 +232,8 @@ namespace LandeRel.Tests
         {
             using var session = TestApp.StartAtHome();
             var screen = session.Screen;
+            var hit = new BookmarkItem<ProductDefinition>(new ProductDefinition { Key = "PRO_10002", Name = "Flush plate Vela" });   // a search hit's partial product
+            Bookmarks.ProductSaveItems.Save(hit);
             BookmarkProduct("PRO_10001");
             Go(session, "icon_profile");
             string Menu() { Go(session, "tap (icon_"); return screen.Render(); }
@@ -253,8 +255,14 @@ namespace LandeRel.Tests
             Go(session, "icon_profile");   // back to the tab's first page
             Menu();
             Answer(session, "REMOVE BOOKMARK");
-            Assert.Contains(Strings.CategoriesNoContent, screen.Render());
+            Assert.DoesNotContain("Flush plate Arco", screen.Render());
             Assert.False(Directory.Exists(Path.Combine(Folder(session), "PRO_10001.products")));
+
+            // the partial product is loaded before its download, without blocking the screen
+            Menu();
+            Answer(session, "AVAILABLE OFFLINE");
+            Assert.True(Shows(session, "(icon_offline_available)"), screen.Text);
+            Assert.NotNull(hit.SaveItem.CanBeCombinedWith);
         }
 
         [Fact]

@@ -371,7 +371,7 @@ namespace LandeRel.Home
 
       // Shown under the name of the enclosing series category rather than the subcategory's own
       // name.
-      var seriesSubcategory = weltaviaSeriesCategoryDefinition.Category.Subcategories
+      var seriesSubcategory = weltaviaSeriesCategoryDefinition.Category.Subcategories?
         .FirstOrDefault(subcategory => subcategory.Id == "BRC_378836"); // hardcoded series id - Series
 
       if (seriesSubcategory?.Subcategories != null)
@@ -455,8 +455,15 @@ namespace LandeRel.Home
         SparePartsList = new ObservableCollection<SparePartsSearchItemViewModel>(sparePartsViewModels);
       }
 
-      // Sets the error state from the current network access after the lists are filled.
+      // Sets the error state from the current network access, or from a failed lookup, after the
+      // lists are filled.
       UpdateHasError(Connectivity.NetworkAccess);
+      var searchError = string.IsNullOrEmpty(productsSearch.Error) ? sparePartsSearch.Error : productsSearch.Error;
+      if (!HasError && !string.IsNullOrEmpty(searchError))
+      {
+        HasError = true;
+        CreateErrorPopover(searchError, new AsyncCommand(ReloadCatalog));
+      }
       // If there are no products but there are spare parts, the spare parts tab is selected; its
       // setter already refreshes list visibility, so the else branch is only needed when the tab
       // stays.

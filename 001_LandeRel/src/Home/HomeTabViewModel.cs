@@ -329,7 +329,7 @@ namespace LandeRel.Home
             
             if (string.IsNullOrEmpty(categorySearchResult.Error))
             {
-                var subcategories = categorySearchResult.Category.Subcategories.FirstOrDefault(subcategory => subcategory.Id == SeriesCategoryId);
+                var subcategories = categorySearchResult.Category.Subcategories?.FirstOrDefault(subcategory => subcategory.Id == SeriesCategoryId);
                 if (subcategories?.Subcategories != null)
                 {
                     // The entry is built from the series subcategory but shows the parent

@@ -221,10 +221,12 @@ namespace LandeRel.MyStuff
 			// but download of the item is not possible in offline mode because the saveItem is missing
 			if (mBookmarkItem.SaveItem.CanBeCombinedWith == null)
 			{
+				// The fetch runs on the thread pool, so waiting for it here on the UI thread cannot
+				// deadlock on the UI thread's context.
 				var productSearch = App.Services.GetService<IProductSearchService>();
-				mBookmarkItem.SaveItem = productSearch.GetProduct(
+				mBookmarkItem.SaveItem = Task.Run(() => productSearch.GetProduct(
 						MarketManager.CurrentMarketCode,
-						mBookmarkItem.SaveItem.Key).Result;
+						mBookmarkItem.SaveItem.Key)).Result;
 			}
 			
 			mBookmarkService.Download(mBookmarkItem);

@@ -117,8 +117,8 @@ namespace LandeRel.Search
 
         private void OnItemTapped(object sender, ItemTappedEventArgs itemTappedEventArgs)
         {
-            // mNavigating is reset at the end of this method because NavigateToItemPageAsync is
-            // not awaited, so this only guards against re-entry within the same call.
+            // mNavigating is reset once NavigateToItemPageAsync completes, so a second tap while
+            // the item page opens is ignored.
             if (mNavigating)
             {
                 return;
@@ -128,10 +128,8 @@ namespace LandeRel.Search
             if (viewModelItem != null)
             {
                 mNavigating = true;
-                viewModelItem.NavigateToItemPageAsync();
+                viewModelItem.NavigateToItemPageAsync().ContinueWith(_ => mNavigating = false);
             }
-
-            mNavigating = false;
         }
 
         private void ItemAppearingHandler(object sender, ItemVisibilityEventArgs itemVisibilityEventArgs)

@@ -170,6 +170,9 @@ namespace LandeRel.Search
                 RaisePropertyChanged(nameof(ShowTotal));
                 RaisePropertyChanged(nameof(ShowTabs));
                 RaisePropertyChanged(nameof(CurrentTabItemsIsEmpty));
+                RaisePropertyChanged(nameof(NothingFoundVisible));
+                RaisePropertyChanged(nameof(NoContentVisible));
+                RaisePropertyChanged(nameof(ShowAdditionalButton));
             }
             else if (e.PropertyName == nameof(NoResultsViewVisible))
             {

@@ -157,19 +157,19 @@ namespace LandeRel.Common.Services
         {
             try
             {
-                // Returning here invokes downloadAction not at all, unlike a cancel that happens
-                // after the request starts.
+                // A cancel before the request starts is reported like one that happens after it.
                 if (downloadCancellationTokenSource.IsCancellationRequested)
                 {
+                    downloadAction?.Invoke(
+                            new AsyncDownloadCompletedEventArgs(null, true));
                     return;
                 }
 
                 using (HttpClient httpClient = GetHttpClient(url))
                 {
                     var uri = new Uri(url);
-                    // Cancelling the token reports a cancelled result from this callback, and
-                    // GetAsync then throws into the catch below, so downloadAction can be invoked
-                    // twice for one download.
+                    // Cancelling the token reports a cancelled result from this callback; the
+                    // catch below then leaves the cancel it causes unreported.
                     using (var tokenRegistration = downloadCancellationTokenSource.Token.Register(() =>
                     {
                         httpClient?.CancelPendingRequests();
@@ -178,13 +178,12 @@ namespace LandeRel.Common.Services
                     }))
                     {
                         var resultMessage = await httpClient.GetAsync(uri, downloadCancellationTokenSource.Token);
-                        // A non-success status is reported with Cancelled set to true and no
-                        // Error, so callers cannot tell it apart from a user cancel by those
-                        // fields alone.
+                        // A non-success status is reported as a failure, with its status as the
+                        // Error.
                         if (!resultMessage.IsSuccessStatusCode)
                         {
                             downloadAction?.Invoke(
-                                new AsyncDownloadCompletedEventArgs(null, true));
+                                new AsyncDownloadCompletedEventArgs(new HttpRequestException(resultMessage.ReasonPhrase, null, resultMessage.StatusCode), true));
                             return;
                         }
 
@@ -197,9 +196,12 @@ namespace LandeRel.Common.Services
             catch (Exception ex)
             {
                 // Failures are reported with both Error and Cancelled set, so HasError is true for
-                // these.
-                downloadAction?.Invoke(
-                    new AsyncDownloadCompletedEventArgs(ex, true));
+                // these; a cancel was already reported by the token registration.
+                if (!downloadCancellationTokenSource.IsCancellationRequested)
+                {
+                    downloadAction?.Invoke(
+                        new AsyncDownloadCompletedEventArgs(ex, true));
+                }
             }
         }
 
@@ -212,13 +214,15 @@ namespace LandeRel.Common.Services
         {
             // Catalog data is checked before catalog services, so if one base URL were a prefix of
             // the other, the first match would win.
-            if (url.StartsWith(OnlineSettingsManager.GetCatalogDataApiBaseUrl(),
+            if (!string.IsNullOrEmpty(OnlineSettingsManager.GetCatalogDataApiBaseUrl()) &&
+                url.StartsWith(OnlineSettingsManager.GetCatalogDataApiBaseUrl(),
                 StringComparison.InvariantCultureIgnoreCase))
             {
                 return CatalogApiHttpClient(OnlineSettingsManager.GetCatalogDataApiBaseUrl());
             }
 
-            if (url.StartsWith(OnlineSettingsManager.GetCatalogServicesApiBaseUrl(),
+            if (!string.IsNullOrEmpty(OnlineSettingsManager.GetCatalogServicesApiBaseUrl()) &&
+                url.StartsWith(OnlineSettingsManager.GetCatalogServicesApiBaseUrl(),
                 StringComparison.InvariantCultureIgnoreCase))
             {
                 return CatalogApiHttpClient(OnlineSettingsManager.GetCatalogServicesApiBaseUrl());

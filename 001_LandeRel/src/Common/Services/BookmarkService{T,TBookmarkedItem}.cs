@@ -349,11 +349,12 @@ namespace LandeRel.Common.Services
         /// </summary>
         protected async void DownloadItemAsync(BookmarkItem<T> bookmarkItem, string saveItemId, KeyValuePair<string, string> bookmarkItemDownload, Action<AsyncCompletedEventArgs> downloadAction)
         {
+            var downloadCancellationTokenSource = bookmarkItem.DownloadCancellationTokenSource;
             try
             {
-                var downloadCancellationTokenSource = bookmarkItem.DownloadCancellationTokenSource;
                 if (downloadCancellationTokenSource.IsCancellationRequested)
                 {
+                    downloadAction?.Invoke(new AsyncCompletedEventArgs(null, true, null));
                     return;
                 }
 
@@ -361,8 +362,9 @@ namespace LandeRel.Common.Services
                 {
                     var downloadUri = new Uri(bookmarkItemDownload.Value);
 
-                    // Cancelling the token aborts the request and reports a cancelled result; the
-                    // registration is disposed once the request block ends.
+                    // Cancelling the token aborts the request and reports a cancelled result (the
+                    // catch below leaves the cancel unreported); the registration is disposed once
+                    // the request block ends.
                     using (downloadCancellationTokenSource.Token.Register(() =>
                     {
                         httpClient?.CancelPendingRequests();
@@ -372,9 +374,9 @@ namespace LandeRel.Common.Services
                         HttpResponseMessage response = await httpClient.GetAsync(downloadUri, downloadCancellationTokenSource.Token);
                         if (!response.IsSuccessStatusCode)
                         {
-                            // A non-success status is reported as cancelled, with no error
-                            // attached.
-                            downloadAction?.Invoke(new AsyncCompletedEventArgs(null, true, null));
+                            // A non-success status is reported as a failure, with its status as
+                            // the error.
+                            downloadAction?.Invoke(new AsyncCompletedEventArgs(new HttpRequestException(response.ReasonPhrase, null, response.StatusCode), true, null));
                             return;
                         }
 
@@ -386,7 +388,10 @@ namespace LandeRel.Common.Services
             }
             catch (Exception ex)
             {
-                downloadAction?.Invoke(new AsyncCompletedEventArgs(ex, true, null));
+                if (downloadCancellationTokenSource?.IsCancellationRequested != true)
+                {
+                    downloadAction?.Invoke(new AsyncCompletedEventArgs(ex, true, null));
+                }
             }
         }
 

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace LandeRel.Common.Services
@@ -147,8 +148,7 @@ namespace LandeRel.Common.Services
 
         protected override void DownloadItems(BookmarkItem<ProductDefinition> bookmarkItem, string saveItemId)
         {
-            // Shared by every callback below and bumped with ++ from several threads without
-            // locking.
+            // Shared by every callback below and bumped with Interlocked from several threads.
             int downloadCounter = 0;
             foreach (KeyValuePair<string, string> downloadItem in bookmarkItem.Downloads)
             {
@@ -189,7 +189,7 @@ namespace LandeRel.Common.Services
                     return;
                 }
 
-                UpdateDownloadState(bookmarkItem, saveItemId, ++downloadCounter);
+                UpdateDownloadState(bookmarkItem, saveItemId, Interlocked.Increment(ref downloadCounter));
             }
         }
 

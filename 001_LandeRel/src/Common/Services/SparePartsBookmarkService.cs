@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Threading;
 using Newtonsoft.Json;
 using LandeRel.Common.Extensions;
 using LandeRel.Common.Models.CatalogApi;
@@ -66,7 +67,7 @@ namespace LandeRel.Common.Services
                         return;
                     }
 
-                    UpdateDownloadState(bookmarkItem, saveItemId, ++downloadCounter);
+                    UpdateDownloadState(bookmarkItem, saveItemId, Interlocked.Increment(ref downloadCounter));
                 });
             }
         }

@@ -62,7 +62,7 @@ namespace LandeRel.Common.Services
 
             // A generic error is not counted as nothing found, so failures do not trigger the
             // fuzzy retry.
-            if (!fuzzySearch && NothingFound(results))
+            if (!fuzzySearch && string.IsNullOrEmpty(results.Error) && NothingFound(results))
             {
                 return await SearchProductsAndSpareParts(searchTerm, limit, offset, true);
             }
@@ -72,7 +72,8 @@ namespace LandeRel.Common.Services
 
         /// <summary>
         /// True when the result is marked not found or both totals add up to zero; a missing total
-        /// counts as 0, so null totals with no NotFound flag also count as empty.
+        /// counts as 0, so null totals with no NotFound flag also count as empty (the caller checks
+        /// for an error first).
         /// </summary>
         private static bool NothingFound(TextSearchResult textSearchResult)
         {

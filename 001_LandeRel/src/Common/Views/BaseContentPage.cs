@@ -14,7 +14,7 @@ namespace LandeRel.Common.Views
     public class BaseContentPage : ContentPage, IDisposable
     {
         public static readonly BindableProperty ToolbarItemExProperty = BindableProperty.Create(
-            propertyName: nameof(ToolbarItemExProperty),
+            propertyName: nameof(ToolbarItemExs),
             returnType: typeof(List<ToolbarItemEx>),
             declaringType: typeof(BaseContentPage),
             defaultValue: null);

@@ -16,6 +16,7 @@ namespace LandeRel.Search.Product
         private const int VerticalItemSpacing = 8;
 
         private ProductTabViewModel mViewModel;
+        private int mArticlesUpdateCount;
 
         public ProductTabView()
         {
@@ -102,7 +103,7 @@ namespace LandeRel.Search.Product
                 var itemView = new BulletListItemView() {
                     BindingContext = item,
                     Margin = new Thickness(0, VerticalItemSpacing, HorizontalItemSpacing, 0),
-                    WidthRequest = mScopeOfDeliveryListView.Width - HorizontalItemSpacing
+                    WidthRequest = mNotIncludedScopeOfDeliveryListView.Width - HorizontalItemSpacing
                 };
                 mNotIncludedScopeOfDeliveryListView.Children.Add(itemView);
             }
@@ -171,41 +172,53 @@ namespace LandeRel.Search.Product
         /// <summary>
         /// Builds the whole article table inside Task.Run and swaps it into the scroll view in one
         /// step. DisableLayout stays set until the new content is assigned. IsArticleItemsLoading
-        /// is true for the same span.
+        /// is true for the same span. Only the latest run assigns its table: an older one, whose
+        /// article list a newer run has replaced, ends without a trace.
         /// </summary>
         private async void UpdateArticlesAsync()
         {
+            var articlesUpdateCount = ++mArticlesUpdateCount;
             mViewModel.IsArticleItemsLoading = true;
             mArticleScrollView.DisableLayout = true;
 
-            mArticleScrollView.Content = await Task.Run(() => {
-                var result = new Grid {
-                    Style = (Style) Resources["SectionTableStyle"]
-                };
+            Grid articleTableView;
+            try {
+                articleTableView = await Task.Run(() => {
+                    var result = new Grid {
+                        Style = (Style) Resources["SectionTableStyle"]
+                    };
 
-                // Columns must exist before the header background and separators are added,
-                // because those span ColumnDefinitions.Count.
-                AddArticleTableColumns(result);
-                AddArticleTableRows(result);
-                // The background is added before the header texts so that it is drawn beneath
-                // them.
-                AddHeaderBackground(result);
-                AddArticleNumberHeader(result);
+                    // Columns must exist before the header background and separators are added,
+                    // because those span ColumnDefinitions.Count.
+                    AddArticleTableColumns(result);
+                    AddArticleTableRows(result);
+                    // The background is added before the header texts so that it is drawn beneath
+                    // them.
+                    AddHeaderBackground(result);
+                    AddArticleNumberHeader(result);
 
-                for (var i = 0; i < mViewModel.ArticleAttributes.Count; i++) {
-                    AddArticleHeaders(result, i);
-                }
+                    for (var i = 0; i < mViewModel.ArticleAttributes.Count; i++) {
+                        AddArticleHeaders(result, i);
+                    }
 
-                // Row 1 is the separator under the header row.
-                AddSeparatorRow(result, 1);
+                    // Row 1 is the separator under the header row.
+                    AddSeparatorRow(result, 1);
 
-                for (var i = 0; i < mViewModel.ArticleItems.Count; i++) {
-                    AddArticleValues(result, i);
-                }
+                    for (var i = 0; i < mViewModel.ArticleItems.Count; i++) {
+                        AddArticleValues(result, i);
+                    }
 
-                return result;
-            });
+                    return result;
+                });
+            } catch (Exception) when (articlesUpdateCount != mArticlesUpdateCount) {
+                return;
+            }
 
+            if (articlesUpdateCount != mArticlesUpdateCount) {
+                return;
+            }
+
+            mArticleScrollView.Content = articleTableView;
             mArticleScrollView.DisableLayout = false;
             mViewModel.IsArticleItemsLoading = false;
         }

@@ -19,6 +19,6 @@ namespace LandeRel.Common.Models.ImageRecognitionApi
         Task<PredictionResult> UploadImage(string marketCode, string actuatorsPredictionsPostUrl, [AliasAs("image")] byte[] imageBytes);
         
         [Post("/market/{marketCode}/spareparts/article/predictions?type=actuators")]
-        PredictionResult UploadPrediction(string marketCode, PredictionDto predictionDto);
+        Task<PredictionResult> UploadPrediction(string marketCode, PredictionDto predictionDto);
     }
 }
