@@ -8,6 +8,7 @@ using ApiServer;
 using LandeRel.Calculators;
 using LandeRel.Common.Extensions;
 using LandeRel.Common.Infrastructure;
+using LandeRel.Common.Models;
 using LandeRel.Common.Models.ImageRecognitionApi;
 using LandeRel.Common.Services;
 using LandeRel.Common.Views;
@@ -93,6 +94,26 @@ namespace LandeRel.Tests
         }
 
         static string[] Items(Page finderPage) => ((ProductFinderStepViewModel)finderPage.BindingContext).ItemViewModels.Select(i => Path.GetFileName(i.ImageSource)).ToArray();
+
+        /// <summary>The app's finder service, counting the finder-list fetches and leaving out the finders of one type.</summary>
+        sealed class FinderList : IProductIdentificationService
+        {
+            readonly IProductIdentificationService mService = App.Current.Services.GetService<IProductIdentificationService>();
+            public FinderList() { App.Current.Services.ConfigureService<IProductIdentificationService>(this); }
+            public int Fetches { get; private set; }
+            public string LeftOut { get; set; }
+            ProductFindersResult Count(ProductFindersResult result)
+            {
+                Fetches++;
+                result.Data?.Productfinders.RemoveAll(finder => finder.Type == LeftOut);
+                return result;
+            }
+            public ProductFindersResult GetProductfinders(string marketCode) => Count(mService.GetProductfinders(marketCode));
+            public async Task<ProductFindersResult> GetProductfindersAsync(string marketCode) => Count(await mService.GetProductfindersAsync(marketCode));
+            public ProductFinderDataItemsResult GetData(string marketCode, string type) => mService.GetData(marketCode, type);
+            public Task<ProductFinderDataItemsResult> GetDataAsync(string marketCode, string type) => mService.GetDataAsync(marketCode, type);
+            public ImageRecognitionMappingsResult GetImageRecognitionMappings(string marketCode, string type) => mService.GetImageRecognitionMappings(marketCode, type);
+        }
 
         #endregion
 
@@ -200,6 +221,7 @@ namespace LandeRel.Tests
 
             // the spare-parts API failing (the app's own switch for trying its error handling)
             using var failing = TestApp.StartAtHome();
+            var finders = new FinderList();
             AppSettings.IsSparePartsApiBroken = true;
             try
             {
@@ -208,6 +230,7 @@ namespace LandeRel.Tests
                 WaitForText(failing, "Something went wrong");
                 failing.Screen.Tap("Retry");   // still failing
                 WaitForText(failing, "Something went wrong");
+                Assert.Equal(2, finders.Fetches);   // one fetch each, no second one from the error it set
             }
             finally { AppSettings.IsSparePartsApiBroken = false; }
             failing.Screen.Tap("Retry");
@@ -280,6 +303,13 @@ namespace LandeRel.Tests
             Assert.Contains("IDENTIFY MANUALLY", screen.Text);
             screen.Tap("TRY AGAIN");
             WaitForText(session, "Point the camera at the product");
+
+            // a recognised model, but the market's list no longer has the cisterns finder: the camera page stays, warning
+            new FinderList { LeftOut = "cisterns" };
+            session.Renderers.ChooseCameraFile = () => DataFile("cistern-tera.png");
+            screen.Tap("icon_camera");
+            WaitForText(session, "Product not recognised");
+            Assert.IsType<ImageRecognitionPage>(screen.CurrentPage);
         }
 
         /// <summary>The app's recognition service, keeping what the service answered to each choice sent back.</summary>

@@ -352,7 +352,8 @@ namespace LandeRel.ImageRecognition
         
         /// <summary>
         /// Same as the overload above, but it passes the captured image and the predictions, so the
-        /// finder opens already narrowed to the predicted models.
+        /// finder opens already narrowed to the predicted models, and a missing finder shows the
+        /// NoResults warning.
         /// </summary>
         private async Task TryOpenProductFinderAsync(string productFinderType, ImageSource imageSource, PredictionDto predictionDto)
         {
@@ -391,6 +392,12 @@ namespace LandeRel.ImageRecognition
                     {
                         BindingContext = productFinderTypeViewModel
                     }, true);
+                }
+                else
+                {
+                    // Without a finder of this type nothing opens, so the warning keeps the user
+                    // on the camera page.
+                    SetStatus(ImageRecognitionStatus.NoResults);
                 }
             }
             catch (Exception e)

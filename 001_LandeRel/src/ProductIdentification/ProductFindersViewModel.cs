@@ -12,7 +12,7 @@ namespace LandeRel.ProductIdentification
 {
     /// <summary>
     /// Entry chooser listing the product finders for the current market. It reloads its data
-    /// whenever the error state changes.
+    /// whenever the error state clears.
     /// </summary>
     public class ProductFindersViewModel : ChooserViewModel, INavigationAwareContext
     {
@@ -67,9 +67,12 @@ namespace LandeRel.ProductIdentification
         protected override void OnHasErrorChanged(bool value)
         {
             base.OnHasErrorChanged(value);
-            // Any change to the error state, including one set during a load, triggers another
-            // fetch. A result that keeps failing sets HasError to true again each time.
-            UpdateViewModel();
+            // Only a cleared error (retry, or back online) triggers another fetch; an error set
+            // during a load must not start a fetch inside that load.
+            if (!value)
+            {
+                UpdateViewModel();
+            }
         }
 
         void UpdateViewModel()
