@@ -82,9 +82,11 @@ namespace LandeRel.ProductIdentification
                     }
                 }
 
-                // SelectedItemViewModel is computed, so it has no backing field of its own and
-                // must be raised by hand whenever the position changes.
+                // SelectedItemViewModel and ShowSelectedItemViewModel are computed, so they have no
+                // backing field of their own and must be raised by hand whenever the position
+                // changes.
                 RaisePropertyChanged(nameof(SelectedItemViewModel));
+                RaisePropertyChanged(nameof(ShowSelectedItemViewModel));
             }
         }
 
@@ -281,10 +283,10 @@ namespace LandeRel.ProductIdentification
                     case "urinals":
                         var single = dataItem.Children.First();
                         // A urinal with exactly one child skips the chooser and goes straight to
-                        // the spare part.
+                        // that child's spare part.
                         if (single.Children.Count == 1)
                         {
-                            return CreateSingleItemViewModel(single);
+                            return CreateSingleItemViewModel(single.Children.First());
                         }
 
                         return new ProductFinderUrinalChooserViewModel(App, Context, FinderImageName, dataItem, mBaseImagePath)
