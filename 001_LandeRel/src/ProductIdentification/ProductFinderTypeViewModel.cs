@@ -262,12 +262,15 @@ namespace LandeRel.ProductIdentification
         }
 
         /// <summary>
-        /// Rebuilding from this step always uses show-all mode, which lists every child instead of
-        /// the ranked predictions.
+        /// Rebuilding from this step uses show-all mode, which lists every child instead of the
+        /// ranked predictions. A step without predictions is rebuilt as the plain overview, since
+        /// show-all mode copies the predictions into every item.
         /// </summary>
         protected override ProductFinderTypeViewModel CreateProductFinderTypeViewModel(string finderTypeName, string baseImagePath)
         {
-            return CreateProductFinderTypeViewModel(App, Context, HeaderTitle, finderTypeName, MainImage, null, PreviousStepText, PredictionDto, true);
+            return PredictionDto == null
+                ? CreateProductFinderTypeViewModel(App, Context, HeaderTitle, finderTypeName, MainImage, MainImage, PreviousStepText)
+                : CreateProductFinderTypeViewModel(App, Context, HeaderTitle, finderTypeName, MainImage, null, PreviousStepText, PredictionDto, true);
         }
     }
 }
