@@ -14,7 +14,7 @@ namespace LandeRel.InAppChat
     public partial class LiveChatPage : BaseContentPage
     {
         private readonly LiveChatViewModel mViewModel;
-        private readonly HtmlWebViewSource mHtmlWebViewSource;
+        private HtmlWebViewSource mHtmlWebViewSource;
 
         public LiveChatPage()
         {
@@ -24,22 +24,25 @@ namespace LandeRel.InAppChat
             BindingContext = mViewModel;
             // The spinner runs from assigning the chat HTML until the web view has loaded it.
             mWebview.Navigated += (sender, e) => mViewModel.IsScriptLoading = false;
-            // Blocks on the async fetch until the snippet arrives, so the page is not built before
-            // the chat HTML exists.
-            var html = OnlineSettingsManager.GetLiveChatSnippetAsync().Result;
+            // The snippet is awaited off the UI thread; until it arrives LoadHtml has no source to
+            // assign.
+            Device.BeginInvokeOnMainThread(async () =>
+            {
+                var html = await OnlineSettingsManager.GetLiveChatSnippetAsync();
 
-            mHtmlWebViewSource = new HtmlWebViewSource { Html = html };
-            
-            // Covers the case where the view model is already available at construction and
-            // OnAvailabilityChanged may not fire.
-            LoadHtml();
+                mHtmlWebViewSource = new HtmlWebViewSource { Html = html };
+
+                // Covers the case where the view model is already available once the snippet
+                // arrives and OnAvailabilityChanged may not fire.
+                LoadHtml();
+            });
         }
 
         private void LoadHtml()
         {
             // Assigns the source only once; a later availability change must not reload an already
             // loaded chat.
-            if (mViewModel.IsAvailable && mWebview.Source == null)
+            if (mViewModel.IsAvailable && mHtmlWebViewSource != null && mWebview.Source == null)
             {
                 mViewModel.IsScriptLoading = true;
                 mWebview.Source = mHtmlWebViewSource;
