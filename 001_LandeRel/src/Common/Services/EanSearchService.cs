@@ -61,9 +61,8 @@ namespace LandeRel.Common.Services
             }
             catch (Exception)
             {
-                // Errors are reported as no result, so the user sees "not found" rather than an
-                // error.
-                return EanSearchResult.NoEanSearchResult();
+                // A failed lookup is an error, not "not found": the caller shows it with a retry.
+                return BaseResult<EanSearchResult>.GenericError();
             }
         }
     }
