@@ -24,8 +24,8 @@ namespace LandeRel.InAppChat
             BindingContext = mViewModel;
             // The spinner runs from assigning the chat HTML until the web view has loaded it.
             mWebview.Navigated += (sender, e) => mViewModel.IsScriptLoading = false;
-            // The snippet is awaited off the UI thread; until it arrives LoadHtml has no source to
-            // assign.
+            // The snippet is awaited, so the UI thread is not blocked while it is fetched; until it
+            // arrives LoadHtml has no source to assign.
             Device.BeginInvokeOnMainThread(async () =>
             {
                 var html = await OnlineSettingsManager.GetLiveChatSnippetAsync();
