@@ -10,6 +10,8 @@ using LandeRel.Host;
 using LandeRel.MyStuff;
 using LandeRel.Search.Product;
 using LandeRel.SpareParts;
+using SkiaSharp;
+using SkiaSharp.Views.Forms;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -196,6 +198,12 @@ namespace LandeRel.Tests
             var sizes = FontSizeProvider.Instance;
             screen.Tap("toolbar <icon_textsize>");
             Assert.Contains("icon_smallertext_disabled", screen.Render());
+            // drawn at its size, as the phone does: the divider between the halves is light gray
+            var canvas = session.UiThread.Invoke(() => Descendants(screen.CurrentPage).OfType<SKCanvasView>().Single());
+            var divider = SKColors.Empty;
+            canvas.PaintSurface += (s, e) => divider = e.Surface.PeekPixels().GetPixelColor(100, 40);
+            session.UiThread.Invoke(() => canvas.Layout(new Rectangle(0, 0, 200, 80)));
+            Assert.Equal(new SKColor(0xF3, 0xF3, 0xF3), divider);
             const string bubble = "tap (icon_smaller";   // the tap area outside, then smaller, then bigger
             for (int i = 0; i < 5; i++) TapNth(screen, bubble, 2);
             Assert.Equal(22, sizes.SectionContentSize);

@@ -68,7 +68,7 @@ namespace LandeRel.Common.Views
             var bottomLeftCornerRect = GetCornerRect(bottomLeftArcStart.X, leftBottomArcStart.Y);
             var topLeftCornerRect = GetCornerRect(topLeftArcStart.X, leftTopArcStart.Y);
 
-            SKPath path = new SKPath();
+            using SKPath path = new SKPath();
             // The outline runs clockwise from the top-left arc start. Each straight line ends
             // where the next arc begins, so the arcs join without a step.
             path.MoveTo(topLeftArcStart);
@@ -87,7 +87,7 @@ namespace LandeRel.Common.Views
             path.ArcTo(topLeftCornerRect, 180, 90, false);
             path.Close();
 
-            SKPath vertialLinePath = new SKPath();
+            using SKPath vertialLinePath = new SKPath();
             // The divider starts at topY so it does not cut into the pointer, and it sits at the
             // midpoint that separates the two tap columns.
             vertialLinePath.MoveTo(new SKPoint(surfaceWidth / 2, topY));
@@ -97,12 +97,12 @@ namespace LandeRel.Common.Views
             // and under the pointer.
             canvas.Clear(SKColors.Transparent);
 
-            SKPaint bgPaint = new SKPaint
+            using SKPaint bgPaint = new SKPaint
             {
                 Style = SKPaintStyle.Fill,
                 Color = SKColors.White
             };
-            SKPaint borderPaint = new SKPaint
+            using SKPaint borderPaint = new SKPaint
             {
                 Style = SKPaintStyle.Stroke,
                 Color = SKColors.Black,
@@ -110,12 +110,14 @@ namespace LandeRel.Common.Views
                 IsAntialias = true
             };
 
+            // Forms gives hue, saturation and luminosity as fractions of 1; SkiaSharp takes degrees
+            // and percents.
             Color graySeperator = LandeRel.Resources.Colors.WeltaviaExtraLightGray;
 
-            SKPaint dividerPaint = new SKPaint
+            using SKPaint dividerPaint = new SKPaint
             {
                 Style = SKPaintStyle.Stroke,
-                Color = SKColor.FromHsl((float) graySeperator.Hue, (float) graySeperator.Saturation, (float) graySeperator.Luminosity),
+                Color = SKColor.FromHsl((float) graySeperator.Hue * 360, (float) graySeperator.Saturation * 100, (float) graySeperator.Luminosity * 100),
                 StrokeWidth = 1,
             };
 
