@@ -1,4 +1,5 @@
 // Product page, spare-part page, know-how documents and videos, gallery, text size and the page menus.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -258,6 +259,16 @@ namespace LandeRel.Tests
             screen.Tap("Article list");
             screen.Tap("Flush valve type 212");   // a spare-part row is a link
             Shows(session, "FLUSH VALVE TYPE 212");
+
+            // back at Home, the closed pages' views are let go (the display events do not hold them)
+            var closed = session.UiThread.Invoke(() => new WeakReference(Descendants(screen.CurrentPage).OfType<SparePartsView>().Single()));
+            screen.Back();
+            screen.Back();
+            Shows(session, "Recently viewed");
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            GC.Collect();
+            Assert.False(closed.IsAlive);
         }
 
         [Fact]

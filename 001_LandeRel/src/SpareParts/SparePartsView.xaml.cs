@@ -31,12 +31,18 @@ namespace LandeRel.SpareParts
 
 			// Rebuilds the main articles when the orientation changes, because the limit depends
 			// on it; Unknown orientations are skipped so the grid is not rebuilt with the portrait
-			// limit by mistake.
-			DeviceDisplay.MainDisplayInfoChanged += (sender, args) =>
+			// limit by mistake. The static event reaches this view only through a weak reference,
+			// so the view of a closed page can be collected; the handler then removes itself.
+			var weakSelf = new WeakReference<SparePartsView>(this);
+			EventHandler<DisplayInfoChangedEventArgs> handler = null;
+			handler = (sender, args) =>
             {
-                if (args.DisplayInfo.Orientation != DisplayOrientation.Unknown)
-                    RunOnMainThread(UpdateMainArticles);
+                if (!weakSelf.TryGetTarget(out var self))
+                    DeviceDisplay.MainDisplayInfoChanged -= handler;
+                else if (args.DisplayInfo.Orientation != DisplayOrientation.Unknown)
+                    RunOnMainThread(self.UpdateMainArticles);
             };
+			DeviceDisplay.MainDisplayInfoChanged += handler;
 		}
 
 		protected override void OnBindingContextChanged()
@@ -48,6 +54,7 @@ namespace LandeRel.SpareParts
 			{
 				mViewModel.PropertyChanged -= OnPropertyChanged;
 				mViewModel.Dispose();
+				mViewModel = null;
 			}
 
 			// return if no new view model is available
