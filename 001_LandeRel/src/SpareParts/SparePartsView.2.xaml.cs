@@ -177,7 +177,7 @@ namespace LandeRel.SpareParts
 				// the main thread.
 				Task.Run(async () =>
 				{
-					var result = await _restService.GetBrand_Category("37", _title, item.CategoryID);
+					var result = await _restService.GetBrand_Category(_carBrand, _title, item.CategoryID);
 					// A failed or empty response leaves the previous grid on screen.
 					if (result.IsSuccess && result.Value != null)
 					{
