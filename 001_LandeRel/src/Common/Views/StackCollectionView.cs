@@ -78,10 +78,14 @@ namespace LandeRel.Common.Views
         }
 
         /// <summary>
-        /// Additions run before removals and always append, whatever index the event gives.
+        /// Additions run before removals and always append, whatever index the event gives. A reset,
+        /// e.g. from Clear, gives no item lists and empties the row.
         /// </summary>
         void OnItemsSourceCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+                Children.Clear();
+
             if (e.NewItems != null)
             {
                 foreach (var item in e.NewItems)
