@@ -451,14 +451,14 @@ namespace LandeRel.Tutorial
                 if (parent.IsParentApp())
                     break;
 
-                // The parent is advanced before the check, so the starting element's direct parent
-                // is tested as the loop goes on. The outermost scroll view found below the app
-                // root wins, because later matches overwrite earlier ones.
-                parent = parent.GetParentVisualElement();
-
+                // Each parent is tested before the walk moves up, starting with the element's
+                // direct parent. The outermost scroll view found below the app root wins, because
+                // later matches overwrite earlier ones.
                 var scrollViewParent = parent as ScrollView;
                 if (scrollViewParent != null)
                     parentScrollView = scrollViewParent;
+
+                parent = parent.GetParentVisualElement();
             }
 
             return parentScrollView;
@@ -595,14 +595,13 @@ namespace LandeRel.Tutorial
                 var toolTipLabelY1 = mToolTipVisualElement.Height / 2d + toolTipControlY;
 
                 toolTipLabelX = toolTipLabelCenterX - (mToolTipLabel.Width / 2d);
-                // Clamping keeps the label inside the right edge. The left test subtracts the full
-                // width, not zero, so any label centred less than one label width from the left
-                // edge is pinned to x 0.
+                // Clamping keeps the label inside the right edge, and a label that would start left
+                // of the edge is pinned to x 0.
                 if (toolTipLabelX + mToolTipLabel.Width + mToolTipLabel.Bounds.X > Width)
                 {
                     toolTipLabelX = Width - mToolTipLabel.Width - mToolTipLabel.Bounds.X - mToolTipLabel.Margin.Right;
                 }
-                else if (toolTipLabelX - mToolTipLabel.Width < 0)
+                else if (toolTipLabelX < 0)
                 {
                     toolTipLabelX = 0;
                 }
@@ -661,14 +660,14 @@ namespace LandeRel.Tutorial
                     if (position > mBottomScrollToY)
                         overlapY = 0;
 
-                    // The continuation re-runs the layout for the new offset, but it does not move
-                    // the label itself. The label is moved by the MoveToolTipLabel call below,
-                    // with the positions from before the scroll.
+                    // The continuation runs on the UI thread once the scroll is done, works the
+                    // positions out again for the new offset and moves the label and the hole there.
                     mScrollView?.ScrollToAsync(0, overlapY, false).ContinueWith(_ =>
                     {
                         mToolTipPlacement = ToolTipPlacement.Top;
                         SetPositions(mScrollView.ScrollY);
-                    });
+                        MoveToolTipLabel(toolTipLabelX, toolTipLabelY);
+                    }, TaskScheduler.FromCurrentSynchronizationContext());
                 }
             }
             else if (toolTipControlY < 0)
@@ -722,7 +721,7 @@ namespace LandeRel.Tutorial
                 {
                     toolTipLabelX = Width - mToolTipLabel.Width - mToolTipLabel.Bounds.X - mToolTipLabel.Margin.Right;
                 }
-                else if (toolTipLabelX - mToolTipLabel.Width < 0)
+                else if (toolTipLabelX < 0)
                 {
                     toolTipLabelX = 0;
                 }
