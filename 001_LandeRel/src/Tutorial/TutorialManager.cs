@@ -32,6 +32,11 @@ namespace LandeRel.Tutorial
         /// tutorial popup is removed as soon as its push completes.
         /// </summary>
         private bool mCancelTutorial;
+        /// <summary>
+        /// Guards mCancelTutorial with the popup stack check, so a cancel from another thread either
+        /// finds the pushed popup or is seen by the push's continuation.
+        /// </summary>
+        private readonly object mCancelLocker = new object();
 
         internal TutorialManager(IPreferencesProvider preferencesProvider, NavigationPage navigation)
         {
@@ -118,11 +123,15 @@ namespace LandeRel.Tutorial
 
         public void CancelTutorial()
         {
-            var tutorialPage = PopupNavigation.Instance.PopupStack.LastOrDefault();
-            if (tutorialPage == null)
+            PopupPage tutorialPage;
+            lock (mCancelLocker)
             {
-                mCancelTutorial = true;
-                return;
+                tutorialPage = PopupNavigation.Instance.PopupStack.LastOrDefault();
+                if (tutorialPage == null)
+                {
+                    mCancelTutorial = true;
+                    return;
+                }
             }
 
             // Runs on another thread. UI elements must therefore run on the main thread.
@@ -245,12 +254,15 @@ namespace LandeRel.Tutorial
             {
                 // Removes a tutorial that was cancelled while its push was still running, then
                 // clears the request so it affects one popup only.
-                if (!mCancelTutorial)
+                lock (mCancelLocker)
                 {
-                    return;
-                }
+                    if (!mCancelTutorial)
+                    {
+                        return;
+                    }
 
-                mCancelTutorial = false;
+                    mCancelTutorial = false;
+                }
 
                 // UI stuff should be run in the main thread.
                 Device.BeginInvokeOnMainThread(async () =>
