@@ -1,4 +1,5 @@
 // Product page, spare-part page, know-how documents and videos, gallery, text size and the page menus.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -10,6 +11,8 @@ using LandeRel.Host;
 using LandeRel.MyStuff;
 using LandeRel.Search.Product;
 using LandeRel.SpareParts;
+using SkiaSharp;
+using SkiaSharp.Views.Forms;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -196,6 +199,12 @@ namespace LandeRel.Tests
             var sizes = FontSizeProvider.Instance;
             screen.Tap("toolbar <icon_textsize>");
             Assert.Contains("icon_smallertext_disabled", screen.Render());
+            // drawn at its size, as the phone does: the divider between the halves is light gray
+            var canvas = session.UiThread.Invoke(() => Descendants(screen.CurrentPage).OfType<SKCanvasView>().Single());
+            var divider = SKColors.Empty;
+            canvas.PaintSurface += (s, e) => divider = e.Surface.PeekPixels().GetPixelColor(100, 40);
+            session.UiThread.Invoke(() => canvas.Layout(new Rectangle(0, 0, 200, 80)));
+            Assert.Equal(new SKColor(0xF3, 0xF3, 0xF3), divider);
             const string bubble = "tap (icon_smaller";   // the tap area outside, then smaller, then bigger
             for (int i = 0; i < 5; i++) TapNth(screen, bubble, 2);
             Assert.Equal(22, sizes.SectionContentSize);
@@ -250,6 +259,16 @@ namespace LandeRel.Tests
             screen.Tap("Article list");
             screen.Tap("Flush valve type 212");   // a spare-part row is a link
             Shows(session, "FLUSH VALVE TYPE 212");
+
+            // back at Home, the closed pages' views are let go (the display events do not hold them)
+            var closed = session.UiThread.Invoke(() => new WeakReference(Descendants(screen.CurrentPage).OfType<SparePartsView>().Single()));
+            screen.Back();
+            screen.Back();
+            Shows(session, "Recently viewed");
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            GC.Collect();
+            Assert.False(closed.IsAlive);
         }
 
         [Fact]
