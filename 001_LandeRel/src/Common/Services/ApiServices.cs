@@ -197,7 +197,7 @@ namespace LandeRel.Common.Services
             {
                 // Failures are reported with both Error and Cancelled set, so HasError is true for
                 // these; a cancel was already reported by the token registration.
-                if (!downloadCancellationTokenSource.IsCancellationRequested)
+                if (downloadCancellationTokenSource?.IsCancellationRequested != true)
                 {
                     downloadAction?.Invoke(
                         new AsyncDownloadCompletedEventArgs(ex, true));
