@@ -1,4 +1,4 @@
-// Stand-in for the platform services of 002_LandeRelDroid/src/Services (ShareService, ImageGalleryService, NetworkInfoService,
+// Stand-in for the platform services of LandeRel.Droid/src/Services (ShareService, ImageGalleryService, NetworkInfoService,
 // ScreenService, NavigationPageService, DeviceOrientationService, LiveChatService), as MainActivity registers them.
 using System;
 using System.Collections.Generic;

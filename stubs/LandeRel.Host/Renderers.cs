@@ -1,4 +1,4 @@
-// Stand-in for the Android renderers of 002_LandeRelDroid/src/Renderers that jobs need: PdfViewRenderer, VideoViewRenderer,
+// Stand-in for the Android renderers of LandeRel.Droid/src/Renderers that jobs need: PdfViewRenderer, VideoViewRenderer,
 // BrowserWebViewRenderer (they report the page they loaded) and CameraViewRenderer (captures an image file the user names);
 // also Forms' own WebViewRenderer (loads as BrowserWebView's) and ScrollViewRenderer (scrolls where asked).
 using System;

@@ -1,5 +1,5 @@
 // Stand-in for LiveChatBindingAndroid.ChatWindowConfiguration of the live-chat Android binding library (not served here),
-// written from its one caller, LiveChatActivity in 002_LandeRelDroid.
+// written from its one caller, LiveChatActivity in LandeRel.Droid.
 using System.Collections.Generic;
 
 namespace LiveChatBindingAndroid

@@ -1,5 +1,5 @@
 // Stand-in for LiveChatBindingAndroid.ChatWindowView of the live-chat Android binding library (not served here), written
-// from its one caller, LiveChatActivity in 002_LandeRelDroid: a full-screen WebView over the activity that shows a page
+// from its one caller, LiveChatActivity in LandeRel.Droid: a full-screen WebView over the activity that shows a page
 // saying the chat is a stand-in; closing that page reports the window hidden, and the activity then leaves.
 using System.Net;
 using Android.App;

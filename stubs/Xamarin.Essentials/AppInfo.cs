@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Essentials.AppInfo (platform half): the Android head's package name and version (002_LandeRelDroid csproj).
+// Stand-in for Xamarin.Essentials.AppInfo (platform half): the Android head's package name and version (LandeRel.Droid csproj).
 namespace Xamarin.Essentials
 {
     /// <summary>
