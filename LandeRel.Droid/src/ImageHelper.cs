@@ -18,24 +18,22 @@ namespace LandeRel.Droid
         /// </summary>
         internal static byte[] GetBitmapData(byte[] data, string path, QualityLevel imageQualityLevel)
         {
-            Bitmap ConvertedBitmap = null;
-            Bitmap RotatedBitmap = null;
+            Bitmap convertedBitmap = null;
+            Bitmap rotatedBitmap = null;
 
             try
             {
                 // convert to bitmap
-                ConvertedBitmap = BitmapFactory.DecodeByteArray(data, 0, data.Length);
+                convertedBitmap = BitmapFactory.DecodeByteArray(data, 0, data.Length);
 
                 // calculate native image rotation
-                int Rotation = GetRotation(ConvertedBitmap, path);
+                int rotation = GetRotation(convertedBitmap, path);
 
-                RotatedBitmap = Rotate(ConvertedBitmap, new Size(2048, 2048), Rotation);
+                rotatedBitmap = Rotate(convertedBitmap, new Size(2048, 2048), rotation);
 
                 // Here the quality is derived from the size of the incoming bytes, not from a
                 // re-encode as in PrepareBitmap.
-                byte[] DataRotated = GetBitmapData(RotatedBitmap, data.GetQuality(imageQualityLevel));
-
-                return DataRotated;
+                return GetBitmapData(rotatedBitmap, data.GetQuality(imageQualityLevel));
             }
             catch
             {
@@ -43,8 +41,8 @@ namespace LandeRel.Droid
             }
             finally
             {
-                RotatedBitmap?.Dispose();
-                ConvertedBitmap?.Dispose();
+                rotatedBitmap?.Dispose();
+                convertedBitmap?.Dispose();
             }
         }
 
@@ -56,10 +54,10 @@ namespace LandeRel.Droid
                 if (string.IsNullOrEmpty(path))
                     return 0;
 
-                ExifInterface ExifInterface = new ExifInterface(path);
-                int Rotation = GetRotation(bitmap, ExifInterface);
-                ExifInterface.Dispose();
-                return Rotation;
+                ExifInterface exifInterface = new ExifInterface(path);
+                int rotation = GetRotation(bitmap, exifInterface);
+                exifInterface.Dispose();
+                return rotation;
             }
             catch (Exception)
             {
@@ -74,8 +72,8 @@ namespace LandeRel.Droid
 
             try
             {
-                Orientation ExifOrientation = (Orientation)exifInterface.GetAttributeInt("Orientation", (int)Orientation.Normal);
-                switch (ExifOrientation)
+                Orientation exifOrientation = (Orientation)exifInterface.GetAttributeInt("Orientation", (int)Orientation.Normal);
+                switch (exifOrientation)
                 {
                     case Orientation.Normal: return 0;
                     case Orientation.Rotate90: return 90;
@@ -97,20 +95,18 @@ namespace LandeRel.Droid
         /// </summary>
         internal static byte[] PrepareBitmap(Size imageSize, byte[] data, int degree, QualityLevel imageQualityLevel)
         {
-            Bitmap ConvertedBitmap = null;
-            Bitmap ScaledBitmap = null;
+            Bitmap convertedBitmap = null;
+            Bitmap scaledBitmap = null;
 
           
             try
             {
                 // convert to bitmap
-                ConvertedBitmap = BitmapFactory.DecodeByteArray(data, 0, data.Length);
+                convertedBitmap = BitmapFactory.DecodeByteArray(data, 0, data.Length);
 
-                ScaledBitmap = Rotate(ConvertedBitmap, imageSize, degree);
+                scaledBitmap = Rotate(convertedBitmap, imageSize, degree);
 
-                byte[] DataRotated = GetBitmapData(ScaledBitmap, imageQualityLevel);
-
-                return DataRotated;
+                return GetBitmapData(scaledBitmap, imageQualityLevel);
             }
             catch
             {
@@ -118,34 +114,34 @@ namespace LandeRel.Droid
             }
             finally
             {
-                ScaledBitmap?.Dispose();
-                ConvertedBitmap?.Dispose();
+                scaledBitmap?.Dispose();
+                convertedBitmap?.Dispose();
             }
         }
 
         private static Bitmap Rotate(Bitmap bitmap, Size imageSize, int degree)
         {
-            int ConvertedPhotoWidth = bitmap.Width;
-            int ConvertedPhotoHeight = bitmap.Height;
+            int convertedPhotoWidth = bitmap.Width;
+            int convertedPhotoHeight = bitmap.Height;
 
-            float WidthScaleFactor = (float)imageSize.Width / ConvertedPhotoWidth;
-            float HeightScaleFactor = (float)imageSize.Height / ConvertedPhotoHeight;
+            float widthScaleFactor = (float)imageSize.Width / convertedPhotoWidth;
+            float heightScaleFactor = (float)imageSize.Height / convertedPhotoHeight;
 
             // Taking the larger ratio keeps the shorter side at or above the target, e.g.
             // 4000x3000 to 2048x2048 gives max(0.512, 0.683) = 0.683, so 2732x2048.
-            float ScaleFactor = Math.Max(WidthScaleFactor, HeightScaleFactor);
-            ScaleFactor = Math.Max(ScaleFactor, 0.1f);
+            float scaleFactor = Math.Max(widthScaleFactor, heightScaleFactor);
+            scaleFactor = Math.Max(scaleFactor, 0.1f);
             // The factor stays between 0.1 and 1, so images are only ever shrunk, never enlarged,
             // and never below a tenth.
-            ScaleFactor = Math.Min(ScaleFactor, 1f);
+            scaleFactor = Math.Min(scaleFactor, 1f);
 
-            using (Matrix Matrix = new Matrix())
+            using (Matrix matrix = new Matrix())
             {
-                Matrix.PostRotate(degree);
+                matrix.PostRotate(degree);
                 // PreScale runs before the rotation already set by PostRotate, so scaling uses the
                 // unrotated width and height.
-                Matrix.PreScale(ScaleFactor, ScaleFactor);
-                return Bitmap.CreateBitmap(bitmap, 0, 0, ConvertedPhotoWidth, ConvertedPhotoHeight, Matrix, false);
+                matrix.PreScale(scaleFactor, scaleFactor);
+                return Bitmap.CreateBitmap(bitmap, 0, 0, convertedPhotoWidth, convertedPhotoHeight, matrix, false);
             }
         }
 
@@ -153,20 +149,20 @@ namespace LandeRel.Droid
         {
             // The first pass at quality 100 gives a reference size from which GetQuality picks the
             // final quality for the second pass.
-            byte[] DataCompressed = GetBitmapData(bitmap, 100);
-            return GetBitmapData(bitmap, DataCompressed.GetQuality(imageQualityLevel));
+            byte[] dataCompressed = GetBitmapData(bitmap, 100);
+            return GetBitmapData(bitmap, dataCompressed.GetQuality(imageQualityLevel));
         }
 
         private static byte[] GetBitmapData(Bitmap bitmap, int quality)
         {
-            using MemoryStream StreamCompressed = new MemoryStream();
+            using MemoryStream streamCompressed = new MemoryStream();
 
-            bitmap.Compress(Bitmap.CompressFormat.Jpeg, quality, StreamCompressed);
-            byte[] DataCompressed = StreamCompressed.ToArray();
-            StreamCompressed.Close();
-            StreamCompressed.Dispose();
+            bitmap.Compress(Bitmap.CompressFormat.Jpeg, quality, streamCompressed);
+            byte[] dataCompressed = streamCompressed.ToArray();
+            streamCompressed.Close();
+            streamCompressed.Dispose();
 
-            return DataCompressed;
+            return dataCompressed;
         }
     }
 }

@@ -21,7 +21,7 @@ namespace LandeRel.Droid.Listeners
             CaptureRequest request,
             TotalCaptureResult result)
         {
-            mCaptureResultAction?.Invoke((CaptureResult) result);
+            mCaptureResultAction?.Invoke(result);
         }
 
         public override void OnCaptureProgressed(

@@ -33,8 +33,8 @@ namespace LandeRel.Droid.Listeners
                 mOnPhotoCapturing?.Invoke();
                 // AcquireLatestImage drops older queued images and returns only the newest.
                 image = reader.AcquireLatestImage();
-                var planes = image.GetPlanes()[0];
-                buffer = planes.Buffer;
+                var plane = image.GetPlanes()[0];
+                buffer = plane.Buffer;
                 var bytes = new byte[buffer.Capacity()];
                 buffer.Get(bytes);
                 mOnPhotoCaptured?.Invoke(bytes);
