@@ -16,7 +16,6 @@ using LandeRel.Droid.Listeners;
 using System;
 using System.Collections.Generic;
 using CameraCaptureStateListener = LandeRel.Droid.Listeners.CameraCaptureStateListener;
-using IComparer = Java.Util.IComparator;
 using Math = System.Math;
 using Object = Java.Lang.Object;
 using Orientation = Android.Content.Res.Orientation;
@@ -231,7 +230,7 @@ namespace LandeRel.Droid.NativeViews
             // without mPreviewSize.
             SetUpCameraOutputs(width, height);
             ConfigureTransform(width, height);
-            mCameraManager.OpenCamera(mCameraId, mCameraStateListener, GetBackgroundThread());
+            mCameraManager.OpenCamera(mCameraId, mCameraStateListener, GetBackgroundHandler());
         }
 
         private void SetUpCameraOutputs(int width, int height)
@@ -249,7 +248,7 @@ namespace LandeRel.Droid.NativeViews
             var imageAvailableListener = new ImageAvailableListener(
                 () => PhotoCapturing?.Invoke(),
                 bytes => PhotoCaptured?.Invoke(this, new PhotoCapturedEventArgs(mPreviewSize, bytes)));
-            mImageReader.SetOnImageAvailableListener(imageAvailableListener, GetBackgroundThread());
+            mImageReader.SetOnImageAvailableListener(imageAvailableListener, GetBackgroundHandler());
             mPreviewSize = ChooseOptimalSize(width, height, sensorOrientation, map, largest);
             SetCameraTextureViewAspectRatio();
         }
@@ -316,27 +315,23 @@ namespace LandeRel.Droid.NativeViews
 
             if (bigEnough.Count > 0)
             {
-                var result = (Size)Collections.Min(bigEnough, new CompareSizesByArea());
-                return result;
+                return (Size)Collections.Min(bigEnough, new CompareSizesByArea());
             }
 
             if (bigEnoughWrongAspectRatio.Count > 0)
             {
-                var result = (Size)Collections.Max(bigEnoughWrongAspectRatio, new CompareSizesByArea());
-                return result;
+                return (Size)Collections.Max(bigEnoughWrongAspectRatio, new CompareSizesByArea());
             }
 
             if (notBigEnough.Count > 0)
             {
-                var result = (Size)Collections.Max(notBigEnough, new CompareSizesByArea());
-                return result;
+                return (Size)Collections.Max(notBigEnough, new CompareSizesByArea());
             }
 
 
             if (notBigEnoughWrongAspectRatio.Count > 0)
             {
-                var result = (Size)Collections.Max(notBigEnoughWrongAspectRatio, new CompareSizesByArea());
-                return result;
+                return (Size)Collections.Max(notBigEnoughWrongAspectRatio, new CompareSizesByArea());
             }
 
             return choices[0];
@@ -348,8 +343,7 @@ namespace LandeRel.Droid.NativeViews
         /// </summary>
         private Size ChooseOptimalSize(int width, int height, int sensorOrientation, StreamConfigurationMap map, Size largest)
         {
-            var windowManager = mWindowManager;
-            var displayRotation = windowManager.DefaultDisplay.Rotation;
+            var displayRotation = mWindowManager.DefaultDisplay.Rotation;
             var swappedDimensions = false;
             switch (displayRotation)
             {
@@ -392,8 +386,8 @@ namespace LandeRel.Droid.NativeViews
             if (maxPreviewHeight > MAX_PREVIEW_HEIGHT) maxPreviewHeight = MAX_PREVIEW_HEIGHT;
             // Candidates are the sizes the camera can stream to a SurfaceTexture, not the JPEG
             // sizes.
-            var streamConfigurationMap = map.GetOutputSizes(Class.FromType(typeof(SurfaceTexture)));
-            return ChooseOptimalSize(streamConfigurationMap, rotatedPreviewWidth, rotatedPreviewHeight,
+            var surfaceTextureSizes = map.GetOutputSizes(Class.FromType(typeof(SurfaceTexture)));
+            return ChooseOptimalSize(surfaceTextureSizes, rotatedPreviewWidth, rotatedPreviewHeight,
                 maxPreviewWidth, maxPreviewHeight, largest);
         }
 
@@ -407,8 +401,8 @@ namespace LandeRel.Droid.NativeViews
             {
                 var cameraId = mCameraManager.GetCameraIdList()[i];
                 var characteristics = GetCameraCharacteristics(cameraId);
-                var orientation = (Integer)characteristics.Get(CameraCharacteristics.LensFacing);
-                if (orientation != null && orientation == lensFacing)
+                var facing = (Integer)characteristics.Get(CameraCharacteristics.LensFacing);
+                if (facing != null && facing == lensFacing)
                 {
                     return cameraId;
                 }
@@ -428,7 +422,7 @@ namespace LandeRel.Droid.NativeViews
             {
                 SetFlashMode(mPreviewRequestBuilder, cameraFlashMode);
                 mPreviewRequest = mPreviewRequestBuilder.Build();
-                mCameraCaptureSession.SetRepeatingRequest(mPreviewRequest, mCameraCaptureListener, GetBackgroundThread());
+                mCameraCaptureSession.SetRepeatingRequest(mPreviewRequest, mCameraCaptureListener, GetBackgroundHandler());
             }
             catch (CameraAccessException cameraAccessException)
             {
@@ -526,7 +520,7 @@ namespace LandeRel.Droid.NativeViews
                 new List<Surface> { surface, mImageReader.Surface },
                 new CameraCaptureStateListener
                 {
-                    OnConfigureFailedAction = (a) => { },
+                    OnConfigureFailedAction = session => { },
                     OnConfiguredAction = OnConfigured
                 }, null);
         }
@@ -544,7 +538,7 @@ namespace LandeRel.Droid.NativeViews
                 SetCurrentFlashMode(mPreviewRequestBuilder);
                 mPreviewRequest = mPreviewRequestBuilder.Build();
                 mCameraCaptureSession.SetRepeatingRequest(mPreviewRequest,
-                    mCameraCaptureListener, GetBackgroundThread());
+                    mCameraCaptureListener, GetBackgroundHandler());
             }
             catch (CameraAccessException cameraAccessException)
             {
@@ -567,7 +561,7 @@ namespace LandeRel.Droid.NativeViews
                     Integer.ValueOf((int)ControlAFTrigger.Start));
                 mCameraState = CameraState.WaitingForLock;
                 mCameraCaptureSession.Capture(mPreviewRequestBuilder.Build(),
-                    mCameraCaptureListener, GetBackgroundThread());
+                    mCameraCaptureListener, GetBackgroundHandler());
             }
             catch (CameraAccessException cameraAccessException)
             {
@@ -584,7 +578,7 @@ namespace LandeRel.Droid.NativeViews
                     Integer.ValueOf((int)ControlAEPrecaptureTrigger.Start));
                 mCameraState = CameraState.WaitingPreCapture;
                 mCameraCaptureSession.Capture(mPreviewRequestBuilder.Build(),
-                    mCameraCaptureListener, GetBackgroundThread());
+                    mCameraCaptureListener, GetBackgroundHandler());
                 // The trigger is one-shot, so later requests built from the builder must not
                 // repeat it.
                 mPreviewRequestBuilder.Set(CaptureRequest.ControlAePrecaptureTrigger,
@@ -617,10 +611,10 @@ namespace LandeRel.Droid.NativeViews
                     Integer.ValueOf((int)ControlAFMode.ContinuousPicture));
                 SetCurrentFlashMode(mStillCaptureRequestBuilder);
                 var characteristics = GetCameraCharacteristics(CameraDevice.Id);
-                var orientation = (int)characteristics.Get(CameraCharacteristics.SensorOrientation);
+                var sensorOrientation = (int)characteristics.Get(CameraCharacteristics.SensorOrientation);
                 var rotation = (int)mWindowManager.DefaultDisplay.Rotation;
                 mStillCaptureRequestBuilder.Set(CaptureRequest.JpegOrientation,
-                    Integer.ValueOf(GetOrientation(rotation, orientation)));
+                    Integer.ValueOf(GetOrientation(rotation, sensorOrientation)));
                 // Stops preview frames so the still request is not queued behind them.
                 mCameraCaptureSession.StopRepeating();
                 mCameraCaptureSession.Capture(mStillCaptureRequestBuilder.Build(),
@@ -644,12 +638,12 @@ namespace LandeRel.Droid.NativeViews
                     Integer.ValueOf((int)ControlAFTrigger.Cancel));
                 SetCurrentFlashMode(mPreviewRequestBuilder);
                 mCameraCaptureSession.Capture(mPreviewRequestBuilder.Build(),
-                    mCameraCaptureListener, GetBackgroundThread());
+                    mCameraCaptureListener, GetBackgroundHandler());
                 mPreviewRequestBuilder.Set(CaptureRequest.ControlAfTrigger,
                     Integer.ValueOf((int)ControlAFTrigger.Idle));
                 mCameraState = CameraState.Preview;
                 mCameraCaptureSession.SetRepeatingRequest(mPreviewRequest,
-                    mCameraCaptureListener, GetBackgroundThread());
+                    mCameraCaptureListener, GetBackgroundHandler());
             }
             catch (CameraAccessException cameraAccessException)
             {
@@ -749,7 +743,7 @@ namespace LandeRel.Droid.NativeViews
         /// <summary>
         /// Lazily starts one shared handler thread; it is recreated after CloseCamera stops it.
         /// </summary>
-        private Handler GetBackgroundThread()
+        private Handler GetBackgroundHandler()
         {
             if (mCameraBackgroundThread == null)
             {
