@@ -26,14 +26,14 @@ namespace LandeRel.Droid.Services
         {
             var context = MainActivity.Instance;
 
-            var result = context.Resources.DisplayMetrics.Density;
+            var density = context.Resources.DisplayMetrics.Density;
             var view = context.Window.DecorView;
             var outRect = new Android.Graphics.Rect();
 
             view.GetWindowVisibleDisplayFrame(outRect);
 
             // Example: top at 72 px with density 3 gives 24 units.
-            return outRect.Top / result;
+            return outRect.Top / density;
         }
 
         private static double GetNavigationBarHeight()
@@ -45,10 +45,7 @@ namespace LandeRel.Droid.Services
 
         private static double GetNavigationBarHeight(float displayMetricsDensity)
         {
-            // Resource id fixed at build time; it changes if the generated resource table is
-            // regenerated.
-            var actionBarHeightDimensionId = 2131099650;
-            return GetScaledDimensionPixelSize(actionBarHeightDimensionId, displayMetricsDensity);
+            return GetScaledDimensionPixelSize(Resource.Dimension.action_bar_height, displayMetricsDensity);
         }
 
         private static double GetScaledDimensionPixelSize(int resourceId, float displayMetricsDensity)
