@@ -19,15 +19,14 @@ namespace LandeRel.Droid.Renderers
 
 			if (elementChangedEventArgs.NewElement != null)
 			{
-				UpdateMaxLines();
+				UpdateTextMetrics();
 			}
 		}
 
 		/// <summary>
-		/// Despite the name, this sets text metrics only: no font padding, full hyphenation and
-		/// elegant text height.
+		/// Sets the text metrics: no font padding, full hyphenation and elegant text height.
 		/// </summary>
-		private void UpdateMaxLines()
+		private void UpdateTextMetrics()
 		{
 			if (Control == null) return;
 
