@@ -21,13 +21,13 @@ namespace LandeRel.Droid
             if (mChatWindowView == null)
             {
                 // Extras must hold these keys; with no extras the call throws.
-                string LicenceNumber = Intent.Extras.GetString("KEY_LICENCE_NUMBER_FRAGMENT");
-                string GroupIdFragment = Intent.Extras.GetString("KEY_GROUP_ID_FRAGMENT");
-                string VisitorName = Intent.Extras.GetString("KEY_VISITOR_NAME_FRAGMENT");
-                string VisitorEmail = Intent.Extras.GetString("KEY_VISITOR_EMAIL_FRAGMENT");
+                string licenceNumber = Intent.Extras.GetString("KEY_LICENCE_NUMBER_FRAGMENT");
+                string groupId = Intent.Extras.GetString("KEY_GROUP_ID_FRAGMENT");
+                string visitorName = Intent.Extras.GetString("KEY_VISITOR_NAME_FRAGMENT");
+                string visitorEmail = Intent.Extras.GetString("KEY_VISITOR_EMAIL_FRAGMENT");
                 Dictionary<string, string> visitorsCustomFields = new Dictionary<string, string>();
 
-                ChatWindowConfiguration chatWindowConfiguration = new ChatWindowConfiguration(LicenceNumber, GroupIdFragment, VisitorName, VisitorEmail, visitorsCustomFields);
+                ChatWindowConfiguration chatWindowConfiguration = new ChatWindowConfiguration(licenceNumber, groupId, visitorName, visitorEmail, visitorsCustomFields);
                 mChatWindowView = ChatWindowView.CreateAndAttachChatWindowInstance(this);
                 mChatWindowView.SetUpWindow(chatWindowConfiguration);
                 mChatWindowView.SetUpListener(this);

@@ -29,11 +29,11 @@ namespace LandeRel.Droid.Renderers
             {
                 var transaction = fragmentManager.BeginTransaction();
 
-                var navigationRenderers = this.Element.Children
+                var navigationPages = this.Element.Children
                     .OfType<NavigationPage>()
                     .ToList();
 
-                foreach (var navigationPage in navigationRenderers)
+                foreach (var navigationPage in navigationPages)
                 {
                     // Child navigation renderers are told first so they can react before their
                     // fragments go.

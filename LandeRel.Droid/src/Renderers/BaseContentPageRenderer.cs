@@ -40,7 +40,7 @@ namespace LandeRel.Droid.Renderers
             var mainActivity = MainActivity.Instance;
             var displayMetricsDensity = mainActivity.Resources.DisplayMetrics.Density;
 
-            var toolbar = ((Android.App.Activity) mainActivity).FindViewById<Toolbar>(Resource.Id.app_bar);
+            var toolbar = mainActivity.FindViewById<Toolbar>(Resource.Id.app_bar);
             // The toolbar may not be measured yet when the element attaches; then Height and Width
             // are 0 and every box is placed from x = 0 - offset.
             var toolbarHeight = toolbar.Height / displayMetricsDensity;
@@ -149,10 +149,10 @@ namespace LandeRel.Droid.Renderers
         private static double GetScaledDimensionPixelSize(int resourceId, float displayMetricsDensity)
         {
             var mainActivity = MainActivity.Instance;
-            var toolbarHeight = mainActivity.Resources.GetDimensionPixelSize(resourceId);
+            var pixelSize = mainActivity.Resources.GetDimensionPixelSize(resourceId);
 
             // Integer pixels divided by a float density, e.g. 168 px at density 3 gives 56.
-            return toolbarHeight / displayMetricsDensity;
+            return pixelSize / displayMetricsDensity;
         }
 
         protected override void Dispose(bool disposing)

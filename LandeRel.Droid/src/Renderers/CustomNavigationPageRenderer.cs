@@ -20,7 +20,7 @@ namespace LandeRel.Droid.Renderers
         {
             // Set before fragments are removed so the next Dispose call is swallowed once and the
             // flag resets.
-            mRemovingFragments = true;;
+            mRemovingFragments = true;
         }
         protected override void Dispose(bool disposing)
         {

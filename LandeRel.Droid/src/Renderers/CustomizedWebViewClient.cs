@@ -115,7 +115,7 @@ namespace LandeRel.Droid.Renderers
 
         private static void EvaluateJavascript(WebView webView, string script)
         {
-            if((int)Build.VERSION.SdkInt >= 19)
+            if(Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
             {
                 webView.EvaluateJavascript(script, null);
             }

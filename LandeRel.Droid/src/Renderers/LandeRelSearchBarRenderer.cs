@@ -39,7 +39,7 @@ namespace LandeRel.Droid.Renderers
             }
 
             IWindowManager windowManager =
-                (IWindowManager)Context.GetSystemService(Context.WindowService).JavaCast<IWindowManager>();
+                Context.GetSystemService(Context.WindowService).JavaCast<IWindowManager>();
             // The listener is attached to the renderer's root view, so it sees window-level layout
             // changes such as the keyboard opening. A listener from an earlier element is removed
             // first.
@@ -167,12 +167,12 @@ namespace LandeRel.Droid.Renderers
                 Point screenSize = new Point();
                 mWindowManager.DefaultDisplay.GetSize(screenSize);
 
-                var r = new Rect();
-                mRootView.GetWindowVisibleDisplayFrame(r);
+                var visibleFrame = new Rect();
+                mRootView.GetWindowVisibleDisplayFrame(visibleFrame);
 
                 // The visible frame ending above the screen bottom is taken as the keyboard being
                 // shown.
-                if (screenSize.Y > r.Bottom)
+                if (screenSize.Y > visibleFrame.Bottom)
                 {
                     // Keyboard shown before any keyboard-free height was recorded: wait for one.
                     if (mLayoutHeight == -1)
@@ -182,7 +182,7 @@ namespace LandeRel.Droid.Renderers
 
                     // Example: recorded height 1800 and visible height 1100 give keyboardHeight
                     // 700 and ratio 700/1800 ≈ 0.39.
-                    var keyboardHeight = mLayoutHeight - r.Height();
+                    var keyboardHeight = mLayoutHeight - visibleFrame.Height();
                     var ratio = (double)keyboardHeight / mLayoutHeight;
                     var landeRelSearchBar = (LandeRelSearchBar)mRenderer.Element;
                     landeRelSearchBar.KeyboardCoefficient = ratio;
@@ -195,7 +195,7 @@ namespace LandeRel.Droid.Renderers
 
                 else
                 {
-                    mLayoutHeight = r.Height();
+                    mLayoutHeight = visibleFrame.Height();
                 }
             }
 

@@ -29,9 +29,7 @@ namespace LandeRel.Droid.Renderers
                 return;
             }
 
-            var webView = e.NewElement;
-
-            if (!(webView is PdfView pdfView))
+            if (!(e.NewElement is PdfView pdfView))
             {
                 return;
             }
@@ -44,8 +42,7 @@ namespace LandeRel.Droid.Renderers
             Control.Settings.BuiltInZoomControls = true;
             Control.Settings.DisplayZoomControls = false;
 
-            var pdfWebViewClient = new PdfWebViewClient(pdfView);
-            Control.SetWebViewClient(pdfWebViewClient);
+            Control.SetWebViewClient(new PdfWebViewClient(pdfView));
 
             // Remote PDFs are downloaded first because the bundled pdf.js viewer is given a local
             // file path.

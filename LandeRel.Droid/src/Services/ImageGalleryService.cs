@@ -70,7 +70,7 @@ namespace LandeRel.Droid.Services
                 }
             };
 
-            ((Activity)MainActivity.Instance).StartActivityForResult(Intent.CreateChooser(imageIntent, Strings.ImageChooserTitle), SelectPictureRequestCode);
+            MainActivity.Instance.StartActivityForResult(Intent.CreateChooser(imageIntent, Strings.ImageChooserTitle), SelectPictureRequestCode);
 
             // Completes only when the activity delivers a result through OnActivityResultAction.
             return taskCompletionSource.Task;

@@ -14,8 +14,7 @@ namespace LandeRel.Droid.Services
             var intent = new Intent(Intent.ActionSend);
             intent.PutExtra(Intent.ExtraText, link);
             intent.SetType("text/plain");
-            var shareIntent = Intent.CreateChooser(intent, Strings.ShareMenuItem);
-            MainActivity.Instance.StartActivity(shareIntent);
+            MainActivity.Instance.StartActivity(Intent.CreateChooser(intent, Strings.ShareMenuItem));
         }
     }
 }
