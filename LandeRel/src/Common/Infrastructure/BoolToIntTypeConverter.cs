@@ -16,9 +16,9 @@ namespace LandeRel.Common.Infrastructure
             {
                 // Parsing the string form accepts true bools and "True"/"false" strings; null or
                 // unparsable input yields 0.
-                if (bool.TryParse(value?.ToString(), out var i))
+                if (bool.TryParse(value?.ToString(), out var boolValue))
                 {
-                    return i ? Value : 0;
+                    return boolValue ? Value : 0;
                 }
                 else
                 {
