@@ -22,16 +22,16 @@ namespace LandeRel.Common.Models
         /// Copies paging fields and shares the results list by reference; a null search argument
         /// throws.
         /// </summary>
-        public static ProductSearchResult CreateWithSearch(ProductSearch sparePart)
+        public static ProductSearchResult CreateWithSearch(ProductSearch productSearch)
         {
             return new ProductSearchResult
             {
-                Offset = sparePart.Offset,
-                Total = sparePart.Total,
-                Count = sparePart.Count,
-                First = sparePart.First,
-                Last = sparePart.Last,
-                Results = sparePart.Results
+                Offset = productSearch.Offset,
+                Total = productSearch.Total,
+                Count = productSearch.Count,
+                First = productSearch.First,
+                Last = productSearch.Last,
+                Results = productSearch.Results
             };
         }
         

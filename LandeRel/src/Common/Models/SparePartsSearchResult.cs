@@ -24,16 +24,16 @@ namespace LandeRel.Common.Models
         /// Copies the paging fields; Results is the same list instance. The argument must not be
         /// null.
         /// </summary>
-        public static SparePartsSearchResult CreateWithSearch(SparePartSearch sparePart)
+        public static SparePartsSearchResult CreateWithSearch(SparePartSearch sparePartSearch)
         {
             return new SparePartsSearchResult
             {
-                Offset = sparePart.Offset,
-                Total = sparePart.Total,
-                Count = sparePart.Count,
-                First = sparePart.First,
-                Last = sparePart.Last,
-                Results = sparePart.Results
+                Offset = sparePartSearch.Offset,
+                Total = sparePartSearch.Total,
+                Count = sparePartSearch.Count,
+                First = sparePartSearch.First,
+                Last = sparePartSearch.Last,
+                Results = sparePartSearch.Results
             };
         }
     }
