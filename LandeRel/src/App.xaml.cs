@@ -148,8 +148,7 @@ namespace LandeRel
         /// </summary>
         protected void NavigateToFirstPage()
         {
-            var page = GetFirstPage();
-            MainNavigation.PushAsync(page);
+            MainNavigation.PushAsync(GetFirstPage());
         }
 
         /// <summary>
