@@ -169,7 +169,7 @@ namespace LandeRel
             // An unset or invalid market always opens market selection first; the true argument is
             // passed to MarketSelectionPage.
             return !MarketManager.IsMarketSetAndValid
-                ? (Page)new MarketSelectionPage(true)
+                ? new MarketSelectionPage(true)
                 : CreateFirstPage();
         }
 
