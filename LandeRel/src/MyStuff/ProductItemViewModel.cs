@@ -172,8 +172,7 @@ namespace LandeRel.MyStuff
 		{
 			try
 			{
-				var isReachable = ConnectivityProvider.IsCatalogReachable();
-				if (!isReachable)
+				if (!ConnectivityProvider.IsCatalogReachable())
 				{
 					return (false, false);
 				}
