@@ -59,7 +59,7 @@ namespace LandeRel.More
         {
             base.OnConnectivityChanged(connectivityChangedEventArgs);
 
-            // HasError has to be updated before the refresh, because SetAppHubAsync reads it.
+            // HasError has to be updated before the refresh, because GetAppsViewModelsAsync reads it.
             UpdateHasError(connectivityChangedEventArgs.NetworkAccess);
 
             UpdateViewModelAsync();
@@ -75,14 +75,14 @@ namespace LandeRel.More
 
             ErrorPopover = ErrorPopover.GetNoConnectionPopover();
 
-            AppsViewModels = await SetAppHubAsync();
+            AppsViewModels = await GetAppsViewModelsAsync();
         }
 
         /// <summary>
         /// Retrieves all available Weltavia apps from the Online Settings service and returns a list of {MoreItemViewModel} containing the retrieved app data.
         /// </summary>
         /// <returns>A <see cref="List{MoreItemViewModel}"/> containing the retrieved Weltavia app list.</returns>
-        private async Task<List<MoreItemViewModel>> SetAppHubAsync()
+        private async Task<List<MoreItemViewModel>> GetAppsViewModelsAsync()
         {
             // While offline this returns an empty list without calling the service, so the screen
             // clears instead of keeping the old entries.
