@@ -111,15 +111,13 @@ namespace LandeRel.More
                     continue;
                 }
 
-                var viewModel = new MoreItemViewModel(App, Context)
+                viewModels.Add(new MoreItemViewModel(App, Context)
                 {
                     FirstText = weltaviaApp.AppName,
                     SecondText = weltaviaApp.Description,
                     ImageSource = weltaviaApp.Icon,
                     TapGestureCommand = new CanNavigateCommand(this, () => { Launcher.TryOpenAsync(appStoreUrl); })
-                };
-               
-                viewModels.Add(viewModel);
+                });
             }
 
             return viewModels;

@@ -76,11 +76,10 @@ namespace LandeRel.More
                                 Launcher.TryOpenAsync($"mailto:{supportItem.Data}");
                                 break;
                             case "LiveChat":
-                                var page = new LiveChatPage();
                                 // Live chat is the only type that navigates inside the app, so its
                                 // task is returned. The other types start their platform call
                                 // without awaiting it.
-                                return NavigateToPageAsync(page, true);
+                                return NavigateToPageAsync(new LiveChatPage(), true);
                             case "Link":
                                 // Link opens through Browser.OpenAsync. ExternalLink goes through
                                 // BrowserEx.OpenExternalAsync instead.
