@@ -23,8 +23,7 @@ namespace LandeRel.SpareParts
             var app = Get<IApp>();
             var pageInteractionContext = Get<IPageInteractionContext>();
 
-            var vm = new SparePartsPageViewModel(app, pageInteractionContext, sparePartDefinition, bookmarkItem, null, true);
-            BindingContext = vm;
+            BindingContext = new SparePartsPageViewModel(app, pageInteractionContext, sparePartDefinition, bookmarkItem, null, true);
         }
 
         public SparePartsPage()
