@@ -65,10 +65,10 @@ namespace LandeRel.Resources
 		}
 		private JsonLocalization GetJsonLocalization()
 		{
-			var json = "LandeRel.Resources.Localizations." + mMarketCode + ".json";
+			var resourceName = "LandeRel.Resources.Localizations." + mMarketCode + ".json";
 			try
 			{
-				return JsonConvert.DeserializeObject<JsonLocalization>(GetJsonText(json));
+				return JsonConvert.DeserializeObject<JsonLocalization>(GetJsonText(resourceName));
 			}
 			catch (Exception ex)
 			{
