@@ -72,10 +72,10 @@ namespace LandeRel.Resources
 
 			if (mJsonResourceSet != null) return mJsonResourceSet;
 
-			var rs = new JsonResourceSet(marketCode);
-			if (rs.HasData)
-			       mJsonResourceSet = rs;
-			return rs;
+			var resourceSet = new JsonResourceSet(marketCode);
+			if (resourceSet.HasData)
+			       mJsonResourceSet = resourceSet;
+			return resourceSet;
 		}
 
 
