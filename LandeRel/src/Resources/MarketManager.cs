@@ -270,8 +270,7 @@ namespace LandeRel.Resources
         /// </summary>
         private static bool IsValidCode(string marketCode)
         {
-            var market = GetMarket(marketCode);
-            return market != null;
+            return GetMarket(marketCode) != null;
         }
     }
 
