@@ -50,8 +50,7 @@ namespace LandeRel.MarketSelection
         {
             // Android always counts as having a back button, whatever is passed in, so the Cancel
             // button stays hidden there.
-            showBackButton = DeviceInfo.Platform == DevicePlatform.Android | showBackButton;
-            return showBackButton;
+            return DeviceInfo.Platform == DevicePlatform.Android | showBackButton;
         }
         protected override void OnAppearing()
         {
