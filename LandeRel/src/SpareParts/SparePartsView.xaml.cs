@@ -149,11 +149,9 @@ namespace LandeRel.SpareParts
 			mArticleGrid.Children.Add(headerNameLabel, 1, 0);
 
 			// add border below header
-			var separatorStyle = (Style)App.Current.Resources["SeparatorStyle"];
-
 			var separator = new BoxView
 			{
-				Style = separatorStyle
+				Style = (Style)App.Current.Resources["SeparatorStyle"]
 			};
 
 			// The separator shares row 0 with the header and spans both columns.
