@@ -93,8 +93,8 @@ namespace LandeRel.Common.Views
 
         private void ChangeSelectedItem(object sender, EventArgs e)
         {
-            var lineToMove = sender as TabBarItem;
-            var tabBarIndex = mTabBarItems.IndexOf(lineToMove);
+            var tabBarItem = sender as TabBarItem;
+            var tabBarIndex = mTabBarItems.IndexOf(tabBarItem);
 
             // An unchanged value raises no property callback, so tapping the current tab again
             // fires no SelectedIndexChanged, but the command below still runs.
