@@ -27,10 +27,10 @@ namespace LandeRel.Common.Views
         private static void OnTextPropertyChanged(BindableObject bindable,
             object oldValue, object newValue)
         {
-            NoContentView _this = bindable as NoContentView;
+            NoContentView view = bindable as NoContentView;
 
             // The label isn't bound in XAML, so text is copied here; a null value clears it.
-            _this.mLabel.Text = newValue == null ? null : newValue.ToString();
+            view.mLabel.Text = newValue == null ? null : newValue.ToString();
         }
         #endregion
 
