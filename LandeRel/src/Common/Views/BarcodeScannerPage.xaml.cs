@@ -62,7 +62,7 @@ namespace LandeRel.Common.Views
             return true;
         }
 
-        private void OnCameraViewOnMediaCapturing()
+        private void OnMediaCapturing()
         {
             Device.BeginInvokeOnMainThread(() => SetStatus(Strings.BarcodeSearchScanningStatusSearching, string.Empty));
         }
@@ -71,7 +71,7 @@ namespace LandeRel.Common.Views
         /// The capture may arrive on the camera thread; decoding runs in the background and the
         /// search on the main thread.
         /// </summary>
-        private async void OnCameraViewOnMediaCaptured(object sender, MediaCapturedEventArgs e)
+        private async void OnMediaCaptured(object sender, MediaCapturedEventArgs e)
         {
             var code = await Task.Run(() => DecodeBarcode(e.Data));
             await Device.InvokeOnMainThreadAsync(() => SearchAsync(code));
