@@ -56,8 +56,7 @@ namespace LandeRel.Common.Views
             var triangleEnd = new SKPoint(triangleStart.X + triangleSize, topY);
             var topRightArcStart = new SKPoint(right - cornerRadius, topY);
             var rightArcEnd = new SKPoint(right, topY + cornerRadius);
-            var bottomRightY = bottom - cornerRadius;
-            var rightBottomArcStart = new SKPoint(right, bottomRightY);
+            var rightBottomArcStart = new SKPoint(right, bottom - cornerRadius);
             var bottomRightArcStart = new SKPoint(right - cornerRadius, bottom);
             var bottomLeftArcStart = new SKPoint(topLeftArcCenterX, bottom);
             var leftBottomArcStart = new SKPoint(left, bottom - cornerRadius);
