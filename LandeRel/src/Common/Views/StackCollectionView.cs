@@ -37,8 +37,7 @@ namespace LandeRel.Common.Views
 
         static void OnItemsSourceChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            var collectionView = bindable as StackCollectionView;
-            collectionView?.UpdateItemsSource(oldValue);
+            (bindable as StackCollectionView)?.UpdateItemsSource(oldValue);
         }
 
         void CollectionChangeSubscribe(object list)
