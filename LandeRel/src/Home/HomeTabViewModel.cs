@@ -329,12 +329,12 @@ namespace LandeRel.Home
             
             if (string.IsNullOrEmpty(categorySearchResult.Error))
             {
-                var subcategories = categorySearchResult.Category.Subcategories?.FirstOrDefault(subcategory => subcategory.Id == SeriesCategoryId);
-                if (subcategories?.Subcategories != null)
+                var seriesSubcategory = categorySearchResult.Category.Subcategories?.FirstOrDefault(subcategory => subcategory.Id == SeriesCategoryId);
+                if (seriesSubcategory?.Subcategories != null)
                 {
                     // The entry is built from the series subcategory but shows the parent
                     // category's name.
-                    return new CatalogItemViewModel(App, Context, subcategories, CatalogType.Series)
+                    return new CatalogItemViewModel(App, Context, seriesSubcategory, CatalogType.Series)
                     {
                         Name = categorySearchResult.Category.Name
                     };
