@@ -37,7 +37,7 @@ namespace LandeRel.Home
     private bool mShowProductsAndSparePartsTabBarControl;
     private ObservableCollection<SparePartsSearchItemViewModel> mSparePartsList;
     private bool mSparePartsListVisible;
-    private bool mSparePartsVisible;
+    private bool mSparePartsCellVisible;
     private string mTitle;
     private readonly CatalogType mCatalogType;
     private bool mDocumentsCellVisible;
@@ -173,8 +173,8 @@ namespace LandeRel.Home
 
     public bool SparePartsCellVisible
     {
-      get => mSparePartsVisible;
-      set => SetValue(ref mSparePartsVisible, value);
+      get => mSparePartsCellVisible;
+      set => SetValue(ref mSparePartsCellVisible, value);
     }
 
     public ICommand NavigateCatalogCommand { get; }
