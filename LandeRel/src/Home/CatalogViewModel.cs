@@ -561,8 +561,7 @@ namespace LandeRel.Home
 
     private static bool HasDocuments(CategorySearchResult categorySearch)
     {
-      var res = categorySearch?.Category?.Overviews?.Any();
-      return res == true;
+      return categorySearch?.Category?.Overviews?.Any() == true;
     }
   }
 }
