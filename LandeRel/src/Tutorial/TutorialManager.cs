@@ -38,10 +38,10 @@ namespace LandeRel.Tutorial
         /// </summary>
         private readonly object mCancelLocker = new object();
 
-        internal TutorialManager(IPreferencesProvider preferencesProvider, NavigationPage navigation)
+        internal TutorialManager(IPreferencesProvider preferencesProvider, NavigationPage mainNavigationPage)
         {
             mPreferencesProvider = preferencesProvider;
-            mMainNavigationPage = navigation;
+            mMainNavigationPage = mainNavigationPage;
             mMainNavigationPage.Popped += NavigationOnPopped;
             mMainNavigationPage.PopRequested += NavigationOnPopRequested;
         }
@@ -170,7 +170,7 @@ namespace LandeRel.Tutorial
             // Any stored info page version counts as seen; it is never compared with the current
             // one.
             var infoPageTutorialVersion = !string.IsNullOrEmpty(infoPageTutorialVersionString) ? new Version(infoPageTutorialVersionString) : null;
-            var tutorialInfoPageVersion = TutorialType.InfoPage.GetAppTutorialVersion();
+            var appInfoPageTutorialVersion = TutorialType.InfoPage.GetAppTutorialVersion();
 
             void ShowTutorialAction()
             {
@@ -197,7 +197,7 @@ namespace LandeRel.Tutorial
                 {
                     BindingContext = new InfoPageViewModel(tutorialType, () =>
                     {
-                        mPreferencesProvider.Set(TutorialType.InfoPage.GetTutorialPreferenceKey(), tutorialInfoPageVersion.ToString());
+                        mPreferencesProvider.Set(TutorialType.InfoPage.GetTutorialPreferenceKey(), appInfoPageTutorialVersion.ToString());
 
                         ShowTutorialAction();
                     })
@@ -250,7 +250,7 @@ namespace LandeRel.Tutorial
         private void PushAsync(PopupPage tutorialPage)
         {
             // Runs on another thread (MainThread method call).
-            PopupNavigation.Instance.PushAsync(tutorialPage).ContinueWith(a =>
+            PopupNavigation.Instance.PushAsync(tutorialPage).ContinueWith(_ =>
             {
                 // Removes a tutorial that was cancelled while its push was still running, then
                 // clears the request so it affects one popup only.
@@ -309,11 +309,11 @@ namespace LandeRel.Tutorial
                 }
                 
                 var tooltipItemId = GetTooltipItemId(element);
-                var existingTooltipItemId =
+                var existingTooltipItem =
                     tooltipItems.Where(tooltipItem => tooltipItem.TooltipItemId == tooltipItemId).FirstOrDefault();
                 // A control whose id is already recorded is skipped; the id is added at once, so a
                 // second control with the same id on the page is skipped as well.
-                if (existingTooltipItemId != null)
+                if (existingTooltipItem != null)
                 {
                     continue;
                 }
@@ -360,8 +360,8 @@ namespace LandeRel.Tutorial
             // Tips are shown in tooltip order id order; OrderBy is stable, so equal ids keep tree
             // order.
             result = result.Select(element => new {element, orderId = TutorialOverlayEffect.GetToolTipOrderId(element)})
-                .OrderBy(a => a.orderId)
-                .Select(a => a.element)
+                .OrderBy(item => item.orderId)
+                .Select(item => item.element)
                 .ToList();
 
             return result;
