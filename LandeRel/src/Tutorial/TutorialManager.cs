@@ -179,8 +179,7 @@ namespace LandeRel.Tutorial
                     {
                         // The seen items are saved only when the tutorial page reports completion,
                         // so an interrupted tutorial shows its tips again later.
-                        var tutorialPreferenceJsonString = JsonConvert.SerializeObject(tutorialJson);
-                        mPreferencesProvider.Set(tutorialPreferenceKey, tutorialPreferenceJsonString);
+                        mPreferencesProvider.Set(tutorialPreferenceKey, JsonConvert.SerializeObject(tutorialJson));
                         ShowNavigationBarTutorial(currentPage, tutorialType, beforeShowAction);
                     }, beforeShowAction));
             }
@@ -213,8 +212,7 @@ namespace LandeRel.Tutorial
                 return;
             }
 
-            var currentBottomNavigationPage = GetBottomNavigationPage(currentPage);
-            ShowNavigationBarTutorial(currentBottomNavigationPage, beforeShowAction);
+            ShowNavigationBarTutorial(GetBottomNavigationPage(currentPage), beforeShowAction);
         }
 
         private void ShowNavigationBarTutorial(BottomNavigationPage currentPage, Action beforeShowAction)
@@ -339,8 +337,7 @@ namespace LandeRel.Tutorial
                 return result;
             }
 
-            var descendantsWithTooltip = VisibleDescendants(currentPage);
-            foreach (var descendant in descendantsWithTooltip)
+            foreach (var descendant in VisibleDescendants(currentPage))
             {
                 // Each element is kept once even if the walk reaches it more than once.
                 if (result.Contains(descendant))
@@ -372,9 +369,8 @@ namespace LandeRel.Tutorial
         /// </summary>
         private static IEnumerable<Element> VisibleDescendants(VisualElement parentElement)
         {
-            var element = (Element) parentElement;
             var queue = new Queue<Element>(16);
-            queue.Enqueue(element);
+            queue.Enqueue(parentElement);
             while (queue.Count > 0)
             {
                 var currentElement = queue.Dequeue();
