@@ -242,11 +242,11 @@ namespace LandeRel.Tutorial
 
         private void UpdateBottomScrollY()
         {
-            var toolTipControlPosition = GetPosition(mScrollView, 0);
+            var scrollViewPosition = GetPosition(mScrollView, 0);
             var contentHeight = mScrollView?.ContentSize.Height ?? 0;
             // The y position of the scroll view's bottom content edge in page terms. For example,
             // a scroll view at y 100 with 1500 of content gives 1600.
-            mBottomScrollToY = toolTipControlPosition.Y + contentHeight;
+            mBottomScrollToY = scrollViewPosition.Y + contentHeight;
         }
 
         private FormattedString GetFormattedTitleText()
@@ -592,7 +592,7 @@ namespace LandeRel.Tutorial
                 var toolTipControlX = toolTipControlPosition.X;
                 toolTipControlY = toolTipControlPosition.Y;
                 var toolTipLabelCenterX = mToolTipVisualElement.Width / 2d + toolTipControlX;
-                var toolTipLabelY1 = mToolTipVisualElement.Height / 2d + toolTipControlY;
+                var toolTipControlCenterY = mToolTipVisualElement.Height / 2d + toolTipControlY;
 
                 toolTipLabelX = toolTipLabelCenterX - (mToolTipLabel.Width / 2d);
                 // Clamping keeps the label inside the right edge, and a label that would start left
@@ -629,7 +629,7 @@ namespace LandeRel.Tutorial
                         break;
                 }
 
-                mToolTipControlCenter = new Point(toolTipLabelCenterX, toolTipLabelY1);
+                mToolTipControlCenter = new Point(toolTipLabelCenterX, toolTipControlCenterY);
             }
 
             SetPositions(currentScrollY);
@@ -711,7 +711,7 @@ namespace LandeRel.Tutorial
             {
                 // The toolbar rectangle is treated as centred on its X and Y, so this is its top
                 // edge.
-                var toolTipLabelY1 = toolbarItemPosition.Y - toolbarItemPosition.Height / 2d;
+                var toolbarItemTopY = toolbarItemPosition.Y - toolbarItemPosition.Height / 2d;
 
                 var toolTipLabelCenterX = toolbarItemPosition.X;
                 var toolTipLabelCenterY = toolbarItemPosition.Y;
@@ -728,7 +728,7 @@ namespace LandeRel.Tutorial
 
                 // The height stored from the previous step is used here. mToolTipControlHeight is
                 // only updated to this item's height after SetPositions has run.
-                toolTipLabelY = toolTipLabelY1 + mToolTipControlHeight + ToolTipPadding + Displacement + TriangleSize;
+                toolTipLabelY = toolbarItemTopY + mToolTipControlHeight + ToolTipPadding + Displacement + TriangleSize;
                 switch (mToolTipControlShape)
                 {
                     case ToolTipControlShape.Circle:
@@ -784,10 +784,10 @@ namespace LandeRel.Tutorial
             return relatedToolbarItemEx.PositionRectangle;
         }
 
-        private void MoveToolTipLabel(double toolTipControlX, double toolTipControlY)
+        private void MoveToolTipLabel(double toolTipLabelX, double toolTipLabelY)
         {
-            mToolTipLabel.TranslationX = toolTipControlX;
-            mToolTipLabel.TranslationY = toolTipControlY;
+            mToolTipLabel.TranslationX = toolTipLabelX;
+            mToolTipLabel.TranslationY = toolTipLabelY;
 
             mCanvasView.InvalidateSurface();
         }
