@@ -406,7 +406,7 @@ namespace LandeRel.Tutorial
                 if (ObjectExtensions.IsParentApp(parent))
                     break;
 
-                if (((Element)parent)?.Parent?.GetType() == typeof(NavigationPage))
+                if (parent?.Parent?.GetType() == typeof(NavigationPage))
                      break;
                 
                 parent = ObjectExtensions.GetParentVisualElement(parent);
@@ -811,8 +811,7 @@ namespace LandeRel.Tutorial
 
         private void OnCanvasViewPaintSurface(object sender, SKPaintSurfaceEventArgs skPaintSurfaceEventArgs)
         {
-            var surface = skPaintSurfaceEventArgs.Surface;
-            var skCanvas = surface.Canvas;
+            var skCanvas = skPaintSurfaceEventArgs.Surface.Canvas;
             skCanvas.Clear();
 
             CreateToolTipOverlay(skCanvas);
