@@ -212,12 +212,12 @@ namespace LandeRel.Home
     {
       if (catalogItemViewModel?.CatalogType == CatalogType.Web)
       {
-        var webCategory = await OnlineSettingsManager.GetExternalWebCatalogUrlAsync();
+        var url = await OnlineSettingsManager.GetExternalWebCatalogUrlAsync();
 
-        if (string.IsNullOrEmpty(webCategory)) return;
+        if (string.IsNullOrEmpty(url)) return;
 
         // Opening the browser is not awaited, so the command completes right away.
-        _ = BrowserEx.OpenExternalAsync(webCategory);
+        _ = BrowserEx.OpenExternalAsync(url);
         return;
       }
 
