@@ -287,10 +287,10 @@ namespace LandeRel.Home
                     // The series and web catalogue entries are appended after the server's
                     // subcategories, so they always appear last on the home screen, series before
                     // web.
-                    var viewModel = await CreateWeltaviaSeriesCatalogItemViewModel(RootCategoryId);
-                    if (viewModel != null)
+                    var seriesViewModel = await CreateWeltaviaSeriesCatalogItemViewModel(RootCategoryId);
+                    if (seriesViewModel != null)
                     {
-                        subcategoriesViewModels.Add(viewModel);
+                        subcategoriesViewModels.Add(seriesViewModel);
                     }
 
                     var webCatalogViewModel = await CreateWebCatalogItemViewModelAsync(RootCategoryId);
