@@ -364,21 +364,21 @@ namespace LandeRel.Home
         return null;
       }
 
-      var weltaviaSeriesCategoryDefinition = await mCategorySearchService.SearchCategory(
+      var weltaviaSeriesCategorySearch = await mCategorySearchService.SearchCategory(
         "SRC_374549", 2, CategoryContentFilter.Products); // hardcoded Weltavia series id
 
-      if (!string.IsNullOrEmpty(weltaviaSeriesCategoryDefinition.Error)) return null;
+      if (!string.IsNullOrEmpty(weltaviaSeriesCategorySearch.Error)) return null;
 
       // Shown under the name of the enclosing series category rather than the subcategory's own
       // name.
-      var seriesSubcategory = weltaviaSeriesCategoryDefinition.Category.Subcategories?
+      var seriesSubcategory = weltaviaSeriesCategorySearch.Category.Subcategories?
         .FirstOrDefault(subcategory => subcategory.Id == "BRC_378836"); // hardcoded series id - Series
 
       if (seriesSubcategory?.Subcategories != null)
       {
         return new CatalogItemViewModel(App, Context, seriesSubcategory, CatalogType.Series)
         {
-          Name = weltaviaSeriesCategoryDefinition.Category.Name
+          Name = weltaviaSeriesCategorySearch.Category.Name
         };
       }
 
