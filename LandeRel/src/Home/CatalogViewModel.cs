@@ -37,7 +37,7 @@ namespace LandeRel.Home
     private bool mShowProductsAndSparePartsTabBarControl;
     private ObservableCollection<SparePartsSearchItemViewModel> mSparePartsList;
     private bool mSparePartsListVisible;
-    private bool mSparePartsVisible;
+    private bool mSparePartsCellVisible;
     private string mTitle;
     private readonly CatalogType mCatalogType;
     private bool mDocumentsCellVisible;
@@ -173,8 +173,8 @@ namespace LandeRel.Home
 
     public bool SparePartsCellVisible
     {
-      get => mSparePartsVisible;
-      set => SetValue(ref mSparePartsVisible, value);
+      get => mSparePartsCellVisible;
+      set => SetValue(ref mSparePartsCellVisible, value);
     }
 
     public ICommand NavigateCatalogCommand { get; }
@@ -212,12 +212,12 @@ namespace LandeRel.Home
     {
       if (catalogItemViewModel?.CatalogType == CatalogType.Web)
       {
-        var webCategory = await OnlineSettingsManager.GetExternalWebCatalogUrlAsync();
+        var url = await OnlineSettingsManager.GetExternalWebCatalogUrlAsync();
 
-        if (string.IsNullOrEmpty(webCategory)) return;
+        if (string.IsNullOrEmpty(url)) return;
 
         // Opening the browser is not awaited, so the command completes right away.
-        _ = BrowserEx.OpenExternalAsync(webCategory);
+        _ = BrowserEx.OpenExternalAsync(url);
         return;
       }
 
@@ -364,21 +364,21 @@ namespace LandeRel.Home
         return null;
       }
 
-      var weltaviaSeriesCategoryDefinition = await mCategorySearchService.SearchCategory(
+      var weltaviaSeriesCategorySearch = await mCategorySearchService.SearchCategory(
         "SRC_374549", 2, CategoryContentFilter.Products); // hardcoded Weltavia series id
 
-      if (!string.IsNullOrEmpty(weltaviaSeriesCategoryDefinition.Error)) return null;
+      if (!string.IsNullOrEmpty(weltaviaSeriesCategorySearch.Error)) return null;
 
       // Shown under the name of the enclosing series category rather than the subcategory's own
       // name.
-      var seriesSubcategory = weltaviaSeriesCategoryDefinition.Category.Subcategories?
+      var seriesSubcategory = weltaviaSeriesCategorySearch.Category.Subcategories?
         .FirstOrDefault(subcategory => subcategory.Id == "BRC_378836"); // hardcoded series id - Series
 
       if (seriesSubcategory?.Subcategories != null)
       {
         return new CatalogItemViewModel(App, Context, seriesSubcategory, CatalogType.Series)
         {
-          Name = weltaviaSeriesCategoryDefinition.Category.Name
+          Name = weltaviaSeriesCategorySearch.Category.Name
         };
       }
 
@@ -561,8 +561,7 @@ namespace LandeRel.Home
 
     private static bool HasDocuments(CategorySearchResult categorySearch)
     {
-      var res = categorySearch?.Category?.Overviews?.Any();
-      return res == true;
+      return categorySearch?.Category?.Overviews?.Any() == true;
     }
   }
 }

@@ -287,10 +287,10 @@ namespace LandeRel.Home
                     // The series and web catalogue entries are appended after the server's
                     // subcategories, so they always appear last on the home screen, series before
                     // web.
-                    var viewModel = await CreateWeltaviaSeriesCatalogItemViewModel(RootCategoryId);
-                    if (viewModel != null)
+                    var seriesViewModel = await CreateWeltaviaSeriesCatalogItemViewModel(RootCategoryId);
+                    if (seriesViewModel != null)
                     {
-                        subcategoriesViewModels.Add(viewModel);
+                        subcategoriesViewModels.Add(seriesViewModel);
                     }
 
                     var webCatalogViewModel = await CreateWebCatalogItemViewModelAsync(RootCategoryId);
@@ -329,12 +329,12 @@ namespace LandeRel.Home
             
             if (string.IsNullOrEmpty(categorySearchResult.Error))
             {
-                var subcategories = categorySearchResult.Category.Subcategories?.FirstOrDefault(subcategory => subcategory.Id == SeriesCategoryId);
-                if (subcategories?.Subcategories != null)
+                var seriesSubcategory = categorySearchResult.Category.Subcategories?.FirstOrDefault(subcategory => subcategory.Id == SeriesCategoryId);
+                if (seriesSubcategory?.Subcategories != null)
                 {
                     // The entry is built from the series subcategory but shows the parent
                     // category's name.
-                    return new CatalogItemViewModel(App, Context, subcategories, CatalogType.Series)
+                    return new CatalogItemViewModel(App, Context, seriesSubcategory, CatalogType.Series)
                     {
                         Name = categorySearchResult.Category.Name
                     };

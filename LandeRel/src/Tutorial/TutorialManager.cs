@@ -38,10 +38,10 @@ namespace LandeRel.Tutorial
         /// </summary>
         private readonly object mCancelLocker = new object();
 
-        internal TutorialManager(IPreferencesProvider preferencesProvider, NavigationPage navigation)
+        internal TutorialManager(IPreferencesProvider preferencesProvider, NavigationPage mainNavigationPage)
         {
             mPreferencesProvider = preferencesProvider;
-            mMainNavigationPage = navigation;
+            mMainNavigationPage = mainNavigationPage;
             mMainNavigationPage.Popped += NavigationOnPopped;
             mMainNavigationPage.PopRequested += NavigationOnPopRequested;
         }
@@ -170,7 +170,7 @@ namespace LandeRel.Tutorial
             // Any stored info page version counts as seen; it is never compared with the current
             // one.
             var infoPageTutorialVersion = !string.IsNullOrEmpty(infoPageTutorialVersionString) ? new Version(infoPageTutorialVersionString) : null;
-            var tutorialInfoPageVersion = TutorialType.InfoPage.GetAppTutorialVersion();
+            var appInfoPageTutorialVersion = TutorialType.InfoPage.GetAppTutorialVersion();
 
             void ShowTutorialAction()
             {
@@ -179,8 +179,7 @@ namespace LandeRel.Tutorial
                     {
                         // The seen items are saved only when the tutorial page reports completion,
                         // so an interrupted tutorial shows its tips again later.
-                        var tutorialPreferenceJsonString = JsonConvert.SerializeObject(tutorialJson);
-                        mPreferencesProvider.Set(tutorialPreferenceKey, tutorialPreferenceJsonString);
+                        mPreferencesProvider.Set(tutorialPreferenceKey, JsonConvert.SerializeObject(tutorialJson));
                         ShowNavigationBarTutorial(currentPage, tutorialType, beforeShowAction);
                     }, beforeShowAction));
             }
@@ -197,7 +196,7 @@ namespace LandeRel.Tutorial
                 {
                     BindingContext = new InfoPageViewModel(tutorialType, () =>
                     {
-                        mPreferencesProvider.Set(TutorialType.InfoPage.GetTutorialPreferenceKey(), tutorialInfoPageVersion.ToString());
+                        mPreferencesProvider.Set(TutorialType.InfoPage.GetTutorialPreferenceKey(), appInfoPageTutorialVersion.ToString());
 
                         ShowTutorialAction();
                     })
@@ -213,8 +212,7 @@ namespace LandeRel.Tutorial
                 return;
             }
 
-            var currentBottomNavigationPage = GetBottomNavigationPage(currentPage);
-            ShowNavigationBarTutorial(currentBottomNavigationPage, beforeShowAction);
+            ShowNavigationBarTutorial(GetBottomNavigationPage(currentPage), beforeShowAction);
         }
 
         private void ShowNavigationBarTutorial(BottomNavigationPage currentPage, Action beforeShowAction)
@@ -250,7 +248,7 @@ namespace LandeRel.Tutorial
         private void PushAsync(PopupPage tutorialPage)
         {
             // Runs on another thread (MainThread method call).
-            PopupNavigation.Instance.PushAsync(tutorialPage).ContinueWith(a =>
+            PopupNavigation.Instance.PushAsync(tutorialPage).ContinueWith(_ =>
             {
                 // Removes a tutorial that was cancelled while its push was still running, then
                 // clears the request so it affects one popup only.
@@ -309,11 +307,11 @@ namespace LandeRel.Tutorial
                 }
                 
                 var tooltipItemId = GetTooltipItemId(element);
-                var existingTooltipItemId =
+                var existingTooltipItem =
                     tooltipItems.Where(tooltipItem => tooltipItem.TooltipItemId == tooltipItemId).FirstOrDefault();
                 // A control whose id is already recorded is skipped; the id is added at once, so a
                 // second control with the same id on the page is skipped as well.
-                if (existingTooltipItemId != null)
+                if (existingTooltipItem != null)
                 {
                     continue;
                 }
@@ -339,8 +337,7 @@ namespace LandeRel.Tutorial
                 return result;
             }
 
-            var descendantsWithTooltip = VisibleDescendants(currentPage);
-            foreach (var descendant in descendantsWithTooltip)
+            foreach (var descendant in VisibleDescendants(currentPage))
             {
                 // Each element is kept once even if the walk reaches it more than once.
                 if (result.Contains(descendant))
@@ -360,8 +357,8 @@ namespace LandeRel.Tutorial
             // Tips are shown in tooltip order id order; OrderBy is stable, so equal ids keep tree
             // order.
             result = result.Select(element => new {element, orderId = TutorialOverlayEffect.GetToolTipOrderId(element)})
-                .OrderBy(a => a.orderId)
-                .Select(a => a.element)
+                .OrderBy(item => item.orderId)
+                .Select(item => item.element)
                 .ToList();
 
             return result;
@@ -372,9 +369,8 @@ namespace LandeRel.Tutorial
         /// </summary>
         private static IEnumerable<Element> VisibleDescendants(VisualElement parentElement)
         {
-            var element = (Element) parentElement;
             var queue = new Queue<Element>(16);
-            queue.Enqueue(element);
+            queue.Enqueue(parentElement);
             while (queue.Count > 0)
             {
                 var currentElement = queue.Dequeue();
