@@ -52,8 +52,8 @@ namespace LandeRel.ProductIdentification
 
                 var finderImageName = imageRecognitionMappingsResult.Data
                     .SelectMany(imageRecognitionMapping => imageRecognitionMapping.Value, (imageRecognitionMapping, mapping) => new { imageRecognitionMapping, mapping })
-                    .Where(bhw => bhw.mapping.Equals(fileName, StringComparison.InvariantCultureIgnoreCase))
-                    .Select(bhx => bhx.imageRecognitionMapping.Key)
+                    .Where(entry => entry.mapping.Equals(fileName, StringComparison.InvariantCultureIgnoreCase))
+                    .Select(entry => entry.imageRecognitionMapping.Key)
                     .FirstOrDefault();
 
                 if (finderImageName != null)
