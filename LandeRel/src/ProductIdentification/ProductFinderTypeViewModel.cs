@@ -39,9 +39,9 @@ namespace LandeRel.ProductIdentification
 
         internal static ProductFinderTypeViewModel CreateProductFinderTypeViewModel(IApp app, IPageInteractionContext context, string finderTitle, string finderTypeName, string mainImage, ImageSource previousImageSource, string previousStepText, PredictionDto predictionDto, bool showAll = false)
         {
-            var imageRecognitionService = app.Services.GetService<IProductIdentificationService>();
-            var productFinderDataItemsResult = imageRecognitionService.GetData(MarketManager.CurrentMarketCode, finderTypeName);
-            var imageRecognitionMappingsResult = imageRecognitionService.GetImageRecognitionMappings(MarketManager.CurrentMarketCode, finderTypeName);
+            var productIdentificationService = app.Services.GetService<IProductIdentificationService>();
+            var productFinderDataItemsResult = productIdentificationService.GetData(MarketManager.CurrentMarketCode, finderTypeName);
+            var imageRecognitionMappingsResult = productIdentificationService.GetImageRecognitionMappings(MarketManager.CurrentMarketCode, finderTypeName);
 
             // Finds the mapping key whose file list contains this image's file name, ignoring
             // case. If none does, the file name without its extension is used, so "a.png" maps to
