@@ -50,15 +50,15 @@ namespace LandeRel.ProductIdentification
             {
                 var fileName = Path.GetFileName(imageSource);
 
-                var finderImageName = imageRecognitionMappingsResult.Data
+                var mappingKey = imageRecognitionMappingsResult.Data
                     .SelectMany(imageRecognitionMapping => imageRecognitionMapping.Value, (imageRecognitionMapping, mapping) => new { imageRecognitionMapping, mapping })
                     .Where(entry => entry.mapping.Equals(fileName, StringComparison.InvariantCultureIgnoreCase))
                     .Select(entry => entry.imageRecognitionMapping.Key)
                     .FirstOrDefault();
 
-                if (finderImageName != null)
+                if (mappingKey != null)
                 {
-                    return finderImageName;
+                    return mappingKey;
                 }
 
                 return Path.GetFileNameWithoutExtension(fileName);
