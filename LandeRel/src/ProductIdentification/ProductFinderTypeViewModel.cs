@@ -143,11 +143,11 @@ namespace LandeRel.ProductIdentification
                 // the mapping table, falling back to the bare file name.
                 foreach (var productFinderDataItem in productFinderDataItemsResult.Data.Children)
                 {
-                    var secondImageSource = GetImageSourceFromImageDataKey(productFinderDataItem.Data, baseImagePath);
+                    var imageSource = GetImageSourceFromImageDataKey(productFinderDataItem.Data, baseImagePath);
                     var predictedDto = (PredictionDto)predictionDto.Clone();
-                    predictedDto.ExpectedModel = GetImageRecognitionMappingKey(secondImageSource);
+                    predictedDto.ExpectedModel = GetImageRecognitionMappingKey(imageSource);
 
-                    var itemViewModel = CreateItemViewModel(app, context, productFinderDataItem, secondImageSource, baseImagePath, predictedDto);
+                    var itemViewModel = CreateItemViewModel(app, context, productFinderDataItem, imageSource, baseImagePath, predictedDto);
                     itemViewModels.Add(itemViewModel);
                 }
             }
