@@ -117,8 +117,8 @@ namespace LandeRel.ProductIdentification
                 // Highest confidence first, e.g. scores 0.82, 0.10 and 0.55 order the items as
                 // 0.82, 0.55, 0.10.
                 itemViewModels = predictedItemViewModels
-                    .OrderByDescending(itemViewModel => itemViewModel.Value)
-                    .Select(itemViewModel => itemViewModel.Key)
+                    .OrderByDescending(entry => entry.Value)
+                    .Select(entry => entry.Key)
                     .ToList();
 
                 // The manual identification item is appended last, and only when at least one
