@@ -173,11 +173,11 @@ namespace LandeRel.ProductIdentification
                 return new List<string>();
             }
 
-            foreach (var ddValue in data)
+            foreach (var entry in data)
             {
-                if (string.Equals(ddValue.Key, key, StringComparison.CurrentCultureIgnoreCase))
+                if (string.Equals(entry.Key, key, StringComparison.CurrentCultureIgnoreCase))
                 {
-                    return ddValue.Value == null ? new List<string>() : (IEnumerable<object>) ddValue.Value;
+                    return entry.Value == null ? new List<string>() : (IEnumerable<object>) entry.Value;
                 }
             }
 
@@ -195,11 +195,11 @@ namespace LandeRel.ProductIdentification
                 return null;
             }
 
-            foreach (var ddValue in data)
+            foreach (var entry in data)
             {
-                if (string.Equals(ddValue.Key, key, StringComparison.CurrentCultureIgnoreCase))
+                if (string.Equals(entry.Key, key, StringComparison.CurrentCultureIgnoreCase))
                 {
-                    return ddValue.Value?.ToString();
+                    return entry.Value?.ToString();
                 }
             }
 
