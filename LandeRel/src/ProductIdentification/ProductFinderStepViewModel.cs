@@ -311,8 +311,8 @@ namespace LandeRel.ProductIdentification
 
             ProductFinderSparePartViewModel CreateSingleItemViewModel(ProductFinderDataItem productFinderDataItem)
             {
-                var dataItemType = GetValue(productFinderDataItem.Data, "dataItem");
-                return new ProductFinderSparePartViewModel(App, Context, dataItemType, mBaseImagePath);
+                var sparePartId = GetValue(productFinderDataItem.Data, "dataItem");
+                return new ProductFinderSparePartViewModel(App, Context, sparePartId, mBaseImagePath);
             }
 
             string GetPreviousStepText()
