@@ -43,7 +43,7 @@ namespace LandeRel.Calculators
         private string mStartTitle;
         private string mStartLink;
 
-        private void OnWebViewNavigating(object sender, WebNavigatingEventArgs webNavigatedEventArgs)
+        private void OnWebViewNavigating(object sender, WebNavigatingEventArgs webNavigatingEventArgs)
         {
             ViewModel.ShowActivityIndicator = true;
         }
