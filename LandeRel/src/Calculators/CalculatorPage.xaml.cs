@@ -24,8 +24,7 @@ namespace LandeRel.Calculators
             if (!(BindingContext is CalculatorViewModel viewModel))
                 return;
 
-            Thickness thickness = On<iOS>().SafeAreaInsets();
-            viewModel.NavigationBarMargin = thickness;
+            viewModel.NavigationBarMargin = On<iOS>().SafeAreaInsets();
         }
 
         protected override void OnBindingContextChanged()
