@@ -24,8 +24,7 @@ namespace LandeRel.Calculators
             if (!(BindingContext is CalculatorViewModel viewModel))
                 return;
 
-            Thickness thickness = On<iOS>().SafeAreaInsets();
-            viewModel.NavigationBarMargin = thickness;
+            viewModel.NavigationBarMargin = On<iOS>().SafeAreaInsets();
         }
 
         protected override void OnBindingContextChanged()
@@ -43,7 +42,7 @@ namespace LandeRel.Calculators
         private string mStartTitle;
         private string mStartLink;
 
-        private void OnWebViewNavigating(object sender, WebNavigatingEventArgs webNavigatedEventArgs)
+        private void OnWebViewNavigating(object sender, WebNavigatingEventArgs webNavigatingEventArgs)
         {
             ViewModel.ShowActivityIndicator = true;
         }

@@ -39,9 +39,9 @@ namespace LandeRel.ProductIdentification
 
         internal static ProductFinderTypeViewModel CreateProductFinderTypeViewModel(IApp app, IPageInteractionContext context, string finderTitle, string finderTypeName, string mainImage, ImageSource previousImageSource, string previousStepText, PredictionDto predictionDto, bool showAll = false)
         {
-            var imageRecognitionService = app.Services.GetService<IProductIdentificationService>();
-            var productFinderDataItemsResult = imageRecognitionService.GetData(MarketManager.CurrentMarketCode, finderTypeName);
-            var imageRecognitionMappingsResult = imageRecognitionService.GetImageRecognitionMappings(MarketManager.CurrentMarketCode, finderTypeName);
+            var productIdentificationService = app.Services.GetService<IProductIdentificationService>();
+            var productFinderDataItemsResult = productIdentificationService.GetData(MarketManager.CurrentMarketCode, finderTypeName);
+            var imageRecognitionMappingsResult = productIdentificationService.GetImageRecognitionMappings(MarketManager.CurrentMarketCode, finderTypeName);
 
             // Finds the mapping key whose file list contains this image's file name, ignoring
             // case. If none does, the file name without its extension is used, so "a.png" maps to
@@ -50,15 +50,15 @@ namespace LandeRel.ProductIdentification
             {
                 var fileName = Path.GetFileName(imageSource);
 
-                var finderImageName = imageRecognitionMappingsResult.Data
+                var mappingKey = imageRecognitionMappingsResult.Data
                     .SelectMany(imageRecognitionMapping => imageRecognitionMapping.Value, (imageRecognitionMapping, mapping) => new { imageRecognitionMapping, mapping })
-                    .Where(bhw => bhw.mapping.Equals(fileName, StringComparison.InvariantCultureIgnoreCase))
-                    .Select(bhx => bhx.imageRecognitionMapping.Key)
+                    .Where(entry => entry.mapping.Equals(fileName, StringComparison.InvariantCultureIgnoreCase))
+                    .Select(entry => entry.imageRecognitionMapping.Key)
                     .FirstOrDefault();
 
-                if (finderImageName != null)
+                if (mappingKey != null)
                 {
-                    return finderImageName;
+                    return mappingKey;
                 }
 
                 return Path.GetFileNameWithoutExtension(fileName);
@@ -117,8 +117,8 @@ namespace LandeRel.ProductIdentification
                 // Highest confidence first, e.g. scores 0.82, 0.10 and 0.55 order the items as
                 // 0.82, 0.55, 0.10.
                 itemViewModels = predictedItemViewModels
-                    .OrderByDescending(itemViewModel => itemViewModel.Value)
-                    .Select(itemViewModel => itemViewModel.Key)
+                    .OrderByDescending(entry => entry.Value)
+                    .Select(entry => entry.Key)
                     .ToList();
 
                 // The manual identification item is appended last, and only when at least one
@@ -143,11 +143,11 @@ namespace LandeRel.ProductIdentification
                 // the mapping table, falling back to the bare file name.
                 foreach (var productFinderDataItem in productFinderDataItemsResult.Data.Children)
                 {
-                    var secondImageSource = GetImageSourceFromImageDataKey(productFinderDataItem.Data, baseImagePath);
+                    var imageSource = GetImageSourceFromImageDataKey(productFinderDataItem.Data, baseImagePath);
                     var predictedDto = (PredictionDto)predictionDto.Clone();
-                    predictedDto.ExpectedModel = GetImageRecognitionMappingKey(secondImageSource);
+                    predictedDto.ExpectedModel = GetImageRecognitionMappingKey(imageSource);
 
-                    var itemViewModel = CreateItemViewModel(app, context, productFinderDataItem, secondImageSource, baseImagePath, predictedDto);
+                    var itemViewModel = CreateItemViewModel(app, context, productFinderDataItem, imageSource, baseImagePath, predictedDto);
                     itemViewModels.Add(itemViewModel);
                 }
             }
