@@ -17,7 +17,7 @@ namespace LandeRel.ImageRecognition
         /// Passes the captured bytes to the view model; does nothing when the binding context is
         /// not an ImageRecognitionViewModel.
         /// </summary>
-        private void OnCameraViewOnMediaCaptured(object sender, MediaCapturedEventArgs e)
+        private void OnMediaCaptured(object sender, MediaCapturedEventArgs e)
         {
             (BindingContext as ImageRecognitionViewModel)?.SetImageBytes(e.Data);
         }
@@ -25,7 +25,7 @@ namespace LandeRel.ImageRecognition
         /// <summary>
         /// Shows the processing status while the camera captures.
         /// </summary>
-        private void OnCameraViewOnMediaCapturing()
+        private void OnMediaCapturing()
         {
             (BindingContext as ImageRecognitionViewModel)?.SetStatusProcessing();
         }
