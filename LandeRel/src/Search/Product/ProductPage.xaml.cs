@@ -38,11 +38,11 @@ namespace LandeRel.Search.Product
 			InitializeComponent();
 
 			IApp app = Get<IApp>();
-			IPageInteractionContext analytics = Get<IPageInteractionContext>();
+			IPageInteractionContext context = Get<IPageInteractionContext>();
 
 			// Must be created before the PropertyChanged subscription so setting the default tab
 			// below does not reset the scroll.
-			mViewModel = new ProductPageViewModel(app, analytics, productDefinition, bookmarkItem);
+			mViewModel = new ProductPageViewModel(app, context, productDefinition, bookmarkItem);
 			BindingContext = mViewModel;
 
 			mViewModel.SelectedTabIndex = defaultTabIndex;
