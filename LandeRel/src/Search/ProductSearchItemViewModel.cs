@@ -54,8 +54,8 @@ namespace LandeRel.Search
             // loaded by key for the current market before the page opens.
             if (Product.CanBeCombinedWith == null)
             {
-                var products = await App.Services.GetService<IProductSearchService>().GetProduct(MarketManager.CurrentMarketCode, Product.Key);
-                await NavigateToItemPageAsync(new ProductPage(products));
+                var product = await App.Services.GetService<IProductSearchService>().GetProduct(MarketManager.CurrentMarketCode, Product.Key);
+                await NavigateToItemPageAsync(new ProductPage(product));
             }
             else
             {
