@@ -242,14 +242,14 @@ namespace LandeRel.Search.Product
     /// <summary>
     /// Null input yields an empty list. A limit of -1 means no limit; 3 on five items gives three.
     /// </summary>
-    internal static IList<T> ToCollapsedList<T>(IEnumerable<T> mylist, int listLimit = -1)
+    internal static IList<T> ToCollapsedList<T>(IEnumerable<T> list, int listLimit = -1)
     {
-      if (mylist == null)
+      if (list == null)
       {
         return new List<T>();
       }
 
-      return listLimit == -1 ? mylist.ToList() : mylist.Take(listLimit).ToList();
+      return listLimit == -1 ? list.ToList() : list.Take(listLimit).ToList();
     }
   }
 }
