@@ -18,7 +18,7 @@ namespace LandeRel.Search.Product
     private IList<Article> mArticleItems;
     private IBookmarkService mBookmarkService;
 
-    private IList<CanBeCombinedWithItemViewModel> mCanBeCombinedWithItem;
+    private IList<CanBeCombinedWithItemViewModel> mCanBeCombinedWithItems;
 
     private IList<Characteristic> mCharacteristicsItems;
     internal readonly ProductDefinition Product;
@@ -165,8 +165,8 @@ namespace LandeRel.Search.Product
 
     public IList<CanBeCombinedWithItemViewModel> CanBeCombinedWithItems
     {
-      get => mCanBeCombinedWithItem;
-      set => SetValue(ref mCanBeCombinedWithItem, value);
+      get => mCanBeCombinedWithItems;
+      set => SetValue(ref mCanBeCombinedWithItems, value);
     }
 
     /// <summary>
