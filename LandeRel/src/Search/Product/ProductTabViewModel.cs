@@ -64,7 +64,7 @@ namespace LandeRel.Search.Product
     /// Reads the list without null checks, so Product and its technical data list must be set
     /// before binding.
     /// </summary>
-    public bool IsTechnicalDataExpandable => Product.TechnicalDataList.List.Count > 3;
+    public bool IsTechnicalDataExpandable => Product.TechnicalDataList.List.Count > CollapseLimit;
 
     public IList<TechnicalDataItem> TechnicalDataItems
     {
@@ -72,7 +72,7 @@ namespace LandeRel.Search.Product
       set => SetValue(ref mTechnicalDataItems, value);
     }
 
-    public bool IsApplicationPurposesExpandable => Product.ApplicationPurposes.List.Count > 3;
+    public bool IsApplicationPurposesExpandable => Product.ApplicationPurposes.List.Count > CollapseLimit;
 
     /// <summary>
     /// ApplicationPurposeItems and IsIntendedUseOverviewsVisible are computed from this flag, so
