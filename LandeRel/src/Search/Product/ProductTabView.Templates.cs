@@ -11,7 +11,7 @@ namespace LandeRel.Search.Product
             {
                 var bulletItem = new BulletListItemView
                 {
-                    Margin = new Thickness(0, 8, 8, 0)
+                    Margin = new Thickness(0, VerticalItemSpacing, HorizontalItemSpacing, 0)
                 };
                 // Binds the whole list item as context so the bullet view reads its own
                 // properties.
