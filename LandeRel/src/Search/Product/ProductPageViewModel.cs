@@ -159,7 +159,7 @@ namespace LandeRel.Search.Product
 
         public bool HasSpareParts => !string.IsNullOrEmpty(mSparePartsKey);
 
-        public bool IsKnowHowTabSelected => SelectedTabIndex == 2;
+        public bool IsKnowHowTabSelected => SelectedTabIndex == ProductTabs.KnowHow;
 
         public bool HasDocuments => KnowHowDetails.HasKnowHowItems;
 
