@@ -37,7 +37,7 @@ namespace LandeRel.Search.Product
         /// </summary>
         void UpdateControl ()
         {
-            ( this.mDocumentsList as StackLayout ).Children?.Clear();
+            this.mDocumentsList.Children?.Clear();
 
             foreach ( var item in mViewModel.DocumentList )
             {
@@ -47,7 +47,7 @@ namespace LandeRel.Search.Product
                        BindingContext = item
                    };
 
-                ( this.mDocumentsList as StackLayout ).Children?.Add( view );
+                this.mDocumentsList.Children?.Add( view );
             }
 
             // Videos are added after all documents in the same stack, so documents always appear
@@ -60,7 +60,7 @@ namespace LandeRel.Search.Product
                        BindingContext = item
                    };
 
-                ( this.mDocumentsList as StackLayout ).Children?.Add( view );
+                this.mDocumentsList.Children?.Add( view );
             }
         }
     }
