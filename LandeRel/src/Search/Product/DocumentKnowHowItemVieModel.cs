@@ -111,7 +111,7 @@ namespace LandeRel.Search.Product
                     });
             bookmarkItem.UppercaseOnAndroid = true;
 
-            var menuItems = new List<BaseSheetMenuItem>
+            return new List<BaseSheetMenuItem>
             {
                 bookmarkItem,
                 new ShareMenuItem(App.Services.GetService<IShareService>(), ShareLink)
@@ -119,8 +119,6 @@ namespace LandeRel.Search.Product
                     UppercaseOnAndroid = true
                 }
             };
-
-            return menuItems;
         }
     }
 }
