@@ -146,14 +146,12 @@ namespace LandeRel.Search
 
         private void OnSearchBarFocused(object sender, FocusEventArgs focusEventArgs)
         {
-            var searchBar = (LandeRelSearchBar)sender;
-            SearchBarFocusHandler(searchBar, focusEventArgs.IsFocused);
+            SearchBarFocusHandler((LandeRelSearchBar)sender, focusEventArgs.IsFocused);
         }
 
         private void OnSearchBarUnfocused(object sender, FocusEventArgs focusEventArgs)
         {
-            var searchBar = (LandeRelSearchBar)sender;
-            SearchBarFocusHandler(searchBar, focusEventArgs.IsFocused);
+            SearchBarFocusHandler((LandeRelSearchBar)sender, focusEventArgs.IsFocused);
         }
 
         private void OnKeyboardHeightChangedHandler(object sender, int keyboardHeight)
