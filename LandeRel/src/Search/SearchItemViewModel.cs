@@ -141,8 +141,7 @@ namespace LandeRel.Search
                         return;
                     }
 
-                    var text = mTitle.Substring(nextIndex, length);
-                    result.Spans.Add(new Span { Text = text });
+                    result.Spans.Add(new Span { Text = mTitle.Substring(nextIndex, length) });
                 }
 
                 // Matches come in order and never overlap, so each gap runs from nextIndex to the
