@@ -33,8 +33,7 @@ namespace LandeRel.Search.Product
 			base.OnDisappearing();
 
 			// Restores the status bar so pages shown after this one are not left without it.
-			var deviceOrientationService = App.Current.Services.GetService<IDeviceOrientationService>();
-			deviceOrientationService.ShowStatusBar();
+			App.Current.Services.GetService<IDeviceOrientationService>().ShowStatusBar();
 		}
 
 		private void OnSizeChanged(object sender, EventArgs e)
