@@ -18,7 +18,7 @@ namespace LandeRel.Search.Product
     private IList<Article> mArticleItems;
     private IBookmarkService mBookmarkService;
 
-    private IList<CanBeCombinedWithItemViewModel> mCanBeCombinedWithItem;
+    private IList<CanBeCombinedWithItemViewModel> mCanBeCombinedWithItems;
 
     private IList<Characteristic> mCharacteristicsItems;
     internal readonly ProductDefinition Product;
@@ -64,7 +64,7 @@ namespace LandeRel.Search.Product
     /// Reads the list without null checks, so Product and its technical data list must be set
     /// before binding.
     /// </summary>
-    public bool IsTechnicalDataExpandable => Product.TechnicalDataList.List.Count > 3;
+    public bool IsTechnicalDataExpandable => Product.TechnicalDataList.List.Count > CollapseLimit;
 
     public IList<TechnicalDataItem> TechnicalDataItems
     {
@@ -72,7 +72,7 @@ namespace LandeRel.Search.Product
       set => SetValue(ref mTechnicalDataItems, value);
     }
 
-    public bool IsApplicationPurposesExpandable => Product.ApplicationPurposes.List.Count > 3;
+    public bool IsApplicationPurposesExpandable => Product.ApplicationPurposes.List.Count > CollapseLimit;
 
     /// <summary>
     /// ApplicationPurposeItems and IsIntendedUseOverviewsVisible are computed from this flag, so
@@ -165,8 +165,8 @@ namespace LandeRel.Search.Product
 
     public IList<CanBeCombinedWithItemViewModel> CanBeCombinedWithItems
     {
-      get => mCanBeCombinedWithItem;
-      set => SetValue(ref mCanBeCombinedWithItem, value);
+      get => mCanBeCombinedWithItems;
+      set => SetValue(ref mCanBeCombinedWithItems, value);
     }
 
     /// <summary>
@@ -242,14 +242,14 @@ namespace LandeRel.Search.Product
     /// <summary>
     /// Null input yields an empty list. A limit of -1 means no limit; 3 on five items gives three.
     /// </summary>
-    internal static IList<T> ToCollapsedList<T>(IEnumerable<T> mylist, int listLimit = -1)
+    internal static IList<T> ToCollapsedList<T>(IEnumerable<T> list, int listLimit = -1)
     {
-      if (mylist == null)
+      if (list == null)
       {
         return new List<T>();
       }
 
-      return listLimit == -1 ? mylist.ToList() : mylist.Take(listLimit).ToList();
+      return listLimit == -1 ? list.ToList() : list.Take(listLimit).ToList();
     }
   }
 }
