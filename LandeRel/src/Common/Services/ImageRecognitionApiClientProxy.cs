@@ -11,11 +11,11 @@ namespace LandeRel.Common.Services
 	{
 	    private const string ErrorMessage = "IImageRecognitionApiClient is configured to be broken in Debug mode";
 	    
-		private readonly IImageRecognitionApiClient mRealSparePartsApiClient;
+		private readonly IImageRecognitionApiClient mRealImageRecognitionApiClient;
 
-	    public ImageRecognitionApiClientProxy(IImageRecognitionApiClient sparePartsApiClient)
+	    public ImageRecognitionApiClientProxy(IImageRecognitionApiClient imageRecognitionApiClient)
 		{
-			mRealSparePartsApiClient = sparePartsApiClient;
+			mRealImageRecognitionApiClient = imageRecognitionApiClient;
 		}
 
 		/// <summary>
@@ -29,7 +29,7 @@ namespace LandeRel.Common.Services
 				throw new System.ApplicationException(ErrorMessage);
 			}
 
-			return mRealSparePartsApiClient.GetHome(marketCode);
+			return mRealImageRecognitionApiClient.GetHome(marketCode);
 		}
 		
 		/// <summary>
@@ -43,7 +43,7 @@ namespace LandeRel.Common.Services
 				throw new System.ApplicationException(ErrorMessage);
 			}
 
-            return mRealSparePartsApiClient.UploadImage(marketCode, actuatorsPredictionsPostUrl, imageBytes);
+            return mRealImageRecognitionApiClient.UploadImage(marketCode, actuatorsPredictionsPostUrl, imageBytes);
 		}
 
 		public PredictionResult UploadPrediction(string marketCode, PredictionDto predictionDto)
@@ -53,7 +53,7 @@ namespace LandeRel.Common.Services
 				throw new System.ApplicationException(ErrorMessage);
 			}
 
-            return mRealSparePartsApiClient.UploadPrediction(marketCode, predictionDto);
+            return mRealImageRecognitionApiClient.UploadPrediction(marketCode, predictionDto);
 		}
     }
 }
