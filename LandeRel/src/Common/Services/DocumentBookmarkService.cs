@@ -106,7 +106,7 @@ namespace LandeRel.Common.Services
             var downloadCounter = 0;
             foreach (var download in bookmarkItem.Downloads)
             {
-                DownloadItemAsync(bookmarkItem, saveItemId, download, a =>
+                DownloadItemAsync(bookmarkItem, saveItemId, download, asyncCompletedEventArgs =>
                 {
                     if (bookmarkItem.BookmarkItemStatus != BookmarkItemStatus.Downloading)
                     {

@@ -58,7 +58,7 @@ namespace LandeRel.Common.Services
             {
                 // Each callback increments the shared counter, so the state reflects how many
                 // downloads have finished, in any order.
-                DownloadItemAsync(bookmarkItem, saveItemId, download, a =>
+                DownloadItemAsync(bookmarkItem, saveItemId, download, asyncCompletedEventArgs =>
                 {
                     // Callbacks arriving after the item left Downloading (for example, cancelled)
                     // must not advance the progress.
