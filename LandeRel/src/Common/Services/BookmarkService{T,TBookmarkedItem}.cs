@@ -301,9 +301,9 @@ namespace LandeRel.Common.Services
 
         protected void MoveBookmarkFile(string relativeSourceBookmarkFilePath, string relativeDestinationBookmarkFilePath)
         {
-            var sourceBookmarkFolderPath = Path.Combine(BookmarkService.RelativeStoragePath, relativeSourceBookmarkFilePath);
-            var destinationBookmarkFolderPath = Path.Combine(BookmarkService.RelativeStoragePath, relativeDestinationBookmarkFilePath);
-            mLocalStorage.MoveFile(sourceBookmarkFolderPath, destinationBookmarkFolderPath);
+            var sourceBookmarkFilePath = Path.Combine(BookmarkService.RelativeStoragePath, relativeSourceBookmarkFilePath);
+            var destinationBookmarkFilePath = Path.Combine(BookmarkService.RelativeStoragePath, relativeDestinationBookmarkFilePath);
+            mLocalStorage.MoveFile(sourceBookmarkFilePath, destinationBookmarkFilePath);
         }
 
         public void Download(BookmarkItem<T> bookmarkItem)
