@@ -313,8 +313,7 @@ namespace LandeRel.Common.Services
                 return GetRestServiceCatalogDataApiClient(baseAddress);
             }
 
-            var proxy = new CatalogApiClientProxy(GetRestServiceCatalogDataApiClient(baseAddress));
-            return proxy;
+            return new CatalogApiClientProxy(GetRestServiceCatalogDataApiClient(baseAddress));
         }
 
         private static ICatalogApiClient GetRestServiceCatalogDataApiClient(string baseAddress)
@@ -341,8 +340,7 @@ namespace LandeRel.Common.Services
                 return GetRestServiceMobileAppsApiClient();
             }
 
-            var proxy = new MobileAppsApiClientProxy(GetRestServiceMobileAppsApiClient());
-            return proxy;
+            return new MobileAppsApiClientProxy(GetRestServiceMobileAppsApiClient());
         }
 
         /// <summary>
@@ -368,8 +366,7 @@ namespace LandeRel.Common.Services
                 return GetRestServiceSparePartsApiClient();
             }
 
-            var proxy = new SparePartsApiClientProxy(GetRestServiceSparePartsApiClient());
-            return proxy;
+            return new SparePartsApiClientProxy(GetRestServiceSparePartsApiClient());
         }
 
         /// <summary>
@@ -387,8 +384,7 @@ namespace LandeRel.Common.Services
                 return CreateImageRecognitionApiClient();
             }
 
-            var proxy = new ImageRecognitionApiClientProxy(CreateImageRecognitionApiClient());
-            return proxy;
+            return new ImageRecognitionApiClientProxy(CreateImageRecognitionApiClient());
         }
 
         #endregion
