@@ -196,25 +196,19 @@ namespace LandeRel.Common.Services
         {
             var queryParams = new ProductSearchParams {SearchTerm = searchTerm, Limit = limit, Offset = offset, Fuzzy = fuzzySearch};
 
-            var products = await mApiServices.GetCatalogApiClient().SearchProduct(MarketManager.CurrentMarketCode, queryParams);
-
-            return products;
+            return await mApiServices.GetCatalogApiClient().SearchProduct(MarketManager.CurrentMarketCode, queryParams);
         }
 
         private async Task<SparePartSearch> GetSparePartsAsync(string searchTerm, int? limit, int? offset, bool fuzzySearch)
         {
             var queryParams = new ProductSearchParams {SearchTerm = searchTerm, Limit = limit, Offset = offset, Fuzzy = fuzzySearch};
 
-            var sparePart = await mApiServices.GetCatalogApiClient().SearchSparePart(MarketManager.CurrentMarketCode, queryParams);
-
-            return sparePart;
+            return await mApiServices.GetCatalogApiClient().SearchSparePart(MarketManager.CurrentMarketCode, queryParams);
         }
 
         private async Task<ProductDefinition> GetProductByArticleNumberAsync(string articleNumber)
         {
-            var product = await mApiServices.GetCatalogApiClient().GetProductByArticle(MarketManager.CurrentMarketCode, articleNumber);
-
-            return product;
+            return await mApiServices.GetCatalogApiClient().GetProductByArticle(MarketManager.CurrentMarketCode, articleNumber);
         }
     }
 }
