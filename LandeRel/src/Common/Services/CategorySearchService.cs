@@ -88,14 +88,13 @@ namespace LandeRel.Common.Services
             // Orders results by the per-category ordering hints, ascending; example:
             // categoryOrderHints.42+asc.
             var sort = $"categoryOrderHints.{categoryId}+asc";
-            var queryParams = new ProductSearchParams
+            return new ProductSearchParams
             {
                 Limit = limit,
                 Filter = filter,
                 FilterQuery = filter,
                 Sort = sort
             };
-            return queryParams;
         }
     }
 }
