@@ -30,8 +30,8 @@ namespace LandeRel.Common.Services
         /// </summary>
         /// <typeparam name="T">The type of the data that is going to be saved</typeparam>
         /// <param name="fileName">The filename that is going to be used</param>
-        /// <param name="obj">The data that is going to be saved</param>
-        void Save<T>(string fileName, T obj);
+        /// <param name="saveItem">The data that is going to be saved</param>
+        void Save<T>(string fileName, T saveItem);
 
         /// <summary>
         /// Save a file to application storage

@@ -106,9 +106,9 @@ namespace LandeRel.Common.Services
         /// <summary>
         /// Creates any missing parent folders, then overwrites the whole file.
         /// </summary>
-        public void Save<T>(string fileName, T obj)
+        public void Save<T>(string fileName, T saveItem)
         {
-            string data = JsonConvert.SerializeObject(obj);
+            string data = JsonConvert.SerializeObject(saveItem);
 
             string path = Path.Combine(FileSystem.AppDataDirectory, fileName);
             var directory = Path.GetDirectoryName(path);
