@@ -6,17 +6,17 @@ namespace LandeRel.Search
     public enum SearchMode
     {
         /// <summary>
-        /// ;The search view model only returns results after the Execute() method has been called.
+        /// The search view model only returns results after the Execute() method has been called.
         /// </summary>
         None,
 
         /// <summary>
-        /// ;The search view model returns instant results when the user types a search keyword.
+        /// The search view model returns instant results when the user types a search keyword.
         /// </summary>
         Instant,
 
         /// <summary>
-        /// ;The search view model only returns results after the user has typed a search keyword followed by the enter key.
+        /// The search view model only returns results after the user has typed a search keyword followed by the enter key.
         /// </summary>
         Full
     }

@@ -60,13 +60,13 @@ namespace LandeRel.Common.Services
         /// <summary>
         /// Download all documents and images of a specified product
         /// </summary>
-        /// <param name="BookmarkItem">The specified product</param>
+        /// <param name="bookmarkItem">The specified product</param>
         void Download(BookmarkItem<T> bookmarkItem);
 
         /// <summary>
         /// Clear downloaded files of a specified product
         /// </summary>
-        /// <param name="BookmarkItem">The specified product</param>
+        /// <param name="bookmarkItem">The specified product</param>
         void ClearBookmarkCache(IBookmarkItem bookmarkItem);
     }
 }
