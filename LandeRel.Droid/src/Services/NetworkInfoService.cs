@@ -3,7 +3,6 @@ using Android.Content;
 using Android.Net;
 using Android.Telephony;
 using Xamarin.Essentials;
-using ConnectionType = Android.Net.ConnectivityType;
 
 namespace LandeRel.Droid.Services
 {
@@ -42,12 +41,12 @@ namespace LandeRel.Droid.Services
                 return false;
             }
 
-            if (networkInfo.Type == ConnectionType.Wifi)
+            if (networkInfo.Type == ConnectivityType.Wifi)
             {
                 return true;
             }
 
-            if (networkInfo.Type == ConnectionType.Mobile)
+            if (networkInfo.Type == ConnectivityType.Mobile)
             {
                 var telephonyManager = TelephonyManager.FromContext(mContext);
 
