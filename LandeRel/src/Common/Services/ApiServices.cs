@@ -214,18 +214,21 @@ namespace LandeRel.Common.Services
         {
             // Catalog data is checked before catalog services, so if one base URL were a prefix of
             // the other, the first match would win.
-            if (!string.IsNullOrEmpty(OnlineSettingsManager.GetCatalogDataApiBaseUrl()) &&
-                url.StartsWith(OnlineSettingsManager.GetCatalogDataApiBaseUrl(),
+            // Each base URL is read once: without loaded settings every read fetches them again.
+            var catalogDataApiBaseUrl = OnlineSettingsManager.GetCatalogDataApiBaseUrl();
+            if (!string.IsNullOrEmpty(catalogDataApiBaseUrl) &&
+                url.StartsWith(catalogDataApiBaseUrl,
                 StringComparison.InvariantCultureIgnoreCase))
             {
-                return CatalogApiHttpClient(OnlineSettingsManager.GetCatalogDataApiBaseUrl());
+                return CatalogApiHttpClient(catalogDataApiBaseUrl);
             }
 
-            if (!string.IsNullOrEmpty(OnlineSettingsManager.GetCatalogServicesApiBaseUrl()) &&
-                url.StartsWith(OnlineSettingsManager.GetCatalogServicesApiBaseUrl(),
+            var catalogServicesApiBaseUrl = OnlineSettingsManager.GetCatalogServicesApiBaseUrl();
+            if (!string.IsNullOrEmpty(catalogServicesApiBaseUrl) &&
+                url.StartsWith(catalogServicesApiBaseUrl,
                 StringComparison.InvariantCultureIgnoreCase))
             {
-                return CatalogApiHttpClient(OnlineSettingsManager.GetCatalogServicesApiBaseUrl());
+                return CatalogApiHttpClient(catalogServicesApiBaseUrl);
             }
 
             if (url.StartsWith(AppSettings.MobileAppsApiBaseUrl,
